@@ -1,0 +1,86 @@
+using Microsoft.Extensions.Options;
+using FendaVia.Em2s.Execution;
+using FendaVia.Em2s.Runtime.Configuration;
+using System;
+using System.Collections.Concurrent;
+
+namespace FendaVia.Em2s.Runtime.VersionScope
+{
+    /// <summary>
+    /// Holds one entity store per version id; a store is created and loaded once, reused until
+    /// disposed, and disposed when removed.
+    /// </summary>
+    internal sealed class RuntimeEntityStoreManager : IRuntimeEntityStoreManager
+    {
+        #region Private Fields
+
+        private readonly IExecutionApplication executionApplication;
+        private readonly IOptions<RuntimeEntityStoreOptions> runtimeEntityStoreOptions;
+        private readonly ConcurrentDictionary<Int32, IEntityStore> entityStoreCache;
+
+        #endregion Private Fields
+
+        #region Public Constructors
+
+        public RuntimeEntityStoreManager
+        (
+            IExecutionApplication executionApplication,
+            IOptions<RuntimeEntityStoreOptions>? runtimeEntityStoreOptions = null
+        )
+        {
+            this.executionApplication = executionApplication;
+            // May be null when no options are registered; it is passed on to each store unchanged.
+            this.runtimeEntityStoreOptions = runtimeEntityStoreOptions;
+            entityStoreCache = new ConcurrentDictionary<Int32, IEntityStore>();
+        }
+
+        #endregion Public Constructors
+
+        #region Internal Properties
+
+        internal ConcurrentDictionary<Int32, IEntityStore> EntityStoreCache
+        {
+            get => entityStoreCache;
+        }
+
+        #endregion Internal Properties
+
+        #region Public Methods
+
+        public IEntityStore GetEntityStore(Int32 versionId)
+        {
+            // Throws rather than returning null, so callers must create the store for a version
+            // before asking for it.
+            if (!entityStoreCache.TryGetValue(versionId, out IEntityStore? context))
+            {
+                throw new InvalidOperationException($"Unable to get the Entity Store for version {versionId}.");
+            }
+            return context;
+        }
+
+        public IEntityStore CreateEntityStore(Simulation simulation, EntityStoreLoadOptions options)
+        {
+            // GetOrAdd can run the factory more than once under concurrent calls for one version;
+            // only one result is kept and the other loaded store is not disposed.
+            return entityStoreCache.GetOrAdd(simulation.VersionId, _ =>
+            {
+                var runtimeEntityStore = new RuntimeEntityStore(executionApplication, runtimeEntityStoreOptions);
+                runtimeEntityStore.Load(simulation, options);
+                return runtimeEntityStore;
+            });
+        }
+
+        public void DisposeEntityStore(Int32 versionId)
+        {
+            // Removing first means a second dispose call for the same version finds nothing and
+            // does nothing.
+            if (entityStoreCache.TryRemove(versionId, out IEntityStore? context))
+            {
+                (context as IRuntimeDisposable)?.Dispose();
+            }
+        }
+
+
+        #endregion Public Methods
+    }
+}
