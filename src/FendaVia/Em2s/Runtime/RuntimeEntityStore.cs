@@ -13,7 +13,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 
-using IServiceProvider = FendaVia.Em2s.IServiceProvider;
+using IServiceProvider = FendaVia.Em2s.IEm2sServiceProvider;
 
 namespace FendaVia.Em2s.Runtime
 {

@@ -457,7 +457,7 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
         public IExecutionContext NextExecutionContext { get; set; }
     }
 
-    private class TaskTriggerContext : ITaskTriggerContext, IServiceProvider
+    private class TaskTriggerContext : ITaskTriggerContext, IEm2sServiceProvider
     {
         private readonly RuntimeScheduler runtimeScheduler;
         private readonly IExecutionContext executionContext;

@@ -63,7 +63,7 @@ namespace FendaVia.Em2s.Runtime.VersionScope
             return null;
         }
 
-        public void LoadServices(Em2s.IServiceProvider serviceProvider)
+        public void LoadServices(IEm2sServiceProvider serviceProvider)
         {
             // Resolving each registered type is what creates and stores its instance; the results
             // are discarded.

@@ -1,0 +1,8 @@
+namespace FendaVia.Em2s;
+
+/// <summary>
+/// Base of the property types that modules attach to entity types they do not define.
+/// </summary>
+public abstract class AttachedProperty
+{
+}

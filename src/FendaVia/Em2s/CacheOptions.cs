@@ -1,0 +1,6 @@
+namespace FendaVia.Em2s;
+
+public class CacheOptions
+{
+    public bool EnableCache { get; set; }
+}

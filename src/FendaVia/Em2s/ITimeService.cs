@@ -1,0 +1,8 @@
+namespace FendaVia.Em2s;
+
+public interface ITimeService
+{
+    TimeZoneInfo TimeZone { get; }
+
+    DateTime GetCurrentUtcTime();
+}

@@ -1,0 +1,6 @@
+namespace FendaVia.Em2s.Runtime.VersionScope;
+
+public class VersionedServiceRegistration(Type serviceType)
+{
+    public Type ServiceType { get; } = serviceType;
+}

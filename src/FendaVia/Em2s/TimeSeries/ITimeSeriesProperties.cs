@@ -1,0 +1,11 @@
+namespace FendaVia.Em2s.TimeSeries;
+
+/// <summary>
+/// What the data store knows of one series.
+/// </summary>
+public interface ITimeSeriesProperties
+{
+    DateTime? FirstDataSampleTime { get; }
+
+    DateTime? LastDataSampleTime { get; }
+}

@@ -1,0 +1,32 @@
+namespace FendaVia.Em2s.TimeSeries;
+
+/// <summary>
+/// A series of time-stamped values held by an entity of the configuration.
+/// </summary>
+public abstract class TimeSeriesBase : EntityBase
+{
+    public DateTime? FirstDataSampleTime { get; internal set; }
+
+    public DateTime? LastDataSampleTime { get; internal set; }
+
+    /// <summary>
+    /// The sources given at the last <see cref="Initialize"/>; empty until then.
+    /// </summary>
+    protected internal IReadOnlyList<TimeSeriesBase> CachingSources { get; private set; } = [];
+
+    /// <summary>
+    /// Called once the dependency graph of the store is built, with the sources the graph lists
+    /// for this series.
+    /// </summary>
+    public void Initialize(IReadOnlyList<TimeSeriesBase> cachingSources)
+    {
+        ValidationHelper.AllItemsAreNotNull(cachingSources, nameof(cachingSources));
+
+        CachingSources = cachingSources;
+    }
+
+    /// <summary>
+    /// The series this one is computed from. The dependency graph reads it once, when it is built.
+    /// </summary>
+    protected internal virtual IEnumerable<TimeSeriesBase> GetDeclaredSources() => [];
+}

@@ -1,0 +1,8 @@
+namespace Lordetro.Em2s.Application.MessageArea;
+
+public enum NotificationSeverity
+{
+    Information,
+    Warning,
+    Critical
+}
