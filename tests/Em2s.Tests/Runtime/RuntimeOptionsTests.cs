@@ -2,6 +2,7 @@ using FendaVia.Em2s;
 using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.Runtime.Configuration;
 using FendaVia.Em2s.Runtime.License;
+using FendaVia.Em2s.TimeSeries;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -86,25 +87,42 @@ public class RuntimeOptionsTests
     }
 
     [Fact]
-    public void PostConfigureActionsRunAfterTheDefaults()
+    public void SetupCallsAreRunAndReplacementsWinOverTheDefaults()
     {
         var services = new ServiceCollection();
-        var clock = new FixedClock();
+        var registration = new object();
 
         services.AddEm2sRuntime(new ConfigurationBuilder().Build(), runtime =>
-            runtime.PostConfigureServices(s => s.AddSingleton<ITimeService>(clock)));
+        {
+            runtime.UseTimeSeriesManager<TimeSeriesManager>();
+            runtime.ConfigureTimeSeriesRepository(builder => builder.RegisterEntityStoreService(typeof(object), registration));
+            runtime.AddEm2sBus();
+        });
+        var provider = services.BuildServiceProvider();
 
-        Assert.Same(clock, services.BuildServiceProvider().GetRequiredService<ITimeService>());
+        Assert.IsType<TimeSeriesManager>(provider.GetRequiredService<ITimeSeriesManager>());
+        Assert.Same(registration, provider.GetRequiredService<object>());
+        Assert.NotNull(provider.GetService<Em2sEventBusOptions>());
+    }
+
+    private sealed class TimeSeriesManager : ITimeSeriesManager
+    {
+        public Task<DeletedDataSamplesResult> DeleteDataSamplesAsync(TimeSeriesDataSamplesDeletionCriteria criteria, TimeSeriesDataSamplesDeletionOptions options, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task DeleteDataSamplesStatusRecordsAsync(TimeSeriesDataSamplesStatusRecordsDeletionCriteria criteria, TimeSeriesDataSamplesStatusRecordsDeletionOptions options, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<IReadOnlyList<TimeSeriesDataSamples<TValue>>> GetDataSamplesAsync<TValue>(IReadOnlyList<TimeSeriesBase<TValue>> timeSeries, InstantTimeSeriesQuery query, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<IReadOnlyList<TimeSeriesDataSamples<TValue>>> GetDataSamplesAsync<TValue>(IReadOnlyList<TimeSeriesBase<TValue>> timeSeries, IntervalTimeSeriesQuery query, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<ITimeSeriesProperties> GetPropertiesAsync<TValue>(TimeSeriesBase<TValue> timeSeries, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task<SavedDataSamplesResult<TValue>> SaveDataSamplesAsync<TValue>(IReadOnlyList<TimeSeriesDataSamples<TValue>> timeSeriesDataSamples, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
+
+        public Task SavePropertiesAsync<TValue>(TimeSeriesBase<TValue> timeSeries, ITimeSeriesPersistableProperties properties, TimeSeriesDataContainer dataContainer, CancellationToken cancellationToken = default) => throw new NotSupportedException();
     }
 
     private sealed class Module : RuntimeModuleBase;
 
     private sealed class Entity : EntityBase;
-
-    private sealed class FixedClock : ITimeService
-    {
-        public TimeZoneInfo TimeZone => TimeZoneInfo.Utc;
-
-        public DateTime GetCurrentUtcTime() => DateTime.UnixEpoch;
-    }
 }

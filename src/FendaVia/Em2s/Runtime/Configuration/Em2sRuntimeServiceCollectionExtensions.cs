@@ -71,6 +71,13 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddSingleton<ILicenseInfoProvider, LicenseInfoProvider>();
         services.AddSingleton<IEm2sSqlDatabase, Em2sSqlDatabase>();
 
+        if (options.BusSetupAction is not null)
+        {
+            var busOptions = new Em2sEventBusOptions();
+            options.BusSetupAction(busOptions);
+            services.AddSingleton(busOptions);
+        }
+
         services.AddSingleton<InProcessEventBus>();
         services.AddSingleton<IEventBus>(provider => provider.GetRequiredService<InProcessEventBus>());
         services.AddSingleton<IInternalEventBus>(provider => provider.GetRequiredService<InProcessEventBus>());
