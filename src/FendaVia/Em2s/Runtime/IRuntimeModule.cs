@@ -16,7 +16,7 @@ public interface IRuntimeModule
     void ApplicationShutdown(ApplicationShutdownContext context);
 }
 
-public abstract class RuntimeModuleBase : IRuntimeModule
+public abstract class RuntimeModuleBase : IRuntimeModule, IExecutionApplicationModule
 {
     public virtual void ConfigurationApplicationReady(ConfigurationApplicationStartedContext context)
     {
@@ -28,6 +28,26 @@ public abstract class RuntimeModuleBase : IRuntimeModule
     }
 
     public virtual void ApplicationShutdown(ApplicationShutdownContext context)
+    {
+    }
+
+    public virtual void Loading(ExecutionApplicationLoadingContext context)
+    {
+    }
+
+    public virtual void Loaded(ExecutionApplicationLoadedContext context)
+    {
+    }
+
+    public virtual void Starting(ExecutionApplicationStartingContext context)
+    {
+    }
+
+    public virtual void Started(ExecutionApplicationModuleStartedContext context)
+    {
+    }
+
+    public virtual void Closing(ExecutionApplicationClosingContext context)
     {
     }
 }

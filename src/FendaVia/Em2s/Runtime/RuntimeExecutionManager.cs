@@ -302,12 +302,12 @@ internal class RuntimeExecutionManager : IExecutionManager
     {
         CheckObjectState();
 
-        var simulation = CurrentContext!.Simulation;
-
         if (!IsStarted)
         {
             throw new InvalidOperationException(ExecutionResources.NoSimulationCurrentlyRunning);
         }
+
+        var simulation = CurrentContext!.Simulation;
 
         try
         {

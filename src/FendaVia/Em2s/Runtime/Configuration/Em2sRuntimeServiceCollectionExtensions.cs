@@ -90,14 +90,15 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddSingleton<IRuntimeScopeDisposer, RuntimeScopeDisposer>();
         services.AddSingleton<IRuntimeVersionedServiceManager, RuntimeVersionedServiceManager>();
         services.AddSingleton<IExecutionApplicationServiceManager, RuntimeExecutionApplicationServiceManager>();
+        services.AddSingleton<IExecutionApplicationModuleManager, RuntimeExecutionApplicationModuleManager>();
         services.AddSingleton<IExecutionManager, RuntimeExecutionManager>();
         services.AddSingleton<RuntimeScheduler>();
         services.AddSingleton<IRuntimeScheduler>(provider => provider.GetRequiredService<RuntimeScheduler>());
         services.AddSingleton<IScheduler>(provider => provider.GetRequiredService<RuntimeScheduler>());
         services.AddSingleton<IRuntimeVersionManager, RuntimeVersionManager>();
-        services.AddSingleton(provider => provider.GetRequiredService<IRuntimeEntityStoreManager>()
+        services.AddTransient(provider => provider.GetRequiredService<IRuntimeEntityStoreManager>()
             .GetEntityStore(CurrentVersion(provider)));
-        services.AddSingleton(provider => provider.GetRequiredService<IRuntimeExecutionContextManager>()
+        services.AddTransient(provider => provider.GetRequiredService<IRuntimeExecutionContextManager>()
             .GetExecutionContext(CurrentVersion(provider)));
 
         services.AddSingleton<TimeSeriesComputeSynchronization>();
@@ -128,7 +129,7 @@ public static class Em2sRuntimeServiceCollectionExtensions
 
     /// <summary>
     /// The entity store and execution context are those of the version the runtime currently runs,
-    /// so they are looked up on each resolution.
+    /// so they are transient and looked up on each resolution.
     /// </summary>
     private static int CurrentVersion(IServiceProvider provider)
     {
