@@ -1,4 +1,7 @@
+using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.Runtime.Configuration;
+using Lordetro.Em2s.Application.Audit;
+using Lordetro.Em2s.Application.Configurator;
 
 public partial class Program
 {
@@ -16,6 +19,11 @@ public partial class Program
         var builder = WebApplication.CreateBuilder(args);
 
         builder.Services.AddEm2sRuntime(builder.Configuration, setupRuntime);
+        builder.Services.AddAuditLog();
+        builder.Services.AddAuditLogDependencies();
+
+        var initialization = new RuntimeInitializationContext(builder.Services, builder.Configuration);
+        initialization.RegisterConfigurationVersionAuditLogTypes();
 
         var app = builder.Build();
 

@@ -1,3 +1,4 @@
+using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
 
 namespace FendaVia.Em2s;
@@ -31,6 +32,19 @@ public abstract class EntityBase : IEntityBase
     }
 
     protected virtual void OnInitialize(ISimulationLoadingContext context)
+    {
+    }
+
+    internal void Validate(IConfigurationVersionObjectValidationContext context)
+    {
+        OnValidate(context);
+    }
+
+    /// <summary>
+    /// Checks what data annotations on the properties cannot express; runs after them when the
+    /// entity's version is validated.
+    /// </summary>
+    protected virtual void OnValidate(IConfigurationVersionObjectValidationContext context)
     {
     }
 }

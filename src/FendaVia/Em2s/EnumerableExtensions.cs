@@ -12,6 +12,14 @@ public static class EnumerableExtensions
         }
     }
 
+    /// <summary>
+    /// Copies the items, so the result does not change when the source does.
+    /// </summary>
+    public static IReadOnlyCollection<T> AsReadOnlyCollection<T>(this IEnumerable<T> source)
+    {
+        return source.ToList().AsReadOnly();
+    }
+
     public static IEnumerable<T> OfType<T>(this IReadOnlyEntitiesCollection entities, Type type)
     {
         return entities.Where(type.IsInstanceOfType).Cast<T>();

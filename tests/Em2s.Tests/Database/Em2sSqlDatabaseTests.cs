@@ -12,21 +12,14 @@ namespace Em2s.Tests.Database;
 /// Runs against the local PostgreSQL; the connection string can be overridden with the
 /// environment variable ConnectionStrings__DefaultEm2sPostgresRepository.
 /// </summary>
+[Collection("Database")]
 public class Em2sSqlDatabaseTests
 {
-    private readonly string connectionString;
-    private readonly Em2sSqlDatabase database;
+    private readonly Em2sSqlDatabase database = TestDatabase.Database;
 
     public Em2sSqlDatabaseTests()
     {
-        IConfiguration configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection([new("ConnectionStrings:DefaultEm2sPostgresRepository", "Host=localhost;Username=em2s;Password=em2s;Database=em2s")])
-            .AddEnvironmentVariables()
-            .Build();
-        connectionString = configuration.GetConnectionString("DefaultEm2sPostgresRepository")!;
-        database = new Em2sSqlDatabase(configuration, new Em2sRuntimeOptions(new ServiceCollection(), configuration),
-            new Em2sRuntimeConfiguration { DatabaseType = DatabaseType.PostgreSQL }, NullLogger<Em2sSqlDatabase>.Instance);
-        database.RunScript(connectionString, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Em2sSchema.sql")));
+        TestDatabase.Reset();
     }
 
     [Fact]
@@ -52,7 +45,7 @@ public class Em2sSqlDatabaseTests
 
     private void SetPlatformVersion(int version)
     {
-        using NpgsqlConnection connection = new(connectionString);
+        using NpgsqlConnection connection = new(TestDatabase.ConnectionString);
         connection.Open();
         using NpgsqlCommand command = new("UPDATE component_database_version SET version = @version WHERE component_name = @name", connection);
         command.Parameters.AddWithValue("version", version);

@@ -1,6 +1,8 @@
+using System.Collections.Concurrent;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Runtime;
+using Lordetro.Em2s.Bus;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
@@ -13,6 +15,10 @@ public sealed class RuntimeSchedulerTests : IDisposable
     private static readonly LocalizableString Name = LocalizableString.FromString("task");
 
     private readonly FakeLicenseInfoProvider license = new();
+    private readonly RecordingEventBus bus = new();
+    private readonly SchedulerOptions schedulerOptions = new();
+    private readonly Guid taskId = Guid.NewGuid();
+    private readonly ServiceProvider provider;
     private readonly FakeExecutionContext executionContext;
     private readonly RuntimeScheduler scheduler;
 
@@ -20,9 +26,10 @@ public sealed class RuntimeSchedulerTests : IDisposable
     {
         var services = new ServiceCollection();
         services.AddSingleton<IExecutionContext>(_ => executionContext!);
-        ServiceProvider provider = services.BuildServiceProvider();
-        executionContext = new FakeExecutionContext(provider);
-        scheduler = new RuntimeScheduler(NullLogger<RuntimeScheduler>.Instance, Options.Create(new SchedulerOptions()), provider, license);
+        services.AddSingleton<IEventBus>(bus);
+        provider = services.BuildServiceProvider();
+        executionContext = new FakeExecutionContext(provider, 1);
+        scheduler = new RuntimeScheduler(NullLogger<RuntimeScheduler>.Instance, Options.Create(schedulerOptions), provider, license);
     }
 
     public void Dispose()
@@ -110,6 +117,138 @@ public sealed class RuntimeSchedulerTests : IDisposable
         Assert.Equal(TaskInstanceStatus.Canceled, instance.Status);
     }
 
+    [Fact]
+    public void ScheduledTaskRunsAtStartupAndWhenItsTriggerFires()
+    {
+        var runs = 0;
+        var trigger = new ManualTrigger();
+
+        TaskDefinition task = Schedule(new ScheduledTaskOptions { RunImmediatelyAfterStartup = true, Triggers = { trigger } },
+            () => Interlocked.Increment(ref runs));
+        ITaskInstance startup = task.Instances.Single();
+        Assert.True(startup.Wait(TimeSpan.MaxValue, true));
+        Assert.IsType<SchedulerStarted>(Assert.Single(bus.Messages));
+
+        DateTime next = DateTime.UtcNow.AddHours(1);
+        trigger.Context!.QueueTask(next);
+
+        Assert.Equal(TaskInstanceStatus.Succeeded, scheduler.Wait(startup.Id + 1, TimeSpan.FromSeconds(30)).Status);
+        Assert.Equal(2, runs);
+        Assert.Equal(new TaskScheduled(task, next), bus.Messages.Last());
+    }
+
+    [Fact]
+    public void StoppedTriggersAreReplacedWhenTheTaskIsScheduledOnANewVersion()
+    {
+        var oldTrigger = new ManualTrigger();
+        var newTrigger = new ManualTrigger();
+        var newWorkflowRan = false;
+        var version2 = new FakeExecutionContext(provider, 2);
+
+        TaskDefinition task = Schedule(new ScheduledTaskOptions { Triggers = { oldTrigger } }, () => { });
+        ((IRuntimeScheduler)scheduler).StopTriggersOfTasks();
+        Assert.Null(oldTrigger.Context);
+        Assert.Empty(task.Triggers);
+
+        Assert.Same(task, Schedule(new ScheduledTaskOptions { Triggers = { newTrigger } }, () => newWorkflowRan = true, version2));
+        newTrigger.Context!.QueueTask();
+
+        ITaskInstance instance = task.Instances.Single();
+        Assert.True(instance.Wait(TimeSpan.MaxValue, true));
+        Assert.Same(version2, instance.ExecutionContext);
+        Assert.True(newWorkflowRan);
+    }
+
+    [Fact]
+    public void EndedInstancesAreRemovedAfterTheDelayAndRunTasksWithThem()
+    {
+        schedulerOptions.DelayBeforeRemovingEndedTask = TimeSpan.FromMilliseconds(50);
+
+        scheduler.Run(Name, new Workflow(_ => { }), new ManualTaskOptions());
+        TaskDefinition scheduled = Schedule(new ScheduledTaskOptions { RunImmediatelyAfterStartup = true }, () => { });
+
+        Assert.True(SpinWait.SpinUntil(() => scheduler.FindTasks(new TaskCriteria()).SequenceEqual([scheduled]) && scheduled.Instances.Count == 0,
+            TimeSpan.FromSeconds(30)));
+        Assert.True(((IRuntimeScheduler)scheduler).IsIdle);
+    }
+
+    [Fact]
+    public void ScheduledTasksAreNotQueuedWhenTheLicenceIsExpired()
+    {
+        license.Status = LicenseStatus.Expired;
+        var trigger = new ManualTrigger();
+        var executed = false;
+
+        TaskDefinition task = Schedule(new ScheduledTaskOptions { RunImmediatelyAfterStartup = true, Triggers = { trigger } }, () => executed = true);
+        trigger.Context!.QueueTask();
+
+        Assert.Empty(task.Instances);
+        Assert.False(executed);
+    }
+
+    [Fact]
+    public void RunningTasksAreCountedPerVersionAndFreedVersionsAnnounced()
+    {
+        using var gate = new ManualResetEventSlim();
+        var freed = new ConcurrentQueue<int>();
+        IRuntimeScheduler runtimeScheduler = scheduler;
+        runtimeScheduler.NoMoreTaskScheduledOnVersion += (_, versionId) => freed.Enqueue(versionId);
+        var options = new ManualTaskOptions();
+        ITaskWorkflowFactory factory = _ => new Workflow(_ => gate.Wait());
+
+        ITaskInstance first = scheduler.Run(executionContext, Name, factory, options);
+        scheduler.Run(new FakeExecutionContext(provider, 2), Name, factory, options);
+        scheduler.Run(new FakeExecutionContext(provider, 3), Name, factory, options);
+
+        Assert.Equal(1, runtimeScheduler.NumberOfRunningTaskOnVersion(1));
+        Assert.False(runtimeScheduler.HasRunningTaskOnVersion(2));
+        // The postponed request on version 2 was replaced by the one on version 3.
+        Assert.Equal([2], freed);
+        gate.Set();
+        first.Wait(TimeSpan.MaxValue, true);
+        scheduler.Wait(first.Id + 1, TimeSpan.FromSeconds(30));
+
+        Assert.Equal([1, 2, 3], freed.Order());
+        Assert.False(runtimeScheduler.HasRunningTaskOnVersion(3));
+    }
+
+    private TaskDefinition Schedule(ScheduledTaskOptions options, Action work, IExecutionContext? context = null)
+    {
+        var definition = new ScheduledTaskDefinition(Name, _ => new Workflow(_ => work()), options.WithUniqueId(taskId));
+        scheduler.ScheduleTasks(context ?? executionContext, new ScheduledTasksConfiguration([definition]));
+
+        return scheduler.FindTasks(new TaskCriteria()).Single(task => task.UniqueId == taskId);
+    }
+
+    private sealed class ManualTrigger : TaskTrigger
+    {
+        public ITaskTriggerContext? Context { get; private set; }
+
+        public override void Start(ITaskTriggerContext context)
+        {
+            Context = context;
+        }
+
+        public override void Stop()
+        {
+            Context = null;
+        }
+    }
+
+    private sealed class RecordingEventBus : IEventBus
+    {
+        private readonly ConcurrentQueue<object> messages = new();
+
+        public IEnumerable<object> Messages => messages;
+
+        public Task PublishAsync<T>(T message, CancellationToken cancellationToken = default)
+        {
+            messages.Enqueue(message!);
+
+            return Task.CompletedTask;
+        }
+    }
+
     private sealed class Workflow(Action<ITaskExecutionContext> execute) : ITaskWorkflow
     {
         public void Execute(ITaskExecutionContext context)
@@ -125,11 +264,11 @@ public sealed class RuntimeSchedulerTests : IDisposable
         public FendaVia.Em2s.Licensing.License License => throw new NotSupportedException();
     }
 
-    private sealed class FakeExecutionContext(IServiceProvider serviceProvider) : IExecutionContext
+    private sealed class FakeExecutionContext(IServiceProvider serviceProvider, int versionId) : IExecutionContext
     {
         public IServiceProvider ServiceProvider => serviceProvider;
 
-        public Simulation Simulation { get; } = new() { Id = 1, Name = "simulation", VersionId = 1 };
+        public Simulation Simulation { get; } = new() { Id = versionId, Name = "simulation", VersionId = versionId };
 
         public IEntityStore EntityStore => throw new NotSupportedException();
 

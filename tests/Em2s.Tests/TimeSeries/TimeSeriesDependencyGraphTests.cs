@@ -1,3 +1,5 @@
+using System.Text.Json;
+using FendaVia.Em2s.ComputeMethods;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.TimeSeries;
 
@@ -54,11 +56,24 @@ public class TimeSeriesDependencyGraphTests
         Assert.Throws<InvalidOperationException>(() => options.BuildGraph(graph, null!, null!));
     }
 
-    private static ITimeSeriesDependencyGraphInternal CreateGraph(params Series[] series)
+    [Fact]
+    public void ASeriesReadBackFromJsonKeepsItsComputeMethodAndDependsOnTheSourceOfTheSet()
+    {
+        var source = new ScalarTimeSeries { Id = Guid.NewGuid() };
+        var target = new ScalarTimeSeries { Id = Guid.NewGuid(), ComputeMethod = new Copy { Source = source } };
+
+        var readBack = JsonSerializer.Deserialize<ScalarTimeSeries>(JsonSerializer.Serialize(target))!;
+        ITimeSeriesDependencyGraphInternal graph = CreateGraph(source, readBack);
+
+        Assert.IsType<Copy>(readBack.ComputeMethod);
+        Assert.Same(source, graph.GetSources(readBack).Single());
+    }
+
+    private static ITimeSeriesDependencyGraphInternal CreateGraph(params TimeSeriesBase[] series)
     {
         var entities = new ReadOnlyEntitySet(new ExecutionApplicationConfiguration());
 
-        foreach (Series timeSeries in series)
+        foreach (TimeSeriesBase timeSeries in series)
         {
             entities.Add(timeSeries);
         }
@@ -80,5 +95,14 @@ public class TimeSeriesDependencyGraphTests
         public TimeSeriesBase[] Sources { get; set; }
 
         protected internal override IEnumerable<TimeSeriesBase> GetDeclaredSources() => Sources;
+    }
+
+    private sealed class Copy : ComputeMethodBase
+    {
+        public ScalarTimeSeries? Source { get; set; }
+
+        public override IEnumerable<TimeSeriesBase> GetSources() => [Source!];
+
+        public override Task ComputeAsync(ComputeMethodContext context) => Task.CompletedTask;
     }
 }

@@ -15,5 +15,8 @@ public interface IConfigurationVersionManager
 
     ConfigurationVersionValidationResults? CloseCurrent(ConfigurationVersionClosingOptions options);
 
-    void CloseCurrentVersionWithoutValidationAndAutoConfiguration();
+    /// <summary>
+    /// Never null: the empty results when no version is open.
+    /// </summary>
+    ConfigurationVersionValidationResults CloseCurrentVersionWithoutValidationAndAutoConfiguration();
 }

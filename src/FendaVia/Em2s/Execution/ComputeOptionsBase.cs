@@ -54,7 +54,10 @@ public abstract class ComputeOptionsBase
         return ComputationGraph.Create(GetTimeSeriesToCompute(dependencyGraph), dependencyGraph);
     }
 
-    private protected abstract IEnumerable<TimeSeriesBase> GetTimeSeriesToCompute(ITimeSeriesDependencyGraphInternal dependencyGraph);
+    /// <summary>
+    /// The series to compute, each with its period; a series may come more than once.
+    /// </summary>
+    private protected abstract IEnumerable<TimeSeriesInterval> GetTimeSeriesToCompute(ITimeSeriesDependencyGraphInternal dependencyGraph);
 
     private void CheckNotFrozen()
     {

@@ -17,19 +17,25 @@ public sealed class InputTimeSeriesComputeOptions : ComputeOptionsBase
 
     public IReadOnlyList<TimeSeriesInterval> TimeSeries { get; }
 
-    private protected override IEnumerable<TimeSeriesBase> GetTimeSeriesToCompute(ITimeSeriesDependencyGraphInternal dependencyGraph)
+    /// <summary>
+    /// Each series downstream of an input is computed over that input's period.
+    /// </summary>
+    private protected override IEnumerable<TimeSeriesInterval> GetTimeSeriesToCompute(ITimeSeriesDependencyGraphInternal dependencyGraph)
     {
-        var reached = new HashSet<TimeSeriesBase>(ReferenceEqualityComparer.Instance);
-        var pending = new Queue<TimeSeriesBase>(TimeSeries.Select(input => input.TimeSeries));
-
-        while (pending.TryDequeue(out TimeSeriesBase? source))
+        foreach (TimeSeriesInterval input in TimeSeries)
         {
-            foreach (TimeSeriesBase target in dependencyGraph.GetTargets(source))
+            var reached = new HashSet<TimeSeriesBase>(ReferenceEqualityComparer.Instance);
+            var pending = new Queue<TimeSeriesBase>([input.TimeSeries]);
+
+            while (pending.TryDequeue(out TimeSeriesBase? source))
             {
-                if (reached.Add(target))
+                foreach (TimeSeriesBase target in dependencyGraph.GetTargets(source))
                 {
-                    pending.Enqueue(target);
-                    yield return target;
+                    if (reached.Add(target))
+                    {
+                        pending.Enqueue(target);
+                        yield return new TimeSeriesInterval(target, input.StartTime, input.EndTime);
+                    }
                 }
             }
         }

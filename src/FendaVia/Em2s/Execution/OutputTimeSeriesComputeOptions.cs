@@ -16,8 +16,8 @@ public sealed class OutputTimeSeriesComputeOptions : ComputeOptionsBase
 
     public IReadOnlyList<TimeSeriesInterval> TimeSeries { get; }
 
-    private protected override IEnumerable<TimeSeriesBase> GetTimeSeriesToCompute(ITimeSeriesDependencyGraphInternal dependencyGraph)
+    private protected override IEnumerable<TimeSeriesInterval> GetTimeSeriesToCompute(ITimeSeriesDependencyGraphInternal dependencyGraph)
     {
-        return TimeSeries.Select(output => output.TimeSeries);
+        return TimeSeries;
     }
 }

@@ -1,3 +1,5 @@
+using FendaVia.Em2s.Execution;
+
 namespace FendaVia.Em2s.TimeSeries;
 
 /// <summary>
@@ -5,4 +7,9 @@ namespace FendaVia.Em2s.TimeSeries;
 /// </summary>
 public interface ITimeSeriesDataContainerManager
 {
+    /// <summary>
+    /// The container holding the data samples of <paramref name="simulation"/>; the same for
+    /// every version the simulation runs.
+    /// </summary>
+    TimeSeriesDataContainer GetDataContainer(Simulation simulation);
 }

@@ -8,4 +8,9 @@ public interface ITimeSeriesProperties
     DateTime? FirstDataSampleTime { get; }
 
     DateTime? LastDataSampleTime { get; }
+
+    /// <summary>
+    /// The properties last saved for the series; null if none were.
+    /// </summary>
+    ITimeSeriesPersistableProperties? PersistableProperties { get; }
 }

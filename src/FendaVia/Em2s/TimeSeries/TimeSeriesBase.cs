@@ -1,3 +1,5 @@
+using FendaVia.Em2s.ComputeMethods;
+
 namespace FendaVia.Em2s.TimeSeries;
 
 /// <summary>
@@ -26,7 +28,13 @@ public abstract class TimeSeriesBase : EntityBase
     }
 
     /// <summary>
-    /// The series this one is computed from. The dependency graph reads it once, when it is built.
+    /// The method this series is computed with; null for a series that is not computed.
     /// </summary>
-    protected internal virtual IEnumerable<TimeSeriesBase> GetDeclaredSources() => [];
+    protected internal virtual ComputeMethodBase? ComputeMethodInternal => null;
+
+    /// <summary>
+    /// The series this one is computed from: by default, the sources of its compute method. The
+    /// dependency graph reads them once, when it is built.
+    /// </summary>
+    protected internal virtual IEnumerable<TimeSeriesBase> GetDeclaredSources() => ComputeMethodInternal?.GetSources() ?? [];
 }

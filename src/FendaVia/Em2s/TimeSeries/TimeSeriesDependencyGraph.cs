@@ -28,10 +28,13 @@ internal sealed class TimeSeriesDependencyGraph : ITimeSeriesDependencyGraphInte
 
         foreach (TimeSeriesBase target in entities.OfType<TimeSeriesBase>())
         {
+            // A source read back from the configuration store inside a compute method is a copy:
+            // the series of the set with its id stands for it.
             TimeSeriesDependency[] dependencies = target.GetDeclaredSources()
                                                         .Where(source => source is not null)
+                                                        .Select(source => entities.TryGet(source.Id) as TimeSeriesBase ?? source)
                                                         .Distinct<TimeSeriesBase>(ReferenceEqualityComparer.Instance)
-                                                        .Select(source => new TimeSeriesDependency(source, target))
+                                                        .Select(source => new TimeSeriesDependency(source, target, target.ComputeMethodInternal))
                                                         .ToArray();
 
             predecessors[target] = dependencies;

@@ -9,6 +9,7 @@ using FendaVia.Em2s.Runtime.Services;
 using FendaVia.Em2s.Runtime.VersionScope;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;
+using Lordetro.Em2s.Application.Authorization;
 using Lordetro.Em2s.Bus;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -60,6 +61,7 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddSingleton(new SiteApplication(runtimeConfiguration.ApplicationName));
         services.AddSingleton<ITimeService, RuntimeTimeService>();
         services.AddSingleton<ExecutionApplicationConfiguration>();
+        services.AddConfigurationStore();
 
         services.AddSingleton<Em2sRuntime>();
         services.AddSingleton<IEm2sRuntime>(provider => provider.GetRequiredService<Em2sRuntime>());
@@ -105,6 +107,7 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddSingleton<TimeSeriesSynchronizedComputationStrategy>();
         services.AddSingleton<ITimeSeriesComputeStrategyFactory, TimeSeriesComputeStrategyFactory>();
         services.AddTransient<ITimeSeriesDependencyGraphFactory, DefaultTimeSeriesDependencyGraphFactory>();
+        services.AddTimeSeriesStore();
         services.AddVersioned<ITimeSeriesManager, RuntimeTimeSeriesManager>();
         services.AddVersioned<ITimeSeriesForecastDataManager, RuntimeTimeSeriesForecastDataManager>();
         services.AddSingleton<RuntimeEntityExtensionService>();
@@ -113,6 +116,7 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddHttpContextAccessor();
         services.AddSingleton<IConfigurationUserIdentityProvider, StatelessConfigurationUserIdentityProvider>();
         services.AddScoped<IScopedConfigurationUserIdentityProvider, RuntimeConfigurationUserIdentityProvider>();
+        services.AddSingleton<IConfigurationUserScope, ConfigurationUserScope>();
 
         var repositoryBuilder = new EntityStoreServiceRegistration(services);
         options.TimeSeriesRepositoryConfigureAction?.Invoke(repositoryBuilder);

@@ -8,3 +8,74 @@ CREATE TABLE IF NOT EXISTS component_database_version (
 
 INSERT INTO component_database_version (component_name, version) VALUES ('Em2s', 1)
 ON CONFLICT (component_name) DO NOTHING;
+
+-- Configuration: versions (at most one open, i.e. without end date), the entities of each version
+-- as JSON with their type's assembly-qualified name, and the default simulation.
+CREATE TABLE IF NOT EXISTS configuration_version (
+    id serial PRIMARY KEY,
+    name text NOT NULL,
+    description text,
+    start_date timestamp with time zone,
+    end_date timestamp with time zone,
+    last_validation_time timestamp with time zone
+);
+
+CREATE UNIQUE INDEX IF NOT EXISTS configuration_version_single_open ON configuration_version ((end_date IS NULL)) WHERE end_date IS NULL;
+
+CREATE TABLE IF NOT EXISTS configuration_entity (
+    version_id integer NOT NULL REFERENCES configuration_version (id) ON DELETE CASCADE,
+    id uuid NOT NULL,
+    type_name text NOT NULL,
+    data json NOT NULL,
+    PRIMARY KEY (version_id, id)
+);
+
+CREATE TABLE IF NOT EXISTS simulation (
+    id serial PRIMARY KEY,
+    name text NOT NULL,
+    version_id integer NOT NULL REFERENCES configuration_version (id),
+    is_default boolean NOT NULL
+);
+
+CREATE UNIQUE INDEX IF NOT EXISTS simulation_single_default ON simulation (is_default) WHERE is_default;
+
+-- Audit log (Lordetro.Em2s.Application.Audit): one row per entry; parameters is a JSON array of
+-- {"Type": the parameter type's full name, "Value": the value}.
+CREATE TABLE IF NOT EXISTS audit_log (
+    id bigint GENERATED ALWAYS AS IDENTITY PRIMARY KEY,
+    log_time timestamp with time zone NOT NULL,
+    user_name text NOT NULL,
+    category_key text NOT NULL,
+    action_key text NOT NULL,
+    parameters jsonb NOT NULL
+);
+
+CREATE INDEX IF NOT EXISTS audit_log_log_time ON audit_log (log_time);
+
+-- Time series: data samples (one per series and time), the properties saved per series, and
+-- forecasts (one sample per series, forecast time and time), each per data container. Values are
+-- JSON; times are UTC.
+CREATE TABLE IF NOT EXISTS time_series_data_sample (
+    data_container text NOT NULL,
+    time_series_id uuid NOT NULL,
+    sample_time timestamp with time zone NOT NULL,
+    value jsonb NOT NULL,
+    PRIMARY KEY (data_container, time_series_id, sample_time)
+);
+
+CREATE TABLE IF NOT EXISTS time_series_properties (
+    data_container text NOT NULL,
+    time_series_id uuid NOT NULL,
+    properties_type text NOT NULL,
+    properties jsonb NOT NULL,
+    PRIMARY KEY (data_container, time_series_id)
+);
+
+CREATE TABLE IF NOT EXISTS time_series_forecast_data_sample (
+    data_container text NOT NULL,
+    time_series_id uuid NOT NULL,
+    forecast_time timestamp with time zone NOT NULL,
+    sample_time timestamp with time zone NOT NULL,
+    value jsonb NOT NULL,
+    PRIMARY KEY (data_container, time_series_id, forecast_time, sample_time)
+);

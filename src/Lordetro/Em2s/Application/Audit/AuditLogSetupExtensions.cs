@@ -1,4 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Lordetro.Em2s.Application.Audit
 {
@@ -9,7 +10,7 @@ namespace Lordetro.Em2s.Application.Audit
             services.AddTransient<IAuditLogService, AuditLogService>();
             // One shared registration list, which feature setup such as
             // RegisterEntityCommentAuditLogTypes fills in.
-            services.AddSingleton(new AuditLogActionRegistrations());
+            services.TryAddSingleton(new AuditLogActionRegistrations());
 
             return services;
         }

@@ -1,0 +1,14 @@
+using FendaVia.Em2s;
+
+namespace Lordetro.Em2s.Application.Web.API.Settings;
+
+/// <summary>
+/// The times shown to the web application's users, in the site's time zone.
+/// </summary>
+public class WebApplicationTimeService(ITimeService timeService)
+{
+    public DateTime ConvertToWebApplicationTime(DateTime utcTime)
+    {
+        return TimeZoneInfo.ConvertTimeFromUtc(utcTime, timeService.TimeZone);
+    }
+}
