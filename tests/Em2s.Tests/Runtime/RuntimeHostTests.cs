@@ -11,8 +11,15 @@ namespace Em2s.Tests.Runtime;
 /// <summary>
 /// The program's host as the start builds it, on a free local port and the local database.
 /// </summary>
+[Collection("Database")]
 public class RuntimeHostTests
 {
+    public RuntimeHostTests()
+    {
+        TestDatabase.Reset("audit_log", "simulation", "configuration_entity", "configuration_version",
+                           "time_series_data_sample", "time_series_properties", "time_series_forecast_data_sample");
+    }
+
     [Fact]
     public async Task MinimalModeStartsTheModulesAndStopsEachOfThem()
     {
@@ -90,7 +97,7 @@ public class RuntimeHostTests
         Assert.Equal((HttpStatusCode.ServiceUnavailable, "Unhealthy"), await GetHealthAsync(app));
     }
 
-    private static async Task<WebApplication> StartAsync(string[] args, Action<Em2sRuntimeOptions> setupRuntime, bool waitForRuntime = true)
+    internal static async Task<WebApplication> StartAsync(string[] args, Action<Em2sRuntimeOptions> setupRuntime, bool waitForRuntime = true)
     {
         var app = Program.CreateApplication([.. args, "--urls=http://127.0.0.1:0"], setupRuntime);
         await app.StartAsync();
@@ -103,7 +110,7 @@ public class RuntimeHostTests
         return app;
     }
 
-    private static IEm2sRuntime Runtime(WebApplication app)
+    internal static IEm2sRuntime Runtime(WebApplication app)
     {
         return app.Services.GetRequiredService<IEm2sRuntime>();
     }
@@ -125,7 +132,7 @@ public class RuntimeHostTests
         return (response.StatusCode, await response.Content.ReadAsStringAsync());
     }
 
-    private sealed class RecordingModule : RuntimeModuleBase
+    internal sealed class RecordingModule : RuntimeModuleBase
     {
         public List<string> Calls { get; } = new();
 
