@@ -78,10 +78,13 @@ public class NormalStartTests
         Assert.Equal([2.0, 4.0], read[0].DataSamples.Select(s => s.Value));
         Assert.True(File.Exists(Path.Combine(dumps, "EntityStore.dgml")));
         Assert.Single(Directory.GetFiles(dumps, "ComputeManagerDump_*.dgml"));
+        Assert.Throws<InvalidOperationException>(() => executionManager.LoadSimulation(context.Simulation));
         var log = Assert.Single(await services.GetRequiredService<IAuditLogService>().GetLogsAsync(new AuditLogQuery()));
         Assert.Equal(("alice", "ConfigurationVersionApplied"), (log.User, log.ActionKey));
         await Assert.ThrowsAsync<ConfigurationVersionNotFoundException>(() => versionManager.ApplyAsync(999));
-        Assert.Throws<InvalidOperationException>(() => executionManager.LoadSimulation(context.Simulation));
+        int initialVersion = Version(services, 1).Id;
+        await versionManager.ApplyAsync(initialVersion);
+        Assert.Equal(initialVersion, executionManager.EntityStore!.Simulation.VersionId);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Net;
+using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.Runtime.Configuration;
 using Microsoft.AspNetCore.Builder;
@@ -36,6 +37,7 @@ public class RuntimeHostTests
             Assert.Equal(["Ready", "Started"], module.Calls);
             Assert.False(module.StartedStore!.IsLoaded);
             Assert.Equal((HttpStatusCode.OK, "Healthy"), await GetHealthAsync(app));
+            Assert.Throws<NotSupportedInMinimalModeException>(() => app.Services.GetRequiredService<IExecutionManager>().Start());
 
             await app.StopAsync();
             Assert.Equal(RuntimeStatus.Stopped, Runtime(app).Status);
@@ -138,7 +140,7 @@ public class RuntimeHostTests
 
         public bool FailOnShutdown { get; init; }
 
-        public FendaVia.Em2s.Execution.IEntityStore? StartedStore { get; private set; }
+        public IEntityStore? StartedStore { get; private set; }
 
         public override void ConfigurationApplicationReady(ConfigurationApplicationStartedContext context)
         {
