@@ -1,7 +1,20 @@
 using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.Runtime.Configuration;
+using FendaVia.Em2s.Runtime.License;
+using FendaVia.Em2s.TimeSeries;
 using Lordetro.Em2s.Application.Audit;
 using Lordetro.Em2s.Application.Configurator;
+using Lordetro.Em2s.Application.Entities.Templating;
+using Lordetro.Em2s.Application.Foundation;
+using Lordetro.Em2s.Application.Foundation.Compute;
+using Lordetro.Em2s.Application.Foundation.Configuration;
+using Lordetro.Em2s.Application.Foundation.MessageArea;
+using Lordetro.Em2s.Application.Foundation.Modularity;
+using Lordetro.Em2s.Application.Notification;
+using Lordetro.Em2s.Application.Notification.Template;
+using Lordetro.Em2s.Application.Settings;
+using Lordetro.Em2s.Application.TimeSeries;
+using Lordetro.Em2s.Identity;
 
 public partial class Program
 {
@@ -18,16 +31,43 @@ public partial class Program
     {
         var builder = WebApplication.CreateBuilder(args);
 
-        builder.Services.AddEm2sRuntime(builder.Configuration, setupRuntime);
+        builder.Services.Configure<ModularityOptions>(builder.Configuration.GetSection(ModularityOptions.Key));
+        builder.Services.AddModularityInfrastructure();
+        ModuleService modules = builder.Services.AddModuleService();
+
+        builder.Services.AddEm2sRuntime(builder.Configuration, runtime =>
+        {
+            modules.RegisterModules(runtime);
+            setupRuntime(runtime);
+        });
+        builder.Services.Configure<ComputationOptions>(builder.Configuration.GetSection(ComputationOptions.Key));
+        builder.Services.AddDeferredSampleService();
         builder.Services.AddAuditLog();
         builder.Services.AddAuditLogDependencies();
+        builder.Services.AddEm2sIdentityAuthentication(builder.Configuration);
+        builder.Services.AddUserSettings();
+        builder.Services.AddSignalR();
+        builder.Services.AddMessageArea();
+        builder.Services.AddMessageAreaDependencies();
+        builder.Services.AddLicenseExpirationWatchdog();
+        builder.Services.AddDefaultNotificationTemplate();
+        builder.Services.AddNotificationTemplateFolder(builder.Configuration);
+        builder.Services.AddHierarchyFiltering();
+        builder.Services.AddScalarTimeSeriesDataSourceProvider(series => new ScalarTimeSeriesDataSource(series));
+        builder.Services.AddEntityTemplating();
 
         var initialization = new RuntimeInitializationContext(builder.Services, builder.Configuration);
         initialization.RegisterConfigurationVersionAuditLogTypes();
+        initialization.AddConfigurationDefaultValueProcessorMechanism();
+        initialization.RegisterComputeMethodsToSchedule();
+        initialization.RegisterDefaultHierarchyBuilders();
+        modules.InitializeModules(initialization);
 
         var app = builder.Build();
 
+        app.UseAuthentication();
         app.MapHealthChecks("/health");
+        app.MapHub<MessageAreaHub>("/hubs/message-area");
 
         return app;
     }

@@ -5,4 +5,8 @@ namespace FendaVia.Em2s;
 /// </summary>
 public abstract class AttachedProperty
 {
+    /// <summary>
+    /// The entity the property is attached to.
+    /// </summary>
+    public EntityReference<EntityBase>? ParentReference { get; set; }
 }

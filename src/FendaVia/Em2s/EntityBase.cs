@@ -1,3 +1,6 @@
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.Text.Json.Serialization;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
 
@@ -7,15 +10,49 @@ namespace FendaVia.Em2s;
 /// Base of the entity types that modules define; the runtime hands each loaded entity its
 /// application, then initializes it once every entity of the version is in the store.
 /// </summary>
-public abstract class EntityBase : IEntityBase
+public abstract class EntityBase : IEntityBase, IObjectBase, IJsonOnDeserialized
 {
+    private EntityBase? owner;
+
     public Guid Id { get; set; }
 
     public string? Name { get; set; }
 
     public string? Mnemonic { get; set; }
 
+    /// <summary>
+    /// The entity this one is placed under in the hierarchies, stored as a reference to it.
+    /// </summary>
+    public EntityReference<EntityBase>? ParentReference { get; set; }
+
+    [JsonIgnore]
+    public EntityBase? Parent
+    {
+        get => ParentReference?.Instance;
+        set => ParentReference = value is null ? null : new EntityReference<EntityBase>(value);
+    }
+
+    /// <summary>
+    /// Labels by which hierarchy queries select entities.
+    /// </summary>
+    public List<string> Tags { get; set; } = [];
+
+    /// <summary>
+    /// The properties other modules attach to this entity; kept in memory only.
+    /// </summary>
+    [JsonIgnore]
+    public Collection<AttachedProperty> AttachedProperties { get; } = [];
+
     protected IEm2sServiceProvider? ServiceProvider { get; private set; }
+
+    /// <summary>
+    /// The entity at the top of those embedding this one, read back from the store; the entity
+    /// itself when it is not embedded in another.
+    /// </summary>
+    public object GetRoot()
+    {
+        return owner?.GetRoot() ?? this;
+    }
 
     public void SetServiceProvider(IEm2sServiceProvider serviceProvider)
     {
@@ -24,9 +61,21 @@ public abstract class EntityBase : IEntityBase
         ServiceProvider = serviceProvider;
     }
 
+    /// <summary>
+    /// Resolves the references the entity holds by identifier against the entities being loaded,
+    /// then lets the entity initialize itself.
+    /// </summary>
     public void StartInitialization(ISimulationLoadingContext context)
     {
         ValidationHelper.IsNotNull(context, nameof(context));
+
+        foreach (var property in EntityReflectionHelpers.GetProperties(GetType()))
+        {
+            if (property.GetValue(this) is IResolvableEntityReference reference)
+            {
+                reference.Resolve(context.Entities);
+            }
+        }
 
         OnInitialize(context);
     }
@@ -46,5 +95,24 @@ public abstract class EntityBase : IEntityBase
     /// </summary>
     protected virtual void OnValidate(IConfigurationVersionObjectValidationContext context)
     {
+    }
+
+    void IJsonOnDeserialized.OnDeserialized()
+    {
+        foreach (var property in EntityReflectionHelpers.GetProperties(GetType()).Where(p => p.IsDataMember()))
+        {
+            IEnumerable<EntityBase> embedded = property.GetValue(this) switch
+            {
+                EntityBase entity => [entity],
+                IEntityReference { IsEmbedded: true, Instance: EntityBase entity } => [entity],
+                IEnumerable items and not string => items.OfType<EntityBase>(),
+                _ => [],
+            };
+
+            foreach (var entity in embedded)
+            {
+                entity.owner = this;
+            }
+        }
     }
 }

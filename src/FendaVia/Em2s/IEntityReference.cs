@@ -8,4 +8,9 @@ public interface IEntityReference
     bool IsEmbedded { get; }
 
     Guid? Id { get; }
+
+    /// <summary>
+    /// The entity pointed at or held; null while a reference is not resolved yet.
+    /// </summary>
+    object? Instance { get; }
 }

@@ -4,7 +4,7 @@ namespace FendaVia.Em2s;
 
 public static class ValidationHelper
 {
-    public static void IsNotNull(object? value, string? paramName = null)
+    public static void IsNotNull(this object? value, string? paramName = null)
     {
         if (value is null)
         {
@@ -12,7 +12,7 @@ public static class ValidationHelper
         }
     }
 
-    public static void IsNotNullOrWhiteSpace(string? value, string? paramName = null)
+    public static void IsNotNullOrWhiteSpace(this string? value, string? paramName = null)
     {
         IsNotNull(value, paramName);
 
@@ -53,6 +53,14 @@ public static class ValidationHelper
         if (value < minimum || value > maximum)
         {
             throw new ArgumentOutOfRangeException(paramName, value, $"The value must be between {minimum} and {maximum}.");
+        }
+    }
+
+    public static void IsNotZero(Guid value, string? paramName = null)
+    {
+        if (value == Guid.Empty)
+        {
+            throw new ArgumentException("The identifier cannot be empty.", paramName);
         }
     }
 

@@ -7,7 +7,7 @@ namespace FendaVia.Em2s.ComputeMethods;
 /// How a series is computed from other series. The series holding the method is its target; the
 /// computation runs the method over an interval, once every source has been computed.
 /// </summary>
-[JsonConverter(typeof(ComputeMethodJsonConverter))]
+[JsonConverter(typeof(TypeNameJsonConverter<ComputeMethodBase>))]
 public abstract class ComputeMethodBase
 {
     /// <summary>

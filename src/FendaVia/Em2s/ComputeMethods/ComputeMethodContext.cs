@@ -38,14 +38,37 @@ public sealed class ComputeMethodContext
     /// <summary>
     /// The data samples of <paramref name="timeSeries"/> within the interval.
     /// </summary>
-    public async Task<IReadOnlyList<DataSample<TValue>>> GetDataSamplesAsync<TValue>(TimeSeriesBase<TValue> timeSeries)
+    public Task<IReadOnlyList<DataSample<TValue>>> GetDataSamplesAsync<TValue>(TimeSeriesBase<TValue> timeSeries)
+    {
+        return GetDataSamplesAsync(timeSeries, StartTime, EndTime);
+    }
+
+    /// <summary>
+    /// The data samples of <paramref name="timeSeries"/> between two times (UTC, both included),
+    /// for methods that need more than the interval, such as whole periods.
+    /// </summary>
+    public async Task<IReadOnlyList<DataSample<TValue>>> GetDataSamplesAsync<TValue>(TimeSeriesBase<TValue> timeSeries, DateTime startTime, DateTime endTime)
     {
         ValidationHelper.IsNotNull(timeSeries, nameof(timeSeries));
 
         IReadOnlyList<TimeSeriesDataSamples<TValue>> result = await timeSeriesManager.GetDataSamplesAsync(
-            [timeSeries], new IntervalTimeSeriesQuery(StartTime, EndTime), dataContainer, CancellationToken);
+            [timeSeries], new IntervalTimeSeriesQuery(startTime, endTime), dataContainer, CancellationToken);
 
         return result[0].DataSamples;
+    }
+
+    /// <summary>
+    /// The latest data sample of <paramref name="timeSeries"/> at or before <paramref name="time"/>;
+    /// null when it has none.
+    /// </summary>
+    public async Task<DataSample<TValue>?> GetDataSampleAsync<TValue>(TimeSeriesBase<TValue> timeSeries, DateTime time)
+    {
+        ValidationHelper.IsNotNull(timeSeries, nameof(timeSeries));
+
+        IReadOnlyList<TimeSeriesDataSamples<TValue>> result = await timeSeriesManager.GetDataSamplesAsync(
+            [timeSeries], new InstantTimeSeriesQuery(time), dataContainer, CancellationToken);
+
+        return result[0].DataSamples.LastOrDefault();
     }
 
     /// <summary>

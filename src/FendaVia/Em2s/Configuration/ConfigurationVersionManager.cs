@@ -1,6 +1,8 @@
+using System.Collections;
 using System.ComponentModel.DataAnnotations;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Linq;
+using Lordetro.Em2s.Configuration.Services;
 using Npgsql;
 
 namespace FendaVia.Em2s.Configuration;
@@ -15,13 +17,16 @@ internal sealed class ConfigurationVersionManager : IConfigurationVersionManager
     private readonly IConfigurationRepositoriesFactory repositoriesFactory;
     private readonly ITimeService timeService;
     private readonly ExecutionApplicationConfiguration executionConfiguration;
+    private readonly IDefaultValueProcessor? defaultValueProcessor;
 
-    public ConfigurationVersionManager(ConfigurationDatabase database, IConfigurationRepositoriesFactory repositoriesFactory, ITimeService timeService, ExecutionApplicationConfiguration executionConfiguration)
+    public ConfigurationVersionManager(ConfigurationDatabase database, IConfigurationRepositoriesFactory repositoriesFactory, ITimeService timeService, ExecutionApplicationConfiguration executionConfiguration,
+        IDefaultValueProcessor? defaultValueProcessor = null)
     {
         this.database = database;
         this.repositoriesFactory = repositoriesFactory;
         this.timeService = timeService;
         this.executionConfiguration = executionConfiguration;
+        this.defaultValueProcessor = defaultValueProcessor;
     }
 
     public ConfigurationVersion[] Get(ConfigurationVersionCriteria criteria)
@@ -104,6 +109,7 @@ internal sealed class ConfigurationVersionManager : IConfigurationVersionManager
             {
                 var entity = (EntityBase)Activator.CreateInstance(type)!;
                 entity.Id = Guid.NewGuid();
+                ApplyDefaultValues(entity, new HashSet<object>(ReferenceEqualityComparer.Instance));
                 return entity;
             })
             .ToList();
@@ -112,6 +118,37 @@ internal sealed class ConfigurationVersionManager : IConfigurationVersionManager
         // entity again rewrites it from its current type, which gives the properties a type has
         // gained since the entity was stored their default values.
         repository.Save(options.ForceSaveAllEntities ? entities.Concat(missing) : missing);
+    }
+
+    /// <summary>
+    /// Gives the new object and every object it holds (its series, their compute methods, ...)
+    /// the default values of the settings.
+    /// </summary>
+    private void ApplyDefaultValues(object instance, HashSet<object> visited)
+    {
+        // Framework objects other than collections (types, delegates, ...) hold no configuration.
+        bool isFrameworkObject = instance.GetType().Namespace?.StartsWith("System", StringComparison.Ordinal) == true && instance is not IEnumerable;
+
+        if (defaultValueProcessor is null || instance is string || instance.GetType().IsValueType || isFrameworkObject || !visited.Add(instance))
+        {
+            return;
+        }
+
+        defaultValueProcessor.ApplyDefaultValues(instance);
+
+        IEnumerable<object?> held = instance is IEnumerable items
+            ? items.Cast<object?>()
+            : ReflectionHelper.GetProperties(instance.GetType())
+                              .Where(property => property.GetIndexParameters().Length == 0)
+                              .Select(property => property.GetValue(instance));
+
+        foreach (object? value in held.ToList())
+        {
+            if (value is not null)
+            {
+                ApplyDefaultValues(value, visited);
+            }
+        }
     }
 
     public ConfigurationVersionValidationResults? CloseCurrent(ConfigurationVersionClosingOptions options)

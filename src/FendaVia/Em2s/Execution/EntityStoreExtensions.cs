@@ -10,4 +10,16 @@ public static class EntityStoreExtensions
     {
         return entityStore.Entities.FirstOrDefault(entity => entity.Id == id);
     }
+
+    public static IEnumerable<T> GetEntities<T>(this IEntityStore entityStore)
+    {
+        ValidationHelper.IsNotNull(entityStore, nameof(entityStore));
+
+        return entityStore.GetEntities(typeof(T)).Cast<T>();
+    }
+
+    public static IEnumerable<T> GetAll<T>(this IEntityStore entityStore)
+    {
+        return entityStore.GetEntities<T>();
+    }
 }

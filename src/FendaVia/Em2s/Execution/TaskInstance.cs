@@ -1,5 +1,7 @@
 using System.Diagnostics;
 using System.Runtime.ExceptionServices;
+using FendaVia.Em2s.Runtime;
+using Microsoft.Extensions.Logging;
 
 namespace FendaVia.Em2s.Execution;
 
@@ -98,7 +100,12 @@ internal sealed class TaskInstance : ITaskInstance
 
     private sealed class TaskExecutionContext(TaskInstance instance) : ITaskExecutionContext
     {
-        public IProgress Progress => FendaVia.Em2s.Progress.None;
+        /// <summary>
+        /// The workflow's progress goes to the log, under the task's name and instance id.
+        /// </summary>
+        public IProgress Progress { get; } = instance.ExecutionContext.TryGetService(typeof(ILogger<TaskInstance>)) is ILogger logger
+            ? new LoggerProgress(logger, $"Task '{instance.Task.Name}' ({instance.Id})", LogLevel.Information)
+            : FendaVia.Em2s.Progress.None;
 
         public CancellationToken CancellationToken => instance.cancellation.Token;
 

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Text.Json.Serialization;
 using FendaVia.Em2s.Configuration;
 
 namespace FendaVia.Em2s.Linq;
@@ -6,8 +7,8 @@ namespace FendaVia.Em2s.Linq;
 public static class PersistableObjectEnumerableExtensions
 {
     /// <summary>
-    /// Yields each object followed by the entities embedded in its properties (single or in
-    /// collections), depth first, each entity once.
+    /// Yields each object followed by the entities embedded in its stored properties (single, in
+    /// embedded references or in collections), depth first, each entity once.
     /// </summary>
     public static IEnumerable<object> FlattenEmbeddedEntities(this IEnumerable<object> objects, ConfigurationPersistableObjectVisitorContext context)
     {
@@ -37,11 +38,14 @@ public static class PersistableObjectEnumerableExtensions
 
     private static IEnumerable<EntityBase> GetEmbeddedEntities(object owner)
     {
-        foreach (var property in ReflectionHelper.GetProperties(owner.GetType()).Where(p => p.GetIndexParameters().Length == 0))
+        foreach (var property in ReflectionHelper.GetProperties(owner.GetType()).Where(p => p.GetIndexParameters().Length == 0 && !p.IsDefined(typeof(JsonIgnoreAttribute), true)))
         {
             switch (property.GetValue(owner))
             {
                 case EntityBase entity:
+                    yield return entity;
+                    break;
+                case IEntityReference { IsEmbedded: true, Instance: EntityBase entity }:
                     yield return entity;
                     break;
                 case IEnumerable items and not string:

@@ -9,5 +9,18 @@ public class ScalarTimeSeries : TimeSeriesBase<double>
 {
     public ComputeMethodBase? ComputeMethod { get; set; }
 
+    /// <summary>
+    /// The series holding the limits and the target this series is compared with.
+    /// </summary>
+    public EntityReference<ScalarTimeSeries>? CriticalUpperThresholdReference { get; set; }
+
+    public EntityReference<ScalarTimeSeries>? WarningUpperThresholdReference { get; set; }
+
+    public EntityReference<ScalarTimeSeries>? CriticalLowerThresholdReference { get; set; }
+
+    public EntityReference<ScalarTimeSeries>? WarningLowerThresholdReference { get; set; }
+
+    public EntityReference<ScalarTimeSeries>? TargetReference { get; set; }
+
     protected internal override ComputeMethodBase? ComputeMethodInternal => ComputeMethod;
 }

@@ -12,6 +12,11 @@ public abstract class TimeSeriesBase : EntityBase
     public DateTime? LastDataSampleTime { get; internal set; }
 
     /// <summary>
+    /// Where the samples of a measured series come from; null for a computed series.
+    /// </summary>
+    public TimeSeriesSourceBase? Source { get; set; }
+
+    /// <summary>
     /// The sources given at the last <see cref="Initialize"/>; empty until then.
     /// </summary>
     protected internal IReadOnlyList<TimeSeriesBase> CachingSources { get; private set; } = [];

@@ -13,6 +13,7 @@ using Lordetro.Em2s.Application.Authorization;
 using Lordetro.Em2s.Bus;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Options;
 
@@ -56,7 +57,8 @@ public static class Em2sRuntimeServiceCollectionExtensions
         var registeredModules = new RegisteredModules(options.ModuleRegistry.Modules);
         services.AddSingleton(registeredModules);
         services.AddSingleton(new ReadOnlyCollection<ApplicationModuleInfo>(registeredModules.Select(m => new ApplicationModuleInfo(m.Name)).ToList()));
-        services.AddSingleton<IModuleService, RuntimeModuleService>();
+        // The modules loaded from manifests register their own module service first (AddModuleService).
+        services.TryAddSingleton<IModuleService, RuntimeModuleService>();
         services.AddSingleton(Assembly.GetExecutingAssembly().GetName().Version!);
         services.AddSingleton(new SiteApplication(runtimeConfiguration.ApplicationName));
         services.AddSingleton<ITimeService, RuntimeTimeService>();
@@ -112,6 +114,7 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddVersioned<ITimeSeriesForecastDataManager, RuntimeTimeSeriesForecastDataManager>();
         services.AddSingleton<RuntimeEntityExtensionService>();
         services.AddSingleton<EntityExtensionServiceBase>(provider => provider.GetRequiredService<RuntimeEntityExtensionService>());
+        services.AddSingleton<IEntityExtensionService>(provider => provider.GetRequiredService<RuntimeEntityExtensionService>());
 
         services.AddHttpContextAccessor();
         services.AddSingleton<IConfigurationUserIdentityProvider, StatelessConfigurationUserIdentityProvider>();

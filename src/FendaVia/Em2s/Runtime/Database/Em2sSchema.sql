@@ -79,3 +79,32 @@ CREATE TABLE IF NOT EXISTS time_series_forecast_data_sample (
     value jsonb NOT NULL,
     PRIMARY KEY (data_container, time_series_id, forecast_time, sample_time)
 );
+
+-- Message area (Lordetro.Em2s.Application.Foundation.MessageArea) and user settings
+-- (Lordetro.Em2s.Application.Settings). System notices keep their definition key and parameters
+-- (a JSON array of {"Type": assembly-qualified name, "Value": the value}); user notices keep their
+-- final text; user settings are one JSON document per user and category. Times are UTC.
+CREATE TABLE IF NOT EXISTS message_area_system_notification (
+    id uuid PRIMARY KEY,
+    definition_key text NOT NULL,
+    severity integer NOT NULL,
+    end_date timestamp with time zone NOT NULL,
+    parameters jsonb NOT NULL,
+    hierarchy_node_id uuid NULL,
+    attributes jsonb NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS message_area_user_notification (
+    id uuid PRIMARY KEY,
+    message text NOT NULL,
+    severity integer NOT NULL,
+    start_date timestamp with time zone NOT NULL,
+    end_date timestamp with time zone NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS user_settings (
+    user_id text NOT NULL,
+    category_id text NOT NULL,
+    settings jsonb NOT NULL,
+    PRIMARY KEY (user_id, category_id)
+);

@@ -9,4 +9,15 @@ public interface IAuthorizationChecker
     /// Whether one of the current user's roles grants the permission.
     /// </summary>
     Task<bool> IsGrantedAsync(ApplicationPermission permission);
+
+    /// <summary>
+    /// Whether one of the current user's profiles on the node or on one of its ancestors grants the
+    /// permission. A checker that knows no hierarchical permission grants none.
+    /// </summary>
+    Task<bool> IsGrantedAsync(ProfilePermission permission, SecurableHierarchyNode node) => Task.FromResult(false);
+
+    /// <summary>
+    /// A checker that knows no administrator answers false.
+    /// </summary>
+    Task<bool> IsCurrentUserAdmin() => Task.FromResult(false);
 }

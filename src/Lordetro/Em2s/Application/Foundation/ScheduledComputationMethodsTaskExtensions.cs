@@ -1,12 +1,15 @@
 namespace Lordetro.Em2s.Application.Foundation;
 
 using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.ComputeMethods.State;
 using Lordetro.Em2s.Application.Foundation.Compute;
 using Lordetro.Em2s.Application.Scheduler;
+using Lordetro.Em2s.Application.TimeSeries;
 using System;
 using System.Linq;
 
@@ -31,6 +34,9 @@ internal static class ScheduledComputationMethodsTaskExtensions
         // Must run before the scheduler callback, because that callback reads the static options
         // it fills in.
         CheckComputationOptions(context.Configuration);
+
+        // The platform's periodic method; modules register theirs the same way.
+        context.Services.AddSingleton(new ScheduledComputationRegistration(typeof(PeriodicStateDurationComputeMethod)));
 
         context.Features.Scheduler(schedulerOptions =>
         {

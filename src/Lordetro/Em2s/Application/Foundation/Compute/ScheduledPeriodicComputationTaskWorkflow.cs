@@ -34,8 +34,16 @@ internal class ScheduledPeriodicComputationTaskWorkflow : ITaskWorkflow
         logger.LogInformation($"{timeSeries.Length} time series to compute");
 
         var currentTime = context.TimeService.GetCurrentUtcTimeInSeconds();
-        // Recomputation stops at the rounded hour rather than the exact current second.
+        // Recomputation stops at the start of the current hour rather than the exact current
+        // second (an hour rounded up would be in the future).
         var roundedToHourCurrentTime = currentTime.Round(TimeSpan.FromHours(1));
+        if (roundedToHourCurrentTime > currentTime)
+        {
+            roundedToHourCurrentTime = roundedToHourCurrentTime.AddHours(-1);
+        }
+
+        var dataContainer = context.GetService<ITimeSeriesDataContainerManager>().GetDataContainer(context.ExecutionContext.Simulation);
+        AsyncHelper.RunSynchronously(() => context.GetService<ITimeSeriesManager>().RefreshDataSampleTimesAsync(timeSeries, dataContainer, context.CancellationToken));
 
         using var computeDispatcher = context.ExecutionContext.StartComputeSession(logger);
         foreach (var scalarTimeSeries in timeSeries)
@@ -52,6 +60,13 @@ internal class ScheduledPeriodicComputationTaskWorkflow : ITaskWorkflow
             if (lastDataSampleTime > currentTime)
             {
                 logger.LogDebug("Computation Skipped for the time series {TimeSeriesFullName} ({TimeSeriesId}) because it contains samples in the future.", scalarTimeSeries.GetFullName(), scalarTimeSeries.Id);
+                continue;
+            }
+
+            // Samples from the current hour on are recomputed at the next run.
+            if (lastDataSampleTime > roundedToHourCurrentTime)
+            {
+                logger.LogDebug("Computation skipped for the time series {TimeSeriesFullName} ({TimeSeriesId}) because it is up to date.", scalarTimeSeries.GetFullName(), scalarTimeSeries.Id);
                 continue;
             }
 

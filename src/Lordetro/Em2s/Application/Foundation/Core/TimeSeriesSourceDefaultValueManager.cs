@@ -17,6 +17,7 @@ internal class TimeSeriesSourceDefaultValueManager
     private readonly IEntityStore entityStore;
     private readonly ITimeSeriesManager timeSeriesManager;
     private readonly IComputeDispatcherSessionFactory computeDispatcherSessionFactory;
+    private readonly ITimeSeriesDataContainerManager dataContainerManager;
 
     private readonly DateTime minDateTimeUtc;
 
@@ -25,13 +26,15 @@ internal class TimeSeriesSourceDefaultValueManager
         ITimeService timeService,
         IEntityStore entityStore,
         ITimeSeriesManager timeSeriesManager,
-        IComputeDispatcherSessionFactory computeDispatcherSessionFactory)
+        IComputeDispatcherSessionFactory computeDispatcherSessionFactory,
+        ITimeSeriesDataContainerManager dataContainerManager)
     {
         this.logger = logger;
         this.timeService = timeService;
         this.entityStore = entityStore;
         this.timeSeriesManager = timeSeriesManager;
         this.computeDispatcherSessionFactory = computeDispatcherSessionFactory;
+        this.dataContainerManager = dataContainerManager;
 
         // Fallback sample time for sources that are not data connector sources: the Unix epoch,
         // 1970-01-01 00:00:00 UTC.
@@ -44,7 +47,8 @@ internal class TimeSeriesSourceDefaultValueManager
 
         // Built once as a list, so both the save step and the dispatch loop use the same series
         // and sample times.
-        var timeSeriesWithMissingDefaultValue = GetTimeSeriesWithMissingDefaultValue();
+        var dataContainer = dataContainerManager.GetDataContainer(entityStore.Simulation);
+        var timeSeriesWithMissingDefaultValue = await GetTimeSeriesWithMissingDefaultValueAsync(dataContainer);
 
         logger.LogInformation("{NbTimeSeriesDefaultValue} time series with missing default value found.",
             timeSeriesWithMissingDefaultValue.Count);
@@ -63,7 +67,7 @@ internal class TimeSeriesSourceDefaultValueManager
 
             // The samples are saved before any compute is queued, so each queued compute refers to
             // a sample that has already been written.
-            await timeSeriesManager.SaveDataSamplesAsync(timeSeriesDataSamples);
+            await timeSeriesManager.SaveDataSamplesAsync(timeSeriesDataSamples, dataContainer);
 
             logger.LogInformation("Time series default value saved.");
 
@@ -78,18 +82,20 @@ internal class TimeSeriesSourceDefaultValueManager
         }
     }
 
-    private IReadOnlyCollection<(TimeSeriesBase<double>, DateTime, double)>
-        GetTimeSeriesWithMissingDefaultValue()
+    private async Task<IReadOnlyCollection<(TimeSeriesBase<double>, DateTime, double)>>
+        GetTimeSeriesWithMissingDefaultValueAsync(TimeSeriesDataContainer dataContainer)
     {
         // Rounded to whole seconds before being passed to the acquisition strategy.
         var nowUtc = DateTimeHelper.RoundToSeconds(timeService.GetCurrentUtcTime());
 
+        var timeSeriesWithDefaultValue = entityStore.GetEntities<TimeSeriesBase<double>>()
+                                                    .Where(ts => ts.Source?.SourceDefaultValue != null)
+                                                    .ToList();
+        await timeSeriesManager.RefreshDataSampleTimesAsync(timeSeriesWithDefaultValue, dataContainer);
+
         // Series with no source, no default value, or an existing first sample are skipped.
-        return entityStore.GetEntities<TimeSeriesBase<double>>()
-                          .Where(
-                              ts =>
-                                  ts.Source?.SourceDefaultValue != null
-                                  && !ts.FirstDataSampleTime.HasValue)
+        return timeSeriesWithDefaultValue
+                          .Where(ts => !ts.FirstDataSampleTime.HasValue)
                           .Select(
                               ts =>
                               {
@@ -97,7 +103,7 @@ internal class TimeSeriesSourceDefaultValueManager
 
                                   DateTime sampleTime = minDateTimeUtc;
                                   
-                                  if (ts.Source is IDataConnectorTimeSeriesSource dataConnectorTimeSeriesSource)
+                                  if (ts.Source is IDataConnectorTimeSeriesSource { DataConnector: not null } dataConnectorTimeSeriesSource)
                                   {
                                       sampleTime = dataConnectorTimeSeriesSource.DataConnector.FirstAcquisitionStrategy
                                                                                 .GetStartTime(

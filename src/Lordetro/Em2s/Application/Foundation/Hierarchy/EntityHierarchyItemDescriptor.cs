@@ -165,7 +165,7 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
             {
                 if (item is TimeSeriesBase timeSeries)
                 {
-                    AppendEmbeddedTimeSeries(timeSeries, member, rootId, BuildPropertyPath(basePath, $"{intermediatePart}[{index}]"));
+                    AppendEmbeddedTimeSeries(timeSeries, member, rootId, basePath, index);
                 }
                 else
                 {
@@ -184,7 +184,7 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
     private void FillEntityReferenceDependency(
         IEntityReference entityReference,
         PropertyInfoDescriptor propertyInfoDescriptor,
-        Guid rootId, string basePath)
+        Guid rootId, string basePath, int? index = null)
     {
         if (entityReference.Instance is null)
         {
@@ -195,12 +195,12 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
         {
             if (entityReference.IsEmbedded)
             {
-                AppendEmbeddedTimeSeries(timeSeries, propertyInfoDescriptor, rootId, basePath);
+                AppendEmbeddedTimeSeries(timeSeries, propertyInfoDescriptor, rootId, basePath, index);
 
                 return;
             }
 
-            AppendReferenceTimeSeries(timeSeries, propertyInfoDescriptor, rootId, basePath);
+            AppendReferenceTimeSeries(timeSeries, propertyInfoDescriptor, rootId, basePath, index);
 
             return;
         }
@@ -214,7 +214,7 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
 
         var dataMemberAttribute = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
         var intermediatePart = dataMemberAttribute?.Name ?? propertyInfoDescriptor.PropertyInfo.Name;
-        PopulateHierarchyItemDependencies(entityReference.Instance, rootId, BuildPropertyPath(basePath, intermediatePart));
+        PopulateHierarchyItemDependencies(entityReference.Instance, rootId, BuildPropertyPath(basePath, intermediatePart + (index is null ? "" : $"[{index}]")));
     }
 
     private void FillEntityCollectionDependencies(
@@ -223,8 +223,6 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
         Guid rootId, string basePath)
     {
         var count = 0;
-        var dataMemberAttribute = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
-        var intermediatePart = dataMemberAttribute?.Name ?? propertyInfoDescriptor.PropertyInfo.Name;
 
         // The index advances only for elements that are entity references, so skipped elements do
         // not take an index.
@@ -235,7 +233,7 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
                 continue;
             }
 
-            FillEntityReferenceDependency(entityReference, propertyInfoDescriptor, rootId, BuildPropertyPath(basePath, $"{intermediatePart}[{count}]"));
+            FillEntityReferenceDependency(entityReference, propertyInfoDescriptor, rootId, basePath, count);
 
             count++;
         }
@@ -244,13 +242,13 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
     private void AppendEmbeddedTimeSeries(
         TimeSeriesBase timeSeries,
         PropertyInfoDescriptor propertyInfoDescriptor,
-        Guid rootId, string basePath)
+        Guid rootId, string basePath, int? index = null)
     {
         var dataMemberName = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
         var timeSeriesDescriptor = new EmbeddedTimeSeriesPropertyBasedHierarchyItemDescriptor(
             timeSeries,
             propertyInfoDescriptor.PropertyLocalizableDisplayName,
-            dataMemberName?.Name ?? propertyInfoDescriptor.PropertyInfo.Name,
+            (dataMemberName?.Name ?? propertyInfoDescriptor.PropertyInfo.Name) + (index is null ? "" : $"[{index}]"),
             rootId,
             basePath);
 
@@ -260,14 +258,14 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
     private void AppendReferenceTimeSeries(
         TimeSeriesBase timeSeries,
         PropertyInfoDescriptor propertyInfoDescriptor,
-        Guid rootId, string basePath)
+        Guid rootId, string basePath, int? index = null)
     {
         var dataMemberName = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
 
         AppendReferenceTimeSeries(
             timeSeries,
             propertyInfoDescriptor.PropertyLocalizableDisplayName,
-            dataMemberName?.Name ?? propertyInfoDescriptor.PropertyInfo.Name,
+            (dataMemberName?.Name ?? propertyInfoDescriptor.PropertyInfo.Name) + (index is null ? "" : $"[{index}]"),
             rootId,
             basePath);
     }

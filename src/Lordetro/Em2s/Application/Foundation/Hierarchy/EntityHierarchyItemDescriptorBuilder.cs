@@ -35,17 +35,15 @@ internal class EntityHierarchyItemDescriptorBuilder
 
         var hierarchyByParentField = BuildHierarchyByParentField();
 
-        // Entities with no children get neither attached scalar time series nor children
-        // populated.
         void RecursivelyAppendChild(EntityHierarchyItemDescriptor entityDescriptor)
         {
+            // Append scalar values.
+            entityDescriptor.PopulateAttachedScalarTimeSeries(entityStore);
+
             if (!hierarchyByParentField.TryGetValue(entityDescriptor.Entity.Id, out var children))
             {
                 return;
             }
-
-            // Append scalar values.
-            entityDescriptor.PopulateAttachedScalarTimeSeries(entityStore);
 
             // Append nested entities.
             entityDescriptor.PopulateChildren(children);

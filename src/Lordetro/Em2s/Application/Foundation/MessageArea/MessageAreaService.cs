@@ -39,6 +39,8 @@ internal class MessageAreaService : IMessageAreaService, IMessageAreaNotificatio
 
         var notificationModel = new SystemMessageNotificationModel
         {
+            // The repository gives the stored notice its id.
+            Id = Guid.Empty,
             DefinitionKey = notification.Definition.Key,
             EndDate = notification.EndDate,
             Parameters = notification.Parameters,

@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Options;
 using FendaVia.Em2s;
 using Lordetro.Em2s.Application.BuildingBlocks.Modularity;
 

@@ -1,4 +1,5 @@
 using System.Reflection;
+using Microsoft.Extensions.Options;
 using Lordetro.Em2s.Application.BuildingBlocks.Modularity;
 
 namespace Lordetro.Em2s.Application.Foundation.Modularity;

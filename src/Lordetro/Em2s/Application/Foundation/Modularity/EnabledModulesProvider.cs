@@ -59,6 +59,8 @@ internal class EnabledModulesProvider : IModulesProvider
 			throw new InvalidModuleManifestException($"Invalid module manifest: {path}", ex);
 		}
 
+		ValidateManifestAssembly(manifest);
+
 		// The assembly path is relative to the manifest's own folder. For example, "A.dll" in
 		// /mods/A/x.manifest.json becomes /mods/A/A.dll.
 		manifest.WithAssemblyPath(Path.Combine(directory, manifest.Assembly));
@@ -168,9 +170,8 @@ internal class EnabledModulesProvider : IModulesProvider
 		foreach (string path in manifestPaths)
 		{
 			ModuleManifest moduleManifest = DeserializeModuleManifest(path);
-			// The assembly path is checked for every manifest. Name and type are validated only
-			// when the assembly file exists.
-			ValidateManifestAssembly(moduleManifest);
+			// The assembly path is checked for every manifest (when it is read). Name and type are
+			// validated only when the assembly file exists.
 
 			if (!moduleManifest.AssemblyFileExist)
 			{
@@ -188,7 +189,7 @@ internal class EnabledModulesProvider : IModulesProvider
 		return manifests.ToArray();
 	}
 
-	private void ValidateManifestAssembly(ModuleManifest moduleManifest)
+	private static void ValidateManifestAssembly(ModuleManifest moduleManifest)
 	{
 		// This is case-sensitive, so "A.DLL" is rejected.
 		if (string.IsNullOrWhiteSpace(moduleManifest.Assembly) || !moduleManifest.Assembly.EndsWith(".dll"))

@@ -21,6 +21,28 @@ public static class ModularitySetupExtensions
 	}
 
 	/// <summary>
+	/// Loads the enabled modules with the modularity services registered so far and registers the
+	/// resulting <see cref="IModuleService"/>, after which those services can no longer change.
+	/// The modules are needed before the application's service provider exists (they add
+	/// services to it), so the modularity services are resolved from a provider built for this
+	/// step only.
+	/// </summary>
+	public static ModuleService AddModuleService(this IServiceCollection services)
+	{
+		ModuleService moduleService;
+
+		using (ServiceProvider modularityProvider = services.BuildServiceProvider())
+		{
+			moduleService = new ModuleService(modularityProvider.GetServices<IModulesProvider>());
+		}
+
+		services.AddSingleton(moduleService);
+		services.AddSingleton<IModuleService>(moduleService);
+
+		return moduleService;
+	}
+
+	/// <summary>
 	/// Use* removes every existing registration of the service before adding. Add* only appends.
 	/// </summary>
 	public static IServiceCollection UseModuleProvider<TModuleProvider>(this IServiceCollection services)

@@ -81,6 +81,9 @@ internal class ModuleManifest : IEquatable<ModuleManifest>
     /// <inheritdoc />
     public override int GetHashCode()
     {
-        return HashCode.Combine(Assembly, AssemblyFilePath, AssemblyFileExist, ClrTypeFullName, Name);
+        // The same fields as Equals, compared the same way.
+        return HashCode.Combine(StringComparer.OrdinalIgnoreCase.GetHashCode(Assembly ?? string.Empty),
+                                StringComparer.OrdinalIgnoreCase.GetHashCode(Name ?? string.Empty),
+                                StringComparer.OrdinalIgnoreCase.GetHashCode(ClrTypeFullName ?? string.Empty));
     }
 }

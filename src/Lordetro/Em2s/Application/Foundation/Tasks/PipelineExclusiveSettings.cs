@@ -35,17 +35,20 @@ public class PipelineExclusiveSettings : ExclusivitySettingsBase
     /// </summary>
     public override ExclusiveExecutionResult CanExecute(ExclusiveExecutionContext context)
     {
-        var allTaskDefinitions = context.RuntimeScheduler.FindTasks(new TaskCriteria());
         // With no listed pipelines there is nothing to conflict with.
         if (ExclusivePipelines.Count == 0)
         {
             return ExclusiveExecutionResult.Success;
         }
 
+        var allTaskDefinitions = context.RuntimeScheduler.FindTasks(new TaskCriteria());
+
         // A definition matches when its workflow is one of the listed pipelines and at least one
-        // of its instances is running.
+        // of its instances is running. The executing pipeline's own instance is running while it
+        // checks, so a pipeline listing itself is not refused by itself.
         var runningConflictTaskDefinition = allTaskDefinitions.FirstOrDefault(c =>
-            ExclusivePipelines.Contains<ITaskWorkflow>(c.Workflow) && c.Instances.Any(d => d.Status == TaskInstanceStatus.Running));
+            c.Workflow != context.ExecutingPipeline
+            && ExclusivePipelines.Contains<ITaskWorkflow>(c.Workflow!) && c.Instances.Any(d => d.Status == TaskInstanceStatus.Running));
 
         if (runningConflictTaskDefinition == null)
         {

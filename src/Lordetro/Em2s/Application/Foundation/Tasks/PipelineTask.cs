@@ -46,6 +46,9 @@ public class PipelineTask : TaskBase
             // Throwing cancellation marks the run as cancelled rather than letting it proceed.
             throw new OperationCanceledException($"Unable to execute {Name} (ID={Id} / Mnemonic={Mnemonic}) because of exclusivity settings: {exclusiveExecutionResult.ErrorMessage}");
         }
+        // Each sub-task reports into its own share of the pipeline's progress.
+        var progressAggregator = new ProgressAggregator(context.Progress);
+        var subTaskProgresses = Tasks.Select(_ => progressAggregator.CreateSubProgress()).ToArray();
         for (var index = 0; index < Tasks.Count; index++)
         {
             // Cancellation is checked only between sub-tasks; a running sub-task is not
@@ -58,9 +61,11 @@ public class PipelineTask : TaskBase
             context.Progress.Report(index, Tasks.Count, $"Executing task {entityDisplayNameLogLine}");
             // A failing sub-task is logged and reported, and the pipeline continues with the next
             // one.
-            await TryExecuteTaskAsync(context, workflow, logger);
-            context.Progress.Report(index, Tasks.Count, $"Completed task {entityDisplayNameLogLine}");
+            await TryExecuteTaskAsync(new SubTaskExecutionContext(context, subTaskProgresses[index]), workflow, logger);
+            context.Progress.Report(index + 1, Tasks.Count, $"Completed task {entityDisplayNameLogLine}");
         }
+        // A cancellation the last sub-task swallowed still cancels the pipeline.
+        context.CancellationToken.ThrowIfCancellationRequested();
         context.Progress.Report(1, 1);
     }
 
@@ -112,5 +117,20 @@ public class PipelineTask : TaskBase
     static string GetEntityDisplayNameLogLine(IEntityBase entity)
     {
         return $"[{entity.GetType().Name}] {entity.Name} (ID={entity.Id}/ Mnemonic={entity.Mnemonic})";
+    }
+
+    private sealed class SubTaskExecutionContext(ITaskExecutionContext pipelineContext, IProgress progress) : ITaskExecutionContext
+    {
+        public IProgress Progress => progress;
+
+        public CancellationToken CancellationToken => pipelineContext.CancellationToken;
+
+        public IEntityStore EntityStore => pipelineContext.EntityStore;
+
+        public ITimeService TimeService => pipelineContext.TimeService;
+
+        public IExecutionContext ExecutionContext => pipelineContext.ExecutionContext;
+
+        public object? TryGetService(Type serviceType) => pipelineContext.TryGetService(serviceType);
     }
 }

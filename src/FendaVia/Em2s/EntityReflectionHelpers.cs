@@ -1,0 +1,50 @@
+using System.Collections;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Text.Json.Serialization;
+
+namespace FendaVia.Em2s;
+
+/// <summary>
+/// Reads the data members of entities the way the configuration store persists them.
+/// </summary>
+public static class EntityReflectionHelpers
+{
+    /// <summary>
+    /// The public instance properties, indexers left out.
+    /// </summary>
+    public static IEnumerable<PropertyInfo> GetProperties(Type type)
+    {
+        ValidationHelper.IsNotNull(type, nameof(type));
+
+        return ReflectionHelper.GetProperties(type).Where(property => property.GetIndexParameters().Length == 0);
+    }
+
+    /// <summary>
+    /// Whether the property is stored with its entity: public to read and to write, not ignored, and
+    /// marked as a data member when its type is a data contract.
+    /// </summary>
+    public static bool IsDataMember(this PropertyInfo property)
+    {
+        ValidationHelper.IsNotNull(property, nameof(property));
+
+        if (property.GetMethod is not { IsPublic: true } || property.SetMethod is not { IsPublic: true }
+            || property.IsDefined(typeof(JsonIgnoreAttribute), true) || property.IsDefined(typeof(IgnoreDataMemberAttribute), true))
+        {
+            return false;
+        }
+
+        return property.DeclaringType?.IsDefined(typeof(DataContractAttribute), true) != true
+            || property.IsDefined(typeof(DataMemberAttribute), true);
+    }
+
+    /// <summary>
+    /// Whether values of the type are sequences of items; a string is not.
+    /// </summary>
+    public static bool IsCollection(this Type type)
+    {
+        ValidationHelper.IsNotNull(type, nameof(type));
+
+        return type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(type);
+    }
+}

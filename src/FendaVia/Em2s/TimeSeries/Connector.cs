@@ -1,0 +1,9 @@
+namespace FendaVia.Em2s.TimeSeries;
+
+/// <summary>
+/// A data connector: the link through which the samples of acquired series arrive.
+/// </summary>
+public class Connector : EntityBase
+{
+    public FirstAcquisitionStrategy FirstAcquisitionStrategy { get; set; } = new();
+}

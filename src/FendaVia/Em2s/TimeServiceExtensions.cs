@@ -1,0 +1,14 @@
+namespace FendaVia.Em2s;
+
+public static class TimeServiceExtensions
+{
+    /// <summary>
+    /// The current UTC time without its fraction of a second.
+    /// </summary>
+    public static DateTime GetCurrentUtcTimeInSeconds(this ITimeService timeService)
+    {
+        DateTime now = timeService.GetCurrentUtcTime();
+
+        return now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+    }
+}
