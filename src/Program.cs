@@ -2,14 +2,21 @@ using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.Runtime.Configuration;
 using FendaVia.Em2s.Runtime.License;
 using FendaVia.Em2s.TimeSeries;
+using Lordetro.Em2s.Application;
 using Lordetro.Em2s.Application.Audit;
 using Lordetro.Em2s.Application.Configurator;
 using Lordetro.Em2s.Application.Entities.Templating;
+using Lordetro.Em2s.Application.Extensions;
 using Lordetro.Em2s.Application.Foundation;
 using Lordetro.Em2s.Application.Foundation.Compute;
+using Lordetro.Em2s.Application.Foundation.Authorization;
 using Lordetro.Em2s.Application.Foundation.Configuration;
+using Lordetro.Em2s.Application.Foundation.DataScience;
+using Lordetro.Em2s.Application.Foundation.Hierarchy;
 using Lordetro.Em2s.Application.Foundation.MessageArea;
 using Lordetro.Em2s.Application.Foundation.Modularity;
+using Lordetro.Em2s.Application.Foundation.Monitoring.Acquisition;
+using Lordetro.Em2s.Application.Foundation.UserManagement;
 using Lordetro.Em2s.Application.Notification;
 using Lordetro.Em2s.Application.Notification.Template;
 using Lordetro.Em2s.Application.Settings;
@@ -40,11 +47,19 @@ public partial class Program
             modules.RegisterModules(runtime);
             setupRuntime(runtime);
         });
+        if (builder.Configuration.GetValue<bool>(StatelessRuntimeServiceCollectionExtensions.SettingKey))
+        {
+            builder.Services.AddStatelessRuntime();
+        }
+
         builder.Services.Configure<ComputationOptions>(builder.Configuration.GetSection(ComputationOptions.Key));
         builder.Services.AddDeferredSampleService();
         builder.Services.AddAuditLog();
         builder.Services.AddAuditLogDependencies();
         builder.Services.AddEm2sIdentityAuthentication(builder.Configuration);
+        builder.Services.AddEm2sAuthorization();
+        builder.Services.AddUserManagement(builder.Configuration);
+        builder.Services.AddCurrentUserProfilePermissionCache();
         builder.Services.AddUserSettings();
         builder.Services.AddSignalR();
         builder.Services.AddMessageArea();
@@ -55,9 +70,12 @@ public partial class Program
         builder.Services.AddHierarchyFiltering();
         builder.Services.AddScalarTimeSeriesDataSourceProvider(series => new ScalarTimeSeriesDataSource(series));
         builder.Services.AddEntityTemplating();
+        builder.Services.AddAcquisition();
+        builder.Services.AddModelRunnerClientFactory();
 
         var initialization = new RuntimeInitializationContext(builder.Services, builder.Configuration);
         initialization.RegisterConfigurationVersionAuditLogTypes();
+        initialization.RegisterUserManagementAuditLogs();
         initialization.AddConfigurationDefaultValueProcessorMechanism();
         initialization.RegisterComputeMethodsToSchedule();
         initialization.RegisterDefaultHierarchyBuilders();
@@ -66,6 +84,8 @@ public partial class Program
         var app = builder.Build();
 
         app.UseAuthentication();
+        app.UseMiddleware<UserAuthorizationInfoMiddleware>();
+        app.UseMiddleware<CurrentUserProfilesByNodeCacheMiddleware>();
         app.MapHealthChecks("/health");
         app.MapHub<MessageAreaHub>("/hubs/message-area");
 

@@ -10,7 +10,8 @@ namespace Lordetro.Em2s.Identity;
 
 /// <summary>
 /// A request with "Authorization: Basic base64(user:password)" of a known user is signed in as that
-/// user (NameIdentifier and Name claims: the user name); one without the header stays anonymous.
+/// user (NameIdentifier and Name claims: the user name; one <see cref="IdentityClaimsExtensions.ApplicationAdministratorClaimType"/>
+/// claim per application the user administers); one without the header stays anonymous.
 /// </summary>
 public sealed class BasicAuthenticationHandler(IOptionsMonitor<AuthenticationSchemeOptions> options, ILoggerFactory logger, UrlEncoder encoder, IdentityUserStore users)
     : AuthenticationHandler<AuthenticationSchemeOptions>(options, logger, encoder)
@@ -45,7 +46,8 @@ public sealed class BasicAuthenticationHandler(IOptionsMonitor<AuthenticationSch
             return Task.FromResult(AuthenticateResult.Fail("Unknown user name or wrong password."));
         }
 
-        var identity = new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.UserName), new Claim(ClaimTypes.Name, user.UserName)], SchemeName);
+        var identity = new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, user.UserName), new Claim(ClaimTypes.Name, user.UserName),
+            .. user.AdministeredApplications.Select(application => new Claim(IdentityClaimsExtensions.ApplicationAdministratorClaimType, application))], SchemeName);
 
         return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(new ClaimsPrincipal(identity), SchemeName)));
     }

@@ -19,9 +19,19 @@ public static class IdentityAuthenticationSetupExtensions
     /// </summary>
     public static IServiceCollection AddEm2sIdentityAuthentication(this IServiceCollection services, IConfiguration configuration)
     {
-        services.TryAddSingleton(_ => new IdentityUserStore(configuration.GetSection(UsersSection).Get<IdentityUserAccount[]>() ?? []));
+        services.AddIdentityUserStore(configuration);
         services.AddAuthentication(BasicAuthenticationHandler.SchemeName)
             .AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>(BasicAuthenticationHandler.SchemeName, null);
+
+        return services;
+    }
+
+    /// <summary>
+    /// The one store the sign-in and the API clients share.
+    /// </summary>
+    internal static IServiceCollection AddIdentityUserStore(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.TryAddSingleton(_ => new IdentityUserStore(configuration.GetSection(UsersSection).Get<IdentityUserAccount[]>() ?? []));
 
         return services;
     }

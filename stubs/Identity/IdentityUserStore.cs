@@ -18,6 +18,37 @@ public sealed class IdentityUserStore
         }
     }
 
+    public IReadOnlyCollection<IdentityUserAccount> Users => users.Values.ToList();
+
+    public IdentityUserAccount? Find(string userName)
+    {
+        return users.GetValueOrDefault(userName);
+    }
+
+    /// <summary>
+    /// False when a user of that name already exists.
+    /// </summary>
+    public bool TryAdd(IdentityUserAccount user)
+    {
+        return users.TryAdd(user.UserName, user);
+    }
+
+    /// <summary>
+    /// Replaces the user's account by the changed one; false when there is no such user.
+    /// </summary>
+    public bool TryUpdate(string userName, Func<IdentityUserAccount, IdentityUserAccount> change)
+    {
+        while (users.TryGetValue(userName, out var user))
+        {
+            if (users.TryUpdate(userName, change(user), user))
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
     /// <summary>
     /// The account signed in as, or null when the name or the password is wrong.
     /// </summary>

@@ -69,15 +69,26 @@ public abstract class EntityBase : IEntityBase, IObjectBase, IJsonOnDeserialized
     {
         ValidationHelper.IsNotNull(context, nameof(context));
 
-        foreach (var property in EntityReflectionHelpers.GetProperties(GetType()))
+        ResolveReferences(context.Entities);
+
+        OnInitialize(context);
+    }
+
+    /// <summary>
+    /// Points the references and entity collections the entity holds by identifier at the given
+    /// entities.
+    /// </summary>
+    internal void ResolveReferences(ReadOnlyEntitySet entities)
+    {
+        Type type = GetType();
+
+        foreach (var property in EntityReflectionHelpers.GetProperties(type).Concat(EntityReflectionHelpers.GetNonPublicPersistableProperties(type)))
         {
             if (property.GetValue(this) is IResolvableEntityReference reference)
             {
-                reference.Resolve(context.Entities);
+                reference.Resolve(entities);
             }
         }
-
-        OnInitialize(context);
     }
 
     protected virtual void OnInitialize(ISimulationLoadingContext context)

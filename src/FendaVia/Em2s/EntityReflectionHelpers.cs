@@ -2,6 +2,7 @@ using System.Collections;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text.Json.Serialization;
+using FendaVia.Em2s.Configuration;
 
 namespace FendaVia.Em2s;
 
@@ -18,6 +19,24 @@ public static class EntityReflectionHelpers
         ValidationHelper.IsNotNull(type, nameof(type));
 
         return ReflectionHelper.GetProperties(type).Where(property => property.GetIndexParameters().Length == 0);
+    }
+
+    /// <summary>
+    /// The non-public instance properties marked <see cref="ConfigurationPersistableAttribute"/>,
+    /// those private to a base type included; the store persists them beside the public ones.
+    /// </summary>
+    internal static IEnumerable<PropertyInfo> GetNonPublicPersistableProperties(Type type)
+    {
+        for (Type? current = type; current is not null; current = current.BaseType)
+        {
+            foreach (var property in current.GetProperties(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+            {
+                if (property.IsDefined(typeof(ConfigurationPersistableAttribute)) && property.GetIndexParameters().Length == 0)
+                {
+                    yield return property;
+                }
+            }
+        }
     }
 
     /// <summary>

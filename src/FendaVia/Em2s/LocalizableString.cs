@@ -66,7 +66,7 @@ public class LocalizableString
         return GetValue(CultureInfo.CurrentUICulture);
     }
 
-    public static explicit operator string(LocalizableString localizableString)
+    public static implicit operator string(LocalizableString localizableString)
     {
         return localizableString.ToString();
     }

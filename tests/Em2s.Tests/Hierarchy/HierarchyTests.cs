@@ -221,11 +221,21 @@ public class HierarchyTests
 
         public ClaimsPrincipal CurrentUser { get; } = new(new ClaimsIdentity([new Claim(ClaimTypes.Name, "bob")], "Test"));
 
+        public string? CurrentUserId => CurrentUser.Identity?.Name;
+
         public Task<bool> IsGrantedAsync(ApplicationPermission permission) => Task.FromResult(false);
+
+        public Task<bool> IsGrantedAsync(ProfilePermission permission, SecurableHierarchyNode node) => Task.FromResult(false);
+
+        public Task<bool> HasProfilePermission(ProfilePermission profilePermission) => Task.FromResult(false);
+
+        public Task<bool> IsCurrentUserAdmin() => Task.FromResult(false);
 
         public Task<UserAuthorizationInfo> GetUserAuthorizationInfoAsync(ClaimsPrincipal? user)
         {
-            return Task.FromResult(new UserAuthorizationInfo(Nodes.Select(id => new HierarchyNodeProfileDefinitions(id, [])).ToArray()));
+            return Task.FromResult(UserAuthorizationInfo.Create(user, [], Nodes.Select(id => new HierarchyNodeProfileDefinitions(id, [])).ToArray()));
         }
+
+        public ProfilePermission[] GetUserEntityProfiles(SecurableHierarchyNode node, UserAuthorizationInfo userAuthorizationInfo) => [];
     }
 }

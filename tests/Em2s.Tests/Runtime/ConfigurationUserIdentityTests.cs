@@ -98,5 +98,11 @@ public class ConfigurationUserIdentityTests
 
             return Task.FromResult(granted);
         }
+
+        public Task<bool> IsGrantedAsync(ProfilePermission permission, SecurableHierarchyNode node) => Task.FromResult(false);
+
+        public Task<bool> HasProfilePermission(ProfilePermission profilePermission) => Task.FromResult(false);
+
+        public Task<bool> IsCurrentUserAdmin() => Task.FromResult(false);
     }
 }

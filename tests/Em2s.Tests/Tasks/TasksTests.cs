@@ -1,10 +1,14 @@
+using System.Collections.Concurrent;
 using System.ComponentModel.DataAnnotations;
+using System.Text.RegularExpressions;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Runtime;
+using FendaVia.Em2s.Runtime.Services;
 using Lordetro.Em2s.Application.Foundation.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using static Em2s.Tests.Runtime.RuntimeHostTests;
 
 namespace Em2s.Tests.Tasks;
@@ -55,6 +59,40 @@ public class TasksTests
     }
 
     [Fact]
+    public async Task SavedPipelineIsValidatedWithItsTasksAndRunsThemThroughTheScheduler()
+    {
+        await using var app = await StartAsync([], _ => { });
+        var logs = new LogRecorder();
+        app.Services.GetRequiredService<ILoggerFactory>().AddProvider(logs);
+        var versionManager = app.Services.GetRequiredService<IRuntimeVersionManager>();
+        var pipeline = new PipelineTask { Id = Guid.NewGuid(), Name = "Pipeline" };
+        Save(app.Services, pipeline);
+
+        var refused = await versionManager.ApplyAsync();
+
+        Assert.Equal(["Tasks: The task list is empty."], refused.ObjectsResults.Single().Errors!.Select(e => e.Message));
+        IdleTask[] idles = [new() { Id = Guid.NewGuid(), Name = "first", Duration = TimeSpan.FromMilliseconds(20) },
+                            new() { Id = Guid.NewGuid(), Name = "second", Duration = TimeSpan.FromMilliseconds(20) }];
+        pipeline.Tasks.Add(idles[0]);
+        pipeline.Tasks.Add(idles[1]);
+        Save(app.Services, [pipeline, .. idles]);
+        Assert.False((await versionManager.ApplyAsync()).HasErrors);
+        IExecutionContext context = app.Services.GetRequiredService<IExecutionManager>().CurrentContext!;
+        var applied = (PipelineTask)context.EntityStore.GetEntityById(pipeline.Id);
+        Assert.Equal(idles.Select(idle => context.EntityStore.GetEntityById(idle.Id)), applied.Tasks);
+
+        ITaskInstance instance = context.GetService<IRuntimeScheduler>().Run(context, LocalizableString.FromString("Pipeline"), _ => applied, new ManualTaskOptions());
+
+        Assert.True(instance.Wait(TimeSpan.FromSeconds(10), rethrowFailure: true));
+        string prefix = $"Task 'Pipeline' ({instance.Id}) ";
+        string[] reports = logs.Messages.Where(m => m.StartsWith(prefix)).Select(m => m[prefix.Length..]).ToArray();
+        Assert.Equal(["Executing first 0", "Completed first 0.5", "Executing second 0.5", "Completed second 1"],
+                     reports.Select(r => Regex.Match(r, @"^(\w+) task \[IdleTask\] (\w+) .* : (.*)$")).Where(m => m.Success).Select(m => $"{m.Groups[1]} {m.Groups[2]} {m.Groups[3]}"));
+        Assert.Equal(2, reports.Count(r => r.StartsWith("Executed Idle Task")));
+        Assert.Equal("1", reports[^1]);
+    }
+
+    [Fact]
     public void PipelineAndIdleTaskValidation()
     {
         Assert.Equal(["Tasks: The task list is empty."], Validate(new PipelineTask()));
@@ -70,6 +108,33 @@ public class TasksTests
         entity.Validate(context);
 
         return context.Errors.Select(error => error.Message ?? string.Empty).ToArray();
+    }
+
+    private static void Save(IServiceProvider services, params EntityBase[] entities)
+    {
+        var configuration = services.GetRequiredService<IConfigurationApplication>();
+        using IConfigurationRepository repository = configuration.RepositoriesFactory.CreateConfigurationRepository(configuration.VersionManager.GetCurrent()!);
+        repository.Save(entities);
+    }
+
+    private sealed class LogRecorder : ILoggerProvider, ILogger
+    {
+        public ConcurrentQueue<string> Messages { get; } = new();
+
+        public ILogger CreateLogger(string categoryName) => this;
+
+        public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
+
+        public bool IsEnabled(LogLevel logLevel) => true;
+
+        public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
+        {
+            Messages.Enqueue(formatter(state, exception));
+        }
+
+        public void Dispose()
+        {
+        }
     }
 
     private sealed class RecordingTask(string name, List<string> ran, bool fail = false) : TaskBase

@@ -225,7 +225,8 @@ internal sealed class ConfigurationVersionManager : IConfigurationVersionManager
 
     /// <summary>
     /// Every entity of the version, embedded ones included: its data annotations, then its own
-    /// OnValidate.
+    /// OnValidate. The references are first resolved against the version's entities, as a store
+    /// resolves them, so each entity sees those it points at.
     /// </summary>
     private ConfigurationVersionValidationResults Validate(ConfigurationVersion version, IProgress progress)
     {
@@ -234,6 +235,9 @@ internal sealed class ConfigurationVersionManager : IConfigurationVersionManager
             .FlattenEmbeddedEntities(ConfigurationPersistableObjectVisitorContext.Instance)
             .Cast<EntityBase>()
             .ToList();
+        var entitySet = new ReadOnlyEntitySet(executionConfiguration);
+        entities.ForEach(entitySet.Add);
+        entities.ForEach(entity => entity.ResolveReferences(entitySet));
         var objectsResults = new List<ObjectValidationResults>();
 
         for (int i = 0; i < entities.Count; i++)

@@ -5,4 +5,8 @@ namespace FendaVia.Em2s.Metadata;
 /// </summary>
 public interface IModelMetadata
 {
+    /// <summary>
+    /// The name a type is shown with, in the current UI culture.
+    /// </summary>
+    string GetDisplayName(Type type);
 }

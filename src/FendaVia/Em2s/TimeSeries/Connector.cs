@@ -6,4 +6,10 @@ namespace FendaVia.Em2s.TimeSeries;
 public class Connector : EntityBase
 {
     public FirstAcquisitionStrategy FirstAcquisitionStrategy { get; set; } = new();
+
+    /// <summary>
+    /// The series where the connector writes 0 while it acquires without fault, and another value
+    /// otherwise.
+    /// </summary>
+    public ScalarTimeSeries? ExecutionFaultTimeSeries { get; set; }
 }

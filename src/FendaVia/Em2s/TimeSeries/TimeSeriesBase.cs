@@ -1,4 +1,5 @@
 using FendaVia.Em2s.ComputeMethods;
+using FendaVia.Em2s.Execution;
 
 namespace FendaVia.Em2s.TimeSeries;
 
@@ -16,6 +17,8 @@ public abstract class TimeSeriesBase : EntityBase
     /// </summary>
     public TimeSeriesSourceBase? Source { get; set; }
 
+    public Quantity? Quantity { get; set; }
+
     /// <summary>
     /// The sources given at the last <see cref="Initialize"/>; empty until then.
     /// </summary>
@@ -30,6 +33,35 @@ public abstract class TimeSeriesBase : EntityBase
         ValidationHelper.AllItemsAreNotNull(cachingSources, nameof(cachingSources));
 
         CachingSources = cachingSources;
+    }
+
+    /// <summary>
+    /// Sets <see cref="FirstDataSampleTime"/> and <see cref="LastDataSampleTime"/> from what the
+    /// data container of the series' store holds.
+    /// </summary>
+    public abstract Task RefreshDataSampleTimesAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// The connector of a source is held by the source, outside the store, so its fault series is
+    /// given the services of this series to read its samples through.
+    /// </summary>
+    protected override void OnInitialize(ISimulationLoadingContext context)
+    {
+        if (Source is IDataConnectorTimeSeriesSource { DataConnector.ExecutionFaultTimeSeries: { } faultSeries } && ServiceProvider is { } services)
+        {
+            faultSeries.SetServiceProvider(services);
+        }
+    }
+
+    /// <summary>
+    /// The time-series manager and the data container of the store the series is loaded in.
+    /// </summary>
+    private protected (ITimeSeriesManager Manager, TimeSeriesDataContainer Container) GetDataStore()
+    {
+        var services = ServiceProvider ?? throw new InvalidOperationException($"The time series '{this.GetFullName()}' is not loaded in an entity store.");
+        var simulation = services.GetService<IEntityStore>().Simulation;
+
+        return (services.GetService<ITimeSeriesManager>(), services.GetService<ITimeSeriesDataContainerManager>().GetDataContainer(simulation));
     }
 
     /// <summary>

@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
+using FendaVia.Em2s.Alarms;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
+using FendaVia.Em2s.Metadata;
 using FendaVia.Em2s.Runtime.Compute;
 using FendaVia.Em2s.Runtime.Database;
 using FendaVia.Em2s.Runtime.License;
@@ -10,6 +12,7 @@ using FendaVia.Em2s.Runtime.VersionScope;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 using Lordetro.Em2s.Application.Authorization;
+using Lordetro.Em2s.Application.Foundation.Alarms;
 using Lordetro.Em2s.Bus;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -62,6 +65,9 @@ public static class Em2sRuntimeServiceCollectionExtensions
         services.AddSingleton(Assembly.GetExecutingAssembly().GetName().Version!);
         services.AddSingleton(new SiteApplication(runtimeConfiguration.ApplicationName));
         services.AddSingleton<ITimeService, RuntimeTimeService>();
+        services.AddSingleton<IModelMetadata, ModelMetadata>();
+        // The runtime's alarm listener passes each alarm event on to the listeners of RuntimeAlarmManagerOptions.
+        services.AddSingleton<IAlarmListener, AggregatorAlarmListener>();
         services.AddSingleton<ExecutionApplicationConfiguration>();
         services.AddConfigurationStore();
 

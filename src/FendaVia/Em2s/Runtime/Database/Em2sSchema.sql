@@ -108,3 +108,25 @@ CREATE TABLE IF NOT EXISTS user_settings (
     settings jsonb NOT NULL,
     PRIMARY KEY (user_id, category_id)
 );
+
+-- Authorization (Lordetro.Em2s.Application.Foundation.Authorization): the custom profiles (their
+-- permissions by name), and per user name the roles and the profiles held on hierarchy nodes (a
+-- profile is a catalogue profile's name or a custom profile's id).
+CREATE TABLE IF NOT EXISTS user_defined_profile (
+    id text PRIMARY KEY,
+    display_name text NOT NULL,
+    permissions text[] NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS user_role (
+    user_name text NOT NULL,
+    role text NOT NULL,
+    PRIMARY KEY (user_name, role)
+);
+
+CREATE TABLE IF NOT EXISTS user_node_profile (
+    user_name text NOT NULL,
+    node_id uuid NOT NULL,
+    profile text NOT NULL,
+    PRIMARY KEY (user_name, node_id, profile)
+);

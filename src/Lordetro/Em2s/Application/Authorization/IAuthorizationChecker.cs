@@ -12,12 +12,14 @@ public interface IAuthorizationChecker
 
     /// <summary>
     /// Whether one of the current user's profiles on the node or on one of its ancestors grants the
-    /// permission. A checker that knows no hierarchical permission grants none.
+    /// permission.
     /// </summary>
-    Task<bool> IsGrantedAsync(ProfilePermission permission, SecurableHierarchyNode node) => Task.FromResult(false);
+    Task<bool> IsGrantedAsync(ProfilePermission permission, SecurableHierarchyNode node);
 
     /// <summary>
-    /// A checker that knows no administrator answers false.
+    /// Whether one of the current user's profiles, on any node, grants the permission.
     /// </summary>
-    Task<bool> IsCurrentUserAdmin() => Task.FromResult(false);
+    Task<bool> HasProfilePermission(ProfilePermission profilePermission);
+
+    Task<bool> IsCurrentUserAdmin();
 }

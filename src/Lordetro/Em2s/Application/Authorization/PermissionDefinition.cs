@@ -3,7 +3,8 @@ using FendaVia.Em2s;
 namespace Lordetro.Em2s.Application.Authorization;
 
 /// <summary>
-/// A named permission. Holding it also grants its child permissions, at any depth.
+/// A named permission. Holding it also grants its child permissions, at any depth. Two
+/// permissions of the same kind and name are equal.
 /// </summary>
 public abstract class PermissionDefinition
 {
@@ -17,9 +18,26 @@ public abstract class PermissionDefinition
         ChildPermissions = childPermissions;
     }
 
+    /// <summary>
+    /// What a lookup of an unknown permission name gives.
+    /// </summary>
+    public static PermissionDefinition NonePermission { get; } = new UnknownPermission();
+
     public string Name { get; }
 
     public LocalizableString DisplayName { get; }
 
     public IReadOnlyCollection<PermissionDefinition> ChildPermissions { get; }
+
+    public override bool Equals(object? obj)
+    {
+        return obj is PermissionDefinition other && other.GetType() == GetType() && other.Name == Name;
+    }
+
+    public override int GetHashCode()
+    {
+        return Name.GetHashCode();
+    }
+
+    private sealed class UnknownPermission() : PermissionDefinition("None", LocalizableString.FromString("None"), []);
 }

@@ -78,6 +78,14 @@ internal class UserAuthorizationChecker : IAuthorizationChecker
         return permissions.ContainsPermissionRecursively(permission);
     }
 
+    public async Task<bool> IsCurrentUserAdmin()
+    {
+        if (CurrentUser == null)
+            return false;
+
+        return (await GetCurrentUserAuthorizationInfoAsync()).IsAdministrator;
+    }
+
     public async Task<bool> HasProfilePermission(ProfilePermission profilePermission)
     {
         if (CurrentUser == null)

@@ -81,7 +81,7 @@ internal class UserAuthorizationInfoProvider : IUserAuthorizationInfoProvider
         // The hierarchy service comes from the root provider, not from a request scope.
         IHierarchyService hierarchyService = rootServiceProvider.GetRequiredService<IHierarchyService>();
 
-        var hierarchyDefinition = hierarchyService.GetDefinition(DefaultHierarchyDefinitions.WorkspaceHierarchy.Name);
+        var hierarchyDefinition = hierarchyService.GetDefinition(DefaultHierarchyDefinitions.WorkspaceHierarchy);
         HierarchyNodeView? nodeView = hierarchyService.GetNode(hierarchyDefinition, node.NodeId);
 
         if (nodeView is null)
@@ -89,9 +89,9 @@ internal class UserAuthorizationInfoProvider : IUserAuthorizationInfoProvider
             return Array.Empty<ProfilePermission>();
         }
 
-        // The ancestor set is expected to contain the node itself, so a profile granted directly
-        // on the node counts too.
-        IHierarchyView ancestors = nodeView.GetAncestors();
+        // The ancestor set contains the node itself, so a profile granted directly on the node
+        // counts too.
+        var ancestors = nodeView.GetAncestors();
 
         var ancestorsIds = ancestors.Nodes.Select(n => n.Id);
 

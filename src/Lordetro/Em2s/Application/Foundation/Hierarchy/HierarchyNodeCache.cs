@@ -1,5 +1,6 @@
 using FendaVia.Em2s;
 using FendaVia.Em2s.Hierarchies;
+using FendaVia.Em2s.Runtime.VersionScope;
 
 namespace Lordetro.Em2s.Application.Foundation.Hierarchy;
 
@@ -10,11 +11,13 @@ namespace Lordetro.Em2s.Application.Foundation.Hierarchy;
 internal class HierarchyNodeCache {
 	private readonly IDictionary<string, HierarchyNodeView> cachedRootNodes;
 	private readonly IDictionary<string, IDictionary<Guid, HierarchyNodeView>> hierarchyNodeViewsById;
-	private IApplicationContext applicationContext;
+	// The current version is read on each access: a singleton cache holding an application
+	// context would keep the version it was created on.
+	private readonly IRuntimeCurrentVersionManager currentVersionManager;
 
 
-	public HierarchyNodeCache(IApplicationContext applicationContext) {
-		this.applicationContext = applicationContext;
+	public HierarchyNodeCache(IRuntimeCurrentVersionManager currentVersionManager) {
+		this.currentVersionManager = currentVersionManager;
 		this.cachedRootNodes = new System.Collections.Concurrent.ConcurrentDictionary<string, HierarchyNodeView>();
 		this.hierarchyNodeViewsById = new System.Collections.Concurrent.ConcurrentDictionary<string, IDictionary<Guid, HierarchyNodeView>>();
 	}
@@ -53,7 +56,7 @@ internal class HierarchyNodeCache {
 
 	private string GetCacheEntryName(HierarchyDefinition definition) {
 		// For example, the definition "Navigation" at version 7 gives the key "Navigation_v7".
-		return $"{definition.Name}_v{applicationContext.Version.Id}";
+		return $"{definition.Name}_v{currentVersionManager.GetCurrentVersion()}";
 	}
 
 	/// <summary>

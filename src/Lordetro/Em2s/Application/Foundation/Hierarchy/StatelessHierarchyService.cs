@@ -24,12 +24,13 @@ internal class StatelessHierarchyService : IHierarchyService {
 		return hierarchyServiceImplementation.GetDefinition(name);
 	}
 
-	public HierarchyNodeView GetNode(HierarchyDefinition definition, Guid id, IHierarchyView view) {
-		return hierarchyContentProviderFactory.GetProvider(definition).GetNode(id, view);
+	// The providers filter with the view they are given, so no view is a view showing everything.
+	public HierarchyNodeView GetNode(HierarchyDefinition definition, Guid id, IHierarchyView? view = null) {
+		return hierarchyContentProviderFactory.GetProvider(definition).GetNode(id, view ?? WholeHierarchyView.Instance);
 	}
 
-	public HierarchyNodeView GetRootNode(HierarchyDefinition definition, IHierarchyView view) {
-		return hierarchyContentProviderFactory.GetProvider(definition).GetRootNode(view);
+	public HierarchyNodeView GetRootNode(HierarchyDefinition definition, IHierarchyView? view = null) {
+		return hierarchyContentProviderFactory.GetProvider(definition).GetRootNode(view ?? WholeHierarchyView.Instance);
 	}
 
 	public void Register(string name, IHierarchyBuilder builder) {
@@ -39,7 +40,13 @@ internal class StatelessHierarchyService : IHierarchyService {
 	/// <summary>
 	/// Always returns a one-node path with an empty label, whatever entity is asked for.
 	/// </summary>
-	public HierarchyPath GetEntityPath(HierarchyDefinition definition, Guid entityId, IHierarchyView view) {
+	public HierarchyPath GetEntityPath(HierarchyDefinition definition, Guid entityId, IHierarchyView? view = null) {
 		return new HierarchyPath(new[] { new HierarchyNodeView(new HierarchyNode(LocalizableString.Empty)) });
+	}
+
+	private sealed class WholeHierarchyView : IHierarchyView {
+		public static readonly WholeHierarchyView Instance = new();
+
+		public HierarchyNodeView Filter(HierarchyNodeView root) => root;
 	}
 }

@@ -10,8 +10,8 @@ using System.Linq;
 using Lordetro.Em2s.Application.Hierarchy;
 
 /// <summary>
-/// Serves workspace nodes one entity at a time, each built two levels deep on first request and
-/// then kept in the shared node cache.
+/// Serves the workspace tree built level by level from the root on first request and kept in the
+/// shared node cache; a node outside it is built two levels deep.
 /// </summary>
 internal class WorkspaceHierarchyContentProvider : HierarchyContentProviderBase
 {
@@ -26,18 +26,23 @@ internal class WorkspaceHierarchyContentProvider : HierarchyContentProviderBase
 
     public override HierarchyNodeView GetNode(Guid id, IHierarchyView view)
     {
-        // This hierarchy cannot be built from the root
-        // Building it from the root will cause circular references, especially for navigator-expandable nodes as it will try to build
-        // nodes from entities that might have references to it
         var cachedHierarchyNode = HierarchyNodeCache.GetHierarchyNodeViewById(hierarchyDefinition, id);
+
+        // The tree is built from the root once per version, so that a node under a root has its
+        // ancestors and its whole subtree.
+        if (cachedHierarchyNode == null && !HierarchyNodeCache.TryGetRootNode(hierarchyDefinition, out _))
+        {
+            GetRootNode(view, true);
+            cachedHierarchyNode = HierarchyNodeCache.GetHierarchyNodeViewById(hierarchyDefinition, id);
+        }
 
         if (cachedHierarchyNode != null)
         {
             return view.Filter(cachedHierarchyNode);
         }
 
-        // On a cache miss the node is built from the requested entity rather than the root, then
-        // cached before filtering, so the cache always holds the unfiltered view.
+        // A node outside the tree is built from the requested entity, then cached before
+        // filtering, so the cache always holds the unfiltered view.
         var hierarchyNodeView = CreateHierarchyNodeView(id);
 
         HierarchyNodeCache.AddOrUpdateHierarchyNodeViewToCache(hierarchyDefinition, hierarchyNodeView);
@@ -47,7 +52,7 @@ internal class WorkspaceHierarchyContentProvider : HierarchyContentProviderBase
 
     public override HierarchyNodeView GetRootNode(IHierarchyView view)
     {
-        return GetRootNode(view, false);
+        return GetRootNode(view, true);
     }
 
     protected override IEnumerable<Type> GetRootTypesToQuery()

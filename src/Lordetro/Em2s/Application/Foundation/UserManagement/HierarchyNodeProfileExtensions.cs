@@ -18,7 +18,7 @@ namespace Lordetro.Em2s.Application.Foundation.UserManagement
 			if (hierarchyNodeProfileAssociations is not { Length: >0 })
 				return Array.Empty<HierarchyNodeProfileAssociation>();
 
-			var hierarchyDefinition = hierarchyService.GetDefinition(DefaultHierarchyDefinitions.NavigationHierarchy.Name);
+			var hierarchyDefinition = hierarchyService.GetDefinition(DefaultHierarchyDefinitions.NavigationHierarchy);
 			var rootNode = hierarchyService.GetRootNode(hierarchyDefinition);
 			// The input array is overwritten in place and then returned, so the caller's array
 			// also ends up holding the copies with display names.
@@ -42,7 +42,7 @@ namespace Lordetro.Em2s.Application.Foundation.UserManagement
 			if (hierarchyNodeProfileDefinitions is not { Length: >0 })
 				return Array.Empty<HierarchyNodeProfileAssociation>();
 
-			var hierarchyDefinition = hierarchyService.GetDefinition(DefaultHierarchyDefinitions.NavigationHierarchy.Name);
+			var hierarchyDefinition = hierarchyService.GetDefinition(DefaultHierarchyDefinitions.NavigationHierarchy);
 			var rootNode = hierarchyService.GetRootNode(hierarchyDefinition);
 			// Unlike WithDisplayName, this builds a new array and leaves the input untouched. Null
 			// Profiles stay null and are not turned into an empty name list.

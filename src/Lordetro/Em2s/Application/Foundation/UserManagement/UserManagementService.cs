@@ -346,12 +346,12 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
             return CanManageResult.CreateCannotManageRole(false);
         }
 
-        // An administrator viewing their own account skips this branch. Because they are an
-        // administrator, the admin-role check below is also skipped, so the result comes from the
-        // ordinary role and profile checks.
-        if (currentUserAuthorizationInfo!.IsAdministrator
-            //  Cannot manage your own roles
-            && currentIdentity.Name != userName)
+        if (currentIdentity.Name == userName)
+        {
+            return CanManageResult.CreateCannotManageRole(true);
+        }
+
+        if (currentUserAuthorizationInfo!.IsAdministrator)
         {
             var nodeResults = await currentUserManageablePermissions.GetManageablePermissionsPerNodes(otherUserNodeProfiles);
             return new CanManageResult(true, true, nodeResults);

@@ -90,29 +90,30 @@ internal class AcquisitionService : IAcquisitionService
     }
 
     /// <summary>
-    /// A row passes only if it matches at least one entry in each of the four filter lists. If the
-    /// filter model or any list is null, every row is rejected, and an empty list also rejects
-    /// every row because Any returns false.
+    /// A row passes only if it matches at least one entry in each of the four filter lists. A null
+    /// filter model, or a null or empty list, does not filter.
     /// </summary>
     private static bool PassFilters(AcquisitionModel model, AcquisitionExportFilterModel? filterModel)
     {
-        if (filterModel?.StatusFilters == null || filterModel?.DelayFilters == null || filterModel?.QuantityFilters == null || filterModel?.TypeFilters == null)
+        if (filterModel == null)
         {
-            return false;
+            return true;
         }
 
-        var statusFilter = filterModel.StatusFilters.Any(filter => model.AcquisitionStatus == filter.FilterValue);
+        var statusFilter = IsEmptyOrAny(filterModel.StatusFilters, filter => model.AcquisitionStatus == filter.FilterValue);
 
-        var delayFilter = filterModel.DelayFilters.Any(filter => model.AcquisitionDelayStatus == filter.FilterValue);
+        var delayFilter = IsEmptyOrAny(filterModel.DelayFilters, filter => model.AcquisitionDelayStatus == filter.FilterValue);
 
-        var quantityFilter = filterModel.QuantityFilters.Any(filter => model.Quantity == filter.FilterValue);
+        var quantityFilter = IsEmptyOrAny(filterModel.QuantityFilters, filter => model.Quantity == filter.FilterValue);
 
         // A type filter whose value has length zero matches any entity type. A null value does
         // not, because the null-conditional Length yields null.
-        var typeFilter = filterModel.TypeFilters.Any(filter => filter.FilterValue?.Length == 0 || model.EntityType == filter.FilterValue);
+        var typeFilter = IsEmptyOrAny(filterModel.TypeFilters, filter => filter.FilterValue?.Length == 0 || model.EntityType == filter.FilterValue);
 
         return statusFilter && delayFilter && quantityFilter && typeFilter;
     }
+
+    private static bool IsEmptyOrAny<T>(IEnumerable<T>? filters, Func<T, bool> match) => filters?.Any() != true || filters.Any(match);
 
     private List<HierarchyNodeView> GetChildren(AcquisitionCriteriaModel criteria)
     {

@@ -8,4 +8,9 @@ namespace Lordetro.Em2s.Application.Web.API.Identity;
 public interface IIdentityService
 {
     ClaimsPrincipal CurrentUser { get; }
+
+    /// <summary>
+    /// The current user's name; null when nobody is signed in.
+    /// </summary>
+    string? CurrentUserId { get; }
 }
