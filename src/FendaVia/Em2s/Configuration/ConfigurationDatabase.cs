@@ -1,38 +1,17 @@
 using System.Collections.Immutable;
 using FendaVia.Em2s.Runtime.Configuration;
+using FendaVia.Em2s.Runtime.Database;
 using Microsoft.Extensions.Configuration;
 using Npgsql;
 
 namespace FendaVia.Em2s.Configuration;
 
 /// <summary>
-/// The platform's PostgreSQL database as the configuration store reaches it: the connection string
-/// named by <see cref="Em2sRuntimeOptions.PostGreConnectionStringName"/>, as Em2sSqlDatabase reads it.
+/// The platform's PostgreSQL database as the configuration store reaches it.
 /// </summary>
-internal sealed class ConfigurationDatabase
+internal sealed class ConfigurationDatabase(IConfiguration configuration, Em2sRuntimeOptions options)
+    : PlatformDatabaseConnection(configuration, options)
 {
-    private readonly string connectionStringName;
-    private readonly string? connectionString;
-
-    public ConfigurationDatabase(IConfiguration configuration, Em2sRuntimeOptions options)
-    {
-        connectionStringName = options.PostGreConnectionStringName;
-        connectionString = configuration.GetConnectionString(connectionStringName);
-    }
-
-    public NpgsqlConnection Open()
-    {
-        if (string.IsNullOrWhiteSpace(connectionString))
-        {
-            throw new InvalidOperationException($"The connection string '{connectionStringName}' is not set in the configuration (ConnectionStrings:{connectionStringName})");
-        }
-
-        NpgsqlConnection connection = new(connectionString);
-        connection.Open();
-
-        return connection;
-    }
-
     public ImmutableDictionary<Guid, StoredEntity> LoadEntities(int versionId, ICollection<Guid>? ids = null)
     {
         using NpgsqlConnection connection = Open();

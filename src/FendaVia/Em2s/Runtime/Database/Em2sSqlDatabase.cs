@@ -21,15 +21,13 @@ internal class Em2sSqlDatabase : IEm2sSqlDatabase
     /// </summary>
     internal const int PlatformDatabaseVersion = 1;
 
-    private readonly string connectionStringName;
-    private readonly string? connectionString;
+    private readonly PlatformDatabaseConnection database;
     private readonly DatabaseType databaseType;
     private readonly ILogger<Em2sSqlDatabase> logger;
 
     public Em2sSqlDatabase(IConfiguration configuration, Em2sRuntimeOptions options, Em2sRuntimeConfiguration runtimeConfiguration, ILogger<Em2sSqlDatabase> logger)
     {
-        connectionStringName = options.PostGreConnectionStringName;
-        connectionString = configuration.GetConnectionString(connectionStringName);
+        database = new PlatformDatabaseConnection(configuration, options);
         databaseType = runtimeConfiguration.DatabaseType;
         this.logger = logger;
     }
@@ -39,13 +37,7 @@ internal class Em2sSqlDatabase : IEm2sSqlDatabase
         ValidationHelper.IsNotNullOrWhiteSpace(componentName, nameof(componentName));
         EnsurePostgreSql();
 
-        if (string.IsNullOrWhiteSpace(connectionString))
-        {
-            throw new InvalidOperationException($"The connection string '{connectionStringName}' is not set in the configuration (ConnectionStrings:{connectionStringName})");
-        }
-
-        using NpgsqlConnection connection = new(connectionString);
-        connection.Open();
+        using NpgsqlConnection connection = database.Open();
         using NpgsqlCommand command = new("SELECT version FROM component_database_version WHERE component_name = @componentName", connection);
         command.Parameters.AddWithValue("componentName", componentName);
 

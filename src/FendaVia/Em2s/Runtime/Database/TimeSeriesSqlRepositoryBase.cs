@@ -18,30 +18,17 @@ internal abstract class TimeSeriesSqlRepositoryBase
         NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
     };
 
-    private readonly string connectionStringName;
-    private readonly string? connectionString;
+    private readonly PlatformDatabaseConnection database;
 
     protected TimeSeriesSqlRepositoryBase(IConfiguration configuration, Em2sRuntimeOptions options)
     {
         ValidationHelper.IsNotNull(configuration, nameof(configuration));
         ValidationHelper.IsNotNull(options, nameof(options));
 
-        connectionStringName = options.PostGreConnectionStringName;
-        connectionString = configuration.GetConnectionString(connectionStringName);
+        database = new PlatformDatabaseConnection(configuration, options);
     }
 
-    protected async Task<NpgsqlConnection> OpenConnectionAsync(CancellationToken cancellationToken)
-    {
-        if (string.IsNullOrWhiteSpace(connectionString))
-        {
-            throw new InvalidOperationException($"The connection string '{connectionStringName}' is not set in the configuration (ConnectionStrings:{connectionStringName})");
-        }
-
-        var connection = new NpgsqlConnection(connectionString);
-        await connection.OpenAsync(cancellationToken);
-
-        return connection;
-    }
+    protected Task<NpgsqlConnection> OpenConnectionAsync(CancellationToken cancellationToken) => database.OpenAsync(cancellationToken);
 
     /// <summary>
     /// Times without a kind are taken as UTC, as the time-series contracts state.

@@ -1,3 +1,4 @@
+using FendaVia.Em2s.Runtime.Database;
 using System.Text.Json;
 using Microsoft.Extensions.Configuration;
 using FendaVia.Em2s;
@@ -16,13 +17,11 @@ namespace Lordetro.Em2s.Application.Foundation.Audit;
 /// </summary>
 internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
 {
-    private readonly string connectionStringName;
-    private readonly string? connectionString;
+    private readonly PlatformDatabaseConnection database;
 
     public PostgreSqlAuditLogRepository(IConfiguration configuration, Em2sRuntimeOptions options)
     {
-        connectionStringName = options.PostGreConnectionStringName;
-        connectionString = configuration.GetConnectionString(connectionStringName);
+        database = new PlatformDatabaseConnection(configuration, options);
     }
 
     public async Task CreateAsync(AuditLogModel auditLogModel)
@@ -33,7 +32,7 @@ internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
             .Select(parameter => new StoredParameter(parameter.GetType().FullName!, JsonSerializer.SerializeToElement(parameter, parameter.GetType())))
             .ToArray();
 
-        await using var connection = await OpenAsync();
+        await using var connection = await database.OpenAsync();
         await using NpgsqlCommand command = new(
             "INSERT INTO audit_log (log_time, user_name, category_key, action_key, parameters) VALUES (@logTime, @user, @categoryKey, @actionKey, @parameters)",
             connection);
@@ -52,7 +51,7 @@ internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
     {
         ValidationHelper.IsNotNull(query, nameof(query));
 
-        await using var connection = await OpenAsync();
+        await using var connection = await database.OpenAsync();
         await using NpgsqlCommand command = new() { Connection = connection };
         var conditions = new List<string>();
 
@@ -96,19 +95,6 @@ internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
         }
 
         return logs.ToArray();
-    }
-
-    private async Task<NpgsqlConnection> OpenAsync()
-    {
-        if (string.IsNullOrWhiteSpace(connectionString))
-        {
-            throw new InvalidOperationException($"The connection string '{connectionStringName}' is not set in the configuration (ConnectionStrings:{connectionStringName})");
-        }
-
-        NpgsqlConnection connection = new(connectionString);
-        await connection.OpenAsync();
-
-        return connection;
     }
 
     private sealed record StoredParameter(string Type, JsonElement Value);
