@@ -6,6 +6,7 @@ using Lordetro.Em2s.Application;
 using Lordetro.Em2s.Application.Audit;
 using Lordetro.Em2s.Application.Configurator;
 using Lordetro.Em2s.Application.Entities.Templating;
+using Lordetro.Em2s.Application.EntityComment;
 using Lordetro.Em2s.Application.Extensions;
 using Lordetro.Em2s.Application.Foundation;
 using Lordetro.Em2s.Application.Foundation.Compute;
@@ -70,12 +71,15 @@ public partial class Program
         builder.Services.AddHierarchyFiltering();
         builder.Services.AddScalarTimeSeriesDataSourceProvider(series => new ScalarTimeSeriesDataSource(series));
         builder.Services.AddEntityTemplating();
+        builder.Services.AddEntityComment(builder.Configuration);
+        builder.Services.AddEntityCommentRepository();
         builder.Services.AddAcquisition();
         builder.Services.AddModelRunnerClientFactory();
 
         var initialization = new RuntimeInitializationContext(builder.Services, builder.Configuration);
         initialization.RegisterConfigurationVersionAuditLogTypes();
         initialization.RegisterUserManagementAuditLogs();
+        initialization.RegisterEntityCommentAuditLogTypes();
         initialization.AddConfigurationDefaultValueProcessorMechanism();
         initialization.RegisterComputeMethodsToSchedule();
         initialization.RegisterDefaultHierarchyBuilders();

@@ -19,4 +19,12 @@ public static class DateTimeHelper
     {
         return time.Round(TimeSpan.FromSeconds(1));
     }
+
+    /// <summary>
+    /// Whole seconds since 1970-01-01 UTC; the time is taken as UTC.
+    /// </summary>
+    public static long ToUnixTimestamp(this DateTime time)
+    {
+        return new DateTimeOffset(DateTime.SpecifyKind(time, DateTimeKind.Utc)).ToUnixTimeSeconds();
+    }
 }

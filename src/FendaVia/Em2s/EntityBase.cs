@@ -76,17 +76,27 @@ public abstract class EntityBase : IEntityBase, IObjectBase, IJsonOnDeserialized
 
     /// <summary>
     /// Points the references and entity collections the entity holds by identifier at the given
-    /// entities.
+    /// entities, those held by the non-entity objects stored with their type name included.
     /// </summary>
     internal void ResolveReferences(ReadOnlyEntitySet entities)
     {
-        Type type = GetType();
+        ResolveReferences(this, entities);
+    }
+
+    private static void ResolveReferences(object holder, ReadOnlyEntitySet entities)
+    {
+        Type type = holder.GetType();
 
         foreach (var property in EntityReflectionHelpers.GetProperties(type).Concat(EntityReflectionHelpers.GetNonPublicPersistableProperties(type)))
         {
-            if (property.GetValue(this) is IResolvableEntityReference reference)
+            switch (property.GetValue(holder))
             {
-                reference.Resolve(entities);
+                case IResolvableEntityReference reference:
+                    reference.Resolve(entities);
+                    break;
+                case { } value and not EntityBase when property.IsStoredWithTypeName():
+                    ResolveReferences(value, entities);
+                    break;
             }
         }
     }

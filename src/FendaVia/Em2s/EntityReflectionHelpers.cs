@@ -40,6 +40,15 @@ public static class EntityReflectionHelpers
     }
 
     /// <summary>
+    /// Whether the store writes the property's value with the name of its type: a persistable
+    /// property whose declared type is abstract.
+    /// </summary>
+    internal static bool IsStoredWithTypeName(this PropertyInfo property)
+    {
+        return property.PropertyType.IsAbstract && property.IsDefined(typeof(ConfigurationPersistableAttribute));
+    }
+
+    /// <summary>
     /// Whether the property is stored with its entity: public to read and to write, not ignored, and
     /// marked as a data member when its type is a data contract.
     /// </summary>

@@ -11,4 +11,12 @@ public static class TimeServiceExtensions
 
         return now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
     }
+
+    /// <summary>
+    /// The UTC time in the time zone of the service.
+    /// </summary>
+    public static DateTime ConvertTimeToLocal(this ITimeService timeService, DateTime utcTime)
+    {
+        return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeService.TimeZone);
+    }
 }

@@ -64,6 +64,22 @@ public static class ValidationHelper
         }
     }
 
+    public static void IsValidId(this Guid id, string? paramName = null)
+    {
+        IsNotZero(id, paramName);
+    }
+
+    /// <summary>
+    /// Passes when either time is missing.
+    /// </summary>
+    public static void IsAfter(this DateTime? time, DateTime? other, string? paramName = null)
+    {
+        if (time <= other)
+        {
+            throw new ArgumentException($"The time must be after {other}.", paramName);
+        }
+    }
+
     public static void IsValidId(int id, string? paramName = null)
     {
         if (id <= 0)

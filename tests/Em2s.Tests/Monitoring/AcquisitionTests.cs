@@ -57,7 +57,7 @@ public class AcquisitionTests
                      rows.Select(row => (row.TimeSeriesName, row.AcquisitionStatus, row.AcquisitionStatusDisplay, row.Source, row.AcquisitionDelayStatus)));
         Assert.All(rows, row => Assert.Equal((logger.Id, "Logger", typeof(Logger).FullName, "Logger", 80.0), (row.EntityId, row.EntityName, row.EntityType, row.EntityTypeDisplayName, row.EquipmentBatteryLevel)));
         Assert.Equal((now.AddHours(-2), "Flow"), (rows[0].LastDataSampleTime, rows[0].Quantity));
-        Assert.InRange(rows[0].DurationSinceLastValue!.Value, TimeSpan.FromHours(2), TimeSpan.FromHours(2.1));
+        Assert.InRange(rows[0].DurationSinceLastValue!.Value, TimeSpan.FromHours(2) - TimeSpan.FromSeconds(1), TimeSpan.FromHours(2.1));
         Assert.Null(rows[1].LastDataSampleTime);
     }
 

@@ -71,18 +71,27 @@ public class TasksTests
         var refused = await versionManager.ApplyAsync();
 
         Assert.Equal(["Tasks: The task list is empty."], refused.ObjectsResults.Single().Errors!.Select(e => e.Message));
-        IdleTask[] idles = [new() { Id = Guid.NewGuid(), Name = "first", Duration = TimeSpan.FromMilliseconds(20) },
+        // The first idle lasts long enough for the exclusive pipeline to be refused while it runs.
+        IdleTask[] idles = [new() { Id = Guid.NewGuid(), Name = "first", Duration = TimeSpan.FromMilliseconds(500) },
                             new() { Id = Guid.NewGuid(), Name = "second", Duration = TimeSpan.FromMilliseconds(20) }];
         pipeline.Tasks.Add(idles[0]);
         pipeline.Tasks.Add(idles[1]);
-        Save(app.Services, [pipeline, .. idles]);
+        var exclusive = new PipelineExclusiveSettings();
+        exclusive.ExclusivePipelines.Add(pipeline);
+        var guarded = new PipelineTask { Id = Guid.NewGuid(), Name = "Guarded", ExclusivitySettings = exclusive, Tasks = { idles[1] } };
+        Save(app.Services, [pipeline, guarded, .. idles]);
         Assert.False((await versionManager.ApplyAsync()).HasErrors);
         IExecutionContext context = app.Services.GetRequiredService<IExecutionManager>().CurrentContext!;
         var applied = (PipelineTask)context.EntityStore.GetEntityById(pipeline.Id);
         Assert.Equal(idles.Select(idle => context.EntityStore.GetEntityById(idle.Id)), applied.Tasks);
+        var scheduler = context.GetService<IRuntimeScheduler>();
 
-        ITaskInstance instance = context.GetService<IRuntimeScheduler>().Run(context, LocalizableString.FromString("Pipeline"), _ => applied, new ManualTaskOptions());
+        ITaskInstance instance = scheduler.Run(context, LocalizableString.FromString("Pipeline"), _ => applied, new ManualTaskOptions());
+        SpinWait.SpinUntil(() => instance.Task.Workflow is not null, TimeSpan.FromSeconds(10));
+        ITaskInstance refusedRun = scheduler.Run(context, LocalizableString.FromString("Guarded"), _ => (PipelineTask)context.EntityStore.GetEntityById(guarded.Id), new ManualTaskOptions());
 
+        Assert.True(refusedRun.Wait(TimeSpan.FromSeconds(10), rethrowFailure: true));
+        Assert.Equal(TaskInstanceStatus.Canceled, refusedRun.Status);
         Assert.True(instance.Wait(TimeSpan.FromSeconds(10), rethrowFailure: true));
         string prefix = $"Task 'Pipeline' ({instance.Id}) ";
         string[] reports = logs.Messages.Where(m => m.StartsWith(prefix)).Select(m => m[prefix.Length..]).ToArray();

@@ -79,7 +79,7 @@ public class UserManagementTests
         await Assert.ThrowsAsync<ArgumentException>(() => profiles.CreateAsync(new() { DisplayName = "operator" }));
         var updated = await profiles.UpdateAsync(new() { Id = created.Id, DisplayName = "Pump readers", Permissions = ["ManageUser"] });
 
-        Assert.Equal(["ManageUser", "TimeSeriesManualDataEntry"], (await profiles.GetPermissionsAsync()).Select(permission => permission.Id).Order());
+        Assert.Equal(["ManageEntityComment", "ManageUser", "TimeSeriesManualDataEntry", "ViewEntityComment"], (await profiles.GetPermissionsAsync()).Select(permission => permission.Id).Order());
         Assert.Equal(["Manager", "Operator", "Pump readers"], (await profiles.GetAllAsync()).Select(profile => profile.DisplayName).Order());
         Assert.Equal((created.Id, true, "ManageUser"), (updated!.Id, updated.UserDefined, string.Join(",", updated.Permissions)));
         Assert.True(await profiles.DeleteAsync(created.Id));

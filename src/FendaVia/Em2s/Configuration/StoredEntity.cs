@@ -1,6 +1,7 @@
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
 
 namespace FendaVia.Em2s.Configuration;
@@ -8,7 +9,8 @@ namespace FendaVia.Em2s.Configuration;
 /// <summary>
 /// An entity as the configuration store keeps it: System.Text.Json of its public properties and
 /// of its non-public ones marked <see cref="ConfigurationPersistableAttribute"/>, and its type's
-/// assembly-qualified name. Each read makes new entity objects, so no two loads share one.
+/// assembly-qualified name; a persistable property of an abstract type keeps its value's type
+/// name too. Each read makes new entity objects, so no two loads share one.
 /// </summary>
 internal sealed record StoredEntity(Guid Id, string TypeName, string Data)
 {
@@ -54,7 +56,16 @@ internal sealed record StoredEntity(Guid Id, string TypeName, string Data)
             JsonPropertyInfo jsonProperty = typeInfo.CreateJsonPropertyInfo(property.PropertyType, name);
             jsonProperty.Get = property.GetValue;
             jsonProperty.Set = property.SetValue;
+            jsonProperty.AttributeProvider = property;
             typeInfo.Properties.Add(jsonProperty);
+        }
+
+        foreach (JsonPropertyInfo jsonProperty in typeInfo.Properties)
+        {
+            if (jsonProperty.AttributeProvider is PropertyInfo property && property.IsStoredWithTypeName())
+            {
+                jsonProperty.CustomConverter = (JsonConverter)Activator.CreateInstance(typeof(TypeNameJsonConverter<>).MakeGenericType(property.PropertyType))!;
+            }
         }
     }
 }

@@ -130,3 +130,21 @@ CREATE TABLE IF NOT EXISTS user_node_profile (
     profile text NOT NULL,
     PRIMARY KEY (user_name, node_id, profile)
 );
+
+-- Entity comments (Lordetro.Em2s.Application.EntityComment): one row per comment on an entity
+-- (hierarchy node) id, with the user names of its creator and last author. Times are UTC.
+CREATE TABLE IF NOT EXISTS entity_comment (
+    id uuid PRIMARY KEY,
+    category text NOT NULL,
+    title text NOT NULL,
+    content text NOT NULL,
+    entity_id uuid NOT NULL,
+    start_time timestamp with time zone NULL,
+    end_time timestamp with time zone NULL,
+    created_by text NOT NULL,
+    created_date timestamp with time zone NOT NULL,
+    last_author text NOT NULL,
+    modified_at timestamp with time zone NULL
+);
+
+CREATE INDEX IF NOT EXISTS entity_comment_entity_id ON entity_comment (entity_id);

@@ -1,5 +1,4 @@
 using FendaVia.Em2s;
-using Lordetro.Em2s.Application.Authorization.Permissions;
 using Lordetro.Em2s.Application.Web.API.Identity;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -8,7 +7,6 @@ using Lordetro.Em2s.Application.Foundation.UserManagement;
 using Microsoft.Extensions.Options;
 using FendaVia.Em2s.Hierarchies;
 using Lordetro.Em2s.Application.Authorization;
-using Lordetro.Em2s.Application.Foundation.Roles;
 
 namespace Lordetro.Em2s.Application.EntityComment;
 
@@ -46,7 +44,7 @@ internal class EntityCommentService(
         var createdComment = await entityCommentRepository.CreateAsync(FromModel(comment2), cancellationToken);
 
         await auditLogService.LogForCurrentUserAsync(EntityCommentAuditLogDefinitions.EntityCommentCreated,
-            createdComment.Id, createdComment.EntityId);
+            createdComment.Title, createdComment.Content);
         
         return await ToModelAsync(createdComment, hierarchyName);
     }
@@ -105,10 +103,11 @@ internal class EntityCommentService(
 
         var currentUser = identityService.CurrentUserId;
         var roundedDateTime = timeService.GetCurrentUtcTime().RoundToSeconds();
-        // CreatedBy and CreatedDate are taken from the incoming model rather than from
-        // existingComment.
+        // The creator and creation date stay those stored: the caller's model holds display names.
         var comment2 = comment with
         {
+            CreatedBy = existingComment.CreatedBy,
+            CreatedDate = existingComment.CreatedDate,
             LastAuthor = currentUser,
             ModifiedAt = roundedDateTime
         };
@@ -119,8 +118,8 @@ internal class EntityCommentService(
             throw new NotFoundException();
         }
 
-        await auditLogService.LogForCurrentUserAsync(EntityCommentAuditLogDefinitions.EntityCommentUpdated, updatedComment.Id,
-            updatedComment.EntityId);
+        await auditLogService.LogForCurrentUserAsync(EntityCommentAuditLogDefinitions.EntityCommentUpdated, existingComment.Title,
+            updatedComment.Title, existingComment.Content, updatedComment.Content);
         return await ToModelAsync(updatedComment, hierarchyName);
     }
 

@@ -24,9 +24,10 @@ internal static class AuthorizationSetupExtensions
         configuration.AddRole(DefaultRoleDefinitions.Configurator, LocalizableString.FromString("Configurator"),
             PlatformApplicationPermissions.AccessConfiguratorInEdition);
         configuration.AddProfile(DefaultProfileDefinitions.Operator, LocalizableString.FromString("Operator"),
-            PlatformHierarchicalPermissions.TimeSeriesManualDataEntry);
+            PlatformHierarchicalPermissions.TimeSeriesManualDataEntry, PlatformHierarchicalPermissions.ViewEntityComment);
         configuration.AddProfile(DefaultProfileDefinitions.Manager, LocalizableString.FromString("Manager"),
-            PlatformHierarchicalPermissions.ManageUser, PlatformHierarchicalPermissions.TimeSeriesManualDataEntry);
+            PlatformHierarchicalPermissions.ManageUser, PlatformHierarchicalPermissions.TimeSeriesManualDataEntry,
+            PlatformHierarchicalPermissions.ViewEntityComment, PlatformHierarchicalPermissions.ManageEntityComment);
 
         services.AddHttpContextAccessor();
         services.TryAddSingleton<IRootServiceProvider>(provider => new RootServiceProvider(provider));

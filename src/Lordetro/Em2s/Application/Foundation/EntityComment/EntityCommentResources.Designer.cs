@@ -56,7 +56,7 @@ namespace Lordetro.Em2s.Application.Foundation.EntityComment
         }
 
         /// <summary>
-        ///   Searches for a localized string similar to .xlsx.
+        ///   Searches for a localized string similar to EntityComments_{0}.{1}.
         /// </summary>
         internal static string ExportFileNameTemplate
         {

@@ -1,0 +1,12 @@
+namespace Lordetro.Em2s.Application.EntityComment;
+
+public record EntityCommentExportCriteriaModel : EntityCommentCriteriaModel
+{
+    public EntityCommentExportFormat Format { get; init; }
+}
+
+public enum EntityCommentExportFormat
+{
+    Xlsx,
+    Csv,
+}
