@@ -19,7 +19,7 @@ public sealed class RuntimeSchedulerTests : IDisposable
     private readonly SchedulerOptions schedulerOptions = new();
     private readonly Guid taskId = Guid.NewGuid();
     private readonly ServiceProvider provider;
-    private readonly FakeExecutionContext executionContext;
+    private readonly TestExecutionContext executionContext;
     private readonly RuntimeScheduler scheduler;
 
     public RuntimeSchedulerTests()
@@ -28,7 +28,7 @@ public sealed class RuntimeSchedulerTests : IDisposable
         services.AddSingleton<IExecutionContext>(_ => executionContext!);
         services.AddSingleton<IEventBus>(bus);
         provider = services.BuildServiceProvider();
-        executionContext = new FakeExecutionContext(provider, 1);
+        executionContext = new TestExecutionContext(provider, 1);
         scheduler = new RuntimeScheduler(NullLogger<RuntimeScheduler>.Instance, Options.Create(schedulerOptions), provider, license);
     }
 
@@ -143,7 +143,7 @@ public sealed class RuntimeSchedulerTests : IDisposable
         var oldTrigger = new ManualTrigger();
         var newTrigger = new ManualTrigger();
         var newWorkflowRan = false;
-        var version2 = new FakeExecutionContext(provider, 2);
+        var version2 = new TestExecutionContext(provider, 2);
 
         TaskDefinition task = Schedule(new ScheduledTaskOptions { Triggers = { oldTrigger } }, () => { });
         ((IRuntimeScheduler)scheduler).StopTriggersOfTasks();
@@ -197,8 +197,8 @@ public sealed class RuntimeSchedulerTests : IDisposable
         ITaskWorkflowFactory factory = _ => new Workflow(_ => gate.Wait());
 
         ITaskInstance first = scheduler.Run(executionContext, Name, factory, options);
-        scheduler.Run(new FakeExecutionContext(provider, 2), Name, factory, options);
-        scheduler.Run(new FakeExecutionContext(provider, 3), Name, factory, options);
+        scheduler.Run(new TestExecutionContext(provider, 2), Name, factory, options);
+        scheduler.Run(new TestExecutionContext(provider, 3), Name, factory, options);
 
         Assert.Equal(1, runtimeScheduler.NumberOfRunningTaskOnVersion(1));
         Assert.False(runtimeScheduler.HasRunningTaskOnVersion(2));
@@ -262,31 +262,5 @@ public sealed class RuntimeSchedulerTests : IDisposable
         public LicenseStatus Status { get; set; } = LicenseStatus.Checked;
 
         public FendaVia.Em2s.Licensing.License License => throw new NotSupportedException();
-    }
-
-    private sealed class FakeExecutionContext(IServiceProvider serviceProvider, int versionId) : IExecutionContext
-    {
-        public IServiceProvider ServiceProvider => serviceProvider;
-
-        public Simulation Simulation { get; } = new() { Id = versionId, Name = "simulation", VersionId = versionId };
-
-        public IEntityStore EntityStore => throw new NotSupportedException();
-
-        public IExecutionManager ExecutionManager => throw new NotSupportedException();
-
-        public IExecutionApplication Application => throw new NotSupportedException();
-
-        public IExecutionRepository ExecutionRepository => throw new NotSupportedException();
-
-        public IComputeManager ComputeManager => throw new NotSupportedException();
-
-        public IScheduler Scheduler => throw new NotSupportedException();
-
-        public ITimeService TimeService => throw new NotSupportedException();
-
-        public object? TryGetService(Type serviceType)
-        {
-            return serviceProvider.GetService(serviceType);
-        }
     }
 }

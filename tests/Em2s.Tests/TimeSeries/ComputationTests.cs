@@ -57,7 +57,7 @@ public sealed class ComputationTests : IDisposable
         services.AddSingleton<TimeSeriesSynchronizedComputationStrategy>();
         services.AddSingleton<ITimeSeriesComputeStrategyFactory, TimeSeriesComputeStrategyFactory>();
         provider = services.BuildServiceProvider();
-        executionContext = new TestExecutionContext(provider);
+        executionContext = new TestExecutionContext(provider, 1);
 
         var entities = new ReadOnlyEntitySet(new ExecutionApplicationConfiguration());
         new[] { source, doubled, failing, afterFailing }.ForEach(entities.Add);
@@ -142,28 +142,5 @@ public sealed class ComputationTests : IDisposable
         public LicenseStatus Status => LicenseStatus.Checked;
 
         public FendaVia.Em2s.Licensing.License License => throw new NotSupportedException();
-    }
-
-    private sealed class TestExecutionContext(IServiceProvider serviceProvider) : IExecutionContext
-    {
-        public IServiceProvider ServiceProvider => serviceProvider;
-
-        public Simulation Simulation { get; } = new() { Id = 1, Name = "simulation", VersionId = 1 };
-
-        public IEntityStore EntityStore => throw new NotSupportedException();
-
-        public IExecutionManager ExecutionManager => throw new NotSupportedException();
-
-        public IExecutionApplication Application => throw new NotSupportedException();
-
-        public IExecutionRepository ExecutionRepository => throw new NotSupportedException();
-
-        public IComputeManager ComputeManager => throw new NotSupportedException();
-
-        public IScheduler Scheduler => throw new NotSupportedException();
-
-        public ITimeService TimeService => throw new NotSupportedException();
-
-        public object? TryGetService(Type serviceType) => serviceProvider.GetService(serviceType);
     }
 }
