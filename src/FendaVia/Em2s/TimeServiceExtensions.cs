@@ -17,6 +17,6 @@ public static class TimeServiceExtensions
     /// </summary>
     public static DateTime ConvertTimeToLocal(this ITimeService timeService, DateTime utcTime)
     {
-        return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcTime, DateTimeKind.Utc), timeService.TimeZone);
+        return TimeZoneHelper.ConvertTimeFromUtcToLocal(utcTime, timeService.TimeZone);
     }
 }

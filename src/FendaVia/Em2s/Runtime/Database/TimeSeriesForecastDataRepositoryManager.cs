@@ -1,3 +1,4 @@
+using static FendaVia.Em2s.Runtime.Database.StoredValues;
 using FendaVia.Em2s.Runtime.Configuration;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;

@@ -30,12 +30,6 @@ internal abstract class TimeSeriesSqlRepositoryBase
 
     protected Task<NpgsqlConnection> OpenConnectionAsync(CancellationToken cancellationToken) => database.OpenAsync(cancellationToken);
 
-    /// <summary>
-    /// Times without a kind are taken as UTC, as the time-series contracts state.
-    /// </summary>
-    protected static DateTime ToUtc(DateTime time) =>
-        time.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(time, DateTimeKind.Utc) : time.ToUniversalTime();
-
     protected static string SerializeValue<TValue>(TValue value) => JsonSerializer.Serialize(value, ValueSerializerOptions);
 
     protected static TValue DeserializeValue<TValue>(string json) => JsonSerializer.Deserialize<TValue>(json, ValueSerializerOptions)!;

@@ -28,10 +28,6 @@ internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
     {
         ValidationHelper.IsNotNull(auditLogModel, nameof(auditLogModel));
 
-        var parameters = auditLogModel.Parameters
-            .Select(parameter => new StoredParameter(parameter.GetType().FullName!, JsonSerializer.SerializeToElement(parameter, parameter.GetType())))
-            .ToArray();
-
         await using var connection = await database.OpenAsync();
         await using NpgsqlCommand command = new(
             "INSERT INTO audit_log (log_time, user_name, category_key, action_key, parameters) VALUES (@logTime, @user, @categoryKey, @actionKey, @parameters)",
@@ -40,7 +36,7 @@ internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
         command.Parameters.AddWithValue("user", auditLogModel.User);
         command.Parameters.AddWithValue("categoryKey", auditLogModel.CategoryKey);
         command.Parameters.AddWithValue("actionKey", auditLogModel.ActionKey);
-        command.Parameters.AddWithValue("parameters", NpgsqlDbType.Jsonb, JsonSerializer.Serialize(parameters));
+        command.Parameters.AddWithValue("parameters", NpgsqlDbType.Jsonb, StoredValues.SerializeTypedParameters(auditLogModel.Parameters));
         await command.ExecuteNonQueryAsync();
     }
 
@@ -88,14 +84,10 @@ internal sealed class PostgreSqlAuditLogRepository : IAuditLogRepository
                 User = reader.GetString(1),
                 CategoryKey = reader.GetString(2),
                 ActionKey = reader.GetString(3),
-                Parameters = JsonSerializer.Deserialize<StoredParameter[]>(reader.GetString(4))!
-                    .Select(parameter => parameter.Value.Deserialize(Type.GetType(parameter.Type, throwOnError: true)!)!)
-                    .ToArray(),
+                Parameters = StoredValues.DeserializeTypedParameters(reader.GetString(4)),
             });
         }
 
         return logs.ToArray();
     }
-
-    private sealed record StoredParameter(string Type, JsonElement Value);
 }

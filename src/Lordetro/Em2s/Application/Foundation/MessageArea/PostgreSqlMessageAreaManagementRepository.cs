@@ -1,3 +1,4 @@
+using FendaVia.Em2s.Runtime.Database;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
 using Lordetro.Em2s.Application.MessageArea;
@@ -31,7 +32,7 @@ internal sealed class PostgreSqlMessageAreaManagementRepository : IMessageAreaMa
             SELECT id, message, severity, start_date, end_date FROM message_area_user_notification
             WHERE start_date <= @time AND end_date > @time ORDER BY start_date, id
             """, connection);
-        command.Parameters.AddWithValue("time", PostgreSqlSystemMessageNotificationRepository.ToUtc(query.Time));
+        command.Parameters.AddWithValue("time", StoredValues.ToUtc(query.Time));
 
         var notifications = new List<UserMessageAreaNotification>();
         await using NpgsqlDataReader reader = await command.ExecuteReaderAsync(cancellationToken);

@@ -1,3 +1,4 @@
+using FendaVia.Em2s.Runtime.Database;
 using System.Text.Json;
 using FendaVia.Em2s;
 using FendaVia.Em2s.Configuration;
@@ -60,7 +61,7 @@ internal sealed class PostgreSqlSystemMessageNotificationRepository : IMessageAr
             SELECT id, definition_key, severity, end_date, parameters, hierarchy_node_id, attributes
             FROM message_area_system_notification WHERE end_date > @time
             """, connection);
-        command.Parameters.AddWithValue("time", ToUtc(query.Time));
+        command.Parameters.AddWithValue("time", StoredValues.ToUtc(query.Time));
 
         if (query.DefinitionKeys is not null)
         {
@@ -81,9 +82,7 @@ internal sealed class PostgreSqlSystemMessageNotificationRepository : IMessageAr
                 DefinitionKey = reader.GetString(1),
                 Severity = (NotificationSeverity)reader.GetInt32(2),
                 EndDate = reader.GetDateTime(3),
-                Parameters = JsonSerializer.Deserialize<StoredParameter[]>(reader.GetString(4))!
-                    .Select(parameter => parameter.Value.Deserialize(Type.GetType(parameter.Type, throwOnError: true)!)!)
-                    .ToArray(),
+                Parameters = StoredValues.DeserializeTypedParameters(reader.GetString(4)),
                 HierarchyNodeId = reader.IsDBNull(5) ? null : reader.GetGuid(5),
                 Attributes = JsonSerializer.Deserialize<Dictionary<string, string>>(reader.GetString(6))!,
             });
@@ -94,27 +93,15 @@ internal sealed class PostgreSqlSystemMessageNotificationRepository : IMessageAr
 
     private async Task WriteAsync(string sql, SystemMessageNotificationModel notification, CancellationToken cancellationToken)
     {
-        var parameters = notification.Parameters
-            .Select(parameter => new StoredParameter(parameter.GetType().AssemblyQualifiedName!, JsonSerializer.SerializeToElement(parameter, parameter.GetType())))
-            .ToArray();
-
         await using NpgsqlConnection connection = database.Open();
         await using NpgsqlCommand command = new(sql, connection);
         command.Parameters.AddWithValue("id", notification.Id);
         command.Parameters.AddWithValue("definitionKey", notification.DefinitionKey);
         command.Parameters.AddWithValue("severity", (int)notification.Severity);
-        command.Parameters.AddWithValue("endDate", ToUtc(notification.EndDate));
-        command.Parameters.AddWithValue("parameters", NpgsqlDbType.Jsonb, JsonSerializer.Serialize(parameters));
+        command.Parameters.AddWithValue("endDate", StoredValues.ToUtc(notification.EndDate));
+        command.Parameters.AddWithValue("parameters", NpgsqlDbType.Jsonb, StoredValues.SerializeTypedParameters(notification.Parameters));
         command.Parameters.AddWithValue("hierarchyNodeId", notification.HierarchyNodeId is { } nodeId ? nodeId : DBNull.Value);
         command.Parameters.AddWithValue("attributes", NpgsqlDbType.Jsonb, JsonSerializer.Serialize(notification.Attributes));
         await command.ExecuteNonQueryAsync(cancellationToken);
     }
-
-    /// <summary>
-    /// Times without a kind are taken as UTC.
-    /// </summary>
-    internal static DateTime ToUtc(DateTime time) =>
-        time.Kind == DateTimeKind.Unspecified ? DateTime.SpecifyKind(time, DateTimeKind.Utc) : time.ToUniversalTime();
-
-    private sealed record StoredParameter(string Type, JsonElement Value);
 }

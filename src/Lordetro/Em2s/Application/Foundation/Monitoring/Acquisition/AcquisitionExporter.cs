@@ -25,7 +25,7 @@ internal class AcquisitionExporter
             ("ExportHeaderQuantity", row => row.Quantity),
             ("ExportHeaderSource", row => row.Source),
             ("ExportHeaderAcquisitionStatus", row => row.AcquisitionStatusDisplay),
-            ("ExportHeaderLastDataSampleTime", row => row.LastDataSampleTime is { } time ? TimeZoneInfo.ConvertTimeFromUtc(time, timeService.TimeZone) : null),
+            ("ExportHeaderLastDataSampleTime", row => row.LastDataSampleTime is { } time ? timeService.ConvertTimeToLocal(time) : null),
             ("ExportHeaderAcquisitionDelayStatus", row => LocalizableEnumMemberDisplayNameAttribute.GetDisplayName(row.AcquisitionDelayStatus)),
             ("ExportHeaderEquipmentBatteryLevel", row => row.EquipmentBatteryLevel),
             ("ExportHeaderEquipmentFailureStatus", row => LocalizableEnumMemberDisplayNameAttribute.GetDisplayName(row.EquipmentFailureStatus)),

@@ -9,6 +9,6 @@ public class WebApplicationTimeService(ITimeService timeService)
 {
     public DateTime ConvertToWebApplicationTime(DateTime utcTime)
     {
-        return TimeZoneInfo.ConvertTimeFromUtc(utcTime, timeService.TimeZone);
+        return timeService.ConvertTimeToLocal(utcTime);
     }
 }
