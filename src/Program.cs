@@ -28,7 +28,7 @@ public partial class Program
 {
     public static void Main(string[] args)
     {
-        CreateApplication(args, runtime => runtime.EnableLicenseCheck()).Run();
+        CreateApplication(args, runtime => runtime.EnableLicenseCheck(checkModules: true)).Run();
     }
 
     /// <summary>

@@ -96,6 +96,12 @@ public class AuthorizationTests
         Assert.Same(root, hierarchies.GetRootNode(workspace));
         Assert.Equal(["Fan", "Pump"], root.Children.Select(child => child.Name).Order());
         Assert.Equal(["North", "Pump"], root.Find(pump.Id)!.GetAncestors().Nodes.Select(node => node.Name));
+
+        SignIn(app, "admin");
+        await app.Services.GetRequiredService<IProfileManagementService>().DeleteAsync(viewers.Id);
+        Assert.Equal([pump.Id], (await app.Services.GetRequiredService<IUserManagementService>().GetUserAsync("alice"))!.Profiles.Select(node => node.NodeId));
+        SignIn(app, "alice");
+        Assert.Equal(pump.Id, hierarchies.GetRootNode(workspace, views.Create(new() { HierarchyDefinition = workspace })).Id);
     }
 
     /// <summary>

@@ -97,6 +97,7 @@ public class UserManagementTests
         var carol = await AddUserAsync(app, "carol", [Configurator], new HierarchyNodeProfileAssociation(pump.Id, [nameof(DefaultProfileDefinitions.Manager), Operator]));
         var dave = await AddUserAsync(app, "dave", [Configurator], new HierarchyNodeProfileAssociation(pump.Id, [Operator]));
         var erin = await AddUserAsync(app, "erin", [], new HierarchyNodeProfileAssociation(fan.Id, [Operator]));
+        var frank = await AddUserAsync(app, "frank", [], new HierarchyNodeProfileAssociation(pump.Id, [Operator]));
         Assert.False(await users.CanBeManagedByCurrentUser(admin));
         Assert.True(await users.CanBeManagedByCurrentUser(erin));
 
@@ -107,11 +108,11 @@ public class UserManagementTests
 
         Assert.Equal((true, true, "Manager,Operator"), (onPump.CanManage, onPump.CanView, string.Join(",", onPump.ManageableProfiles.Select(profile => profile.Name).Order())));
         Assert.Equal((false, false), (onFan.CanManage, onFan.CanView));
-        var managed = await Task.WhenAll(new[] { dave, erin, carol, admin }.Select(users.CanBeManagedByCurrentUser));
-        Assert.Equal([true, false, false, false], managed);
+        var managed = await Task.WhenAll(new[] { dave, frank, erin, carol, admin }.Select(users.CanBeManagedByCurrentUser));
+        Assert.Equal([true, true, false, false, false], managed);
         var listed = await users.GetUsersAsync();
-        Assert.Equal(["admin", "carol", "dave"], listed.Select(user => user.UserName).Order());
-        Assert.Equal([true, false, false], listed.OrderBy(user => user.UserName).Select(user => user.DenyDetailAccess));
+        Assert.Equal(["admin", "carol", "dave", "frank"], listed.Select(user => user.UserName).Order());
+        Assert.Equal([true, false, false, false], listed.OrderBy(user => user.UserName).Select(user => user.DenyDetailAccess));
         Assert.Equal(["Manager", "Operator"], listed.Single(user => user.UserName == "dave").Profiles.Single().ManageableProfiles.Order());
         Assert.Equal([Configurator], (await users.GetUserManagementSettings()).ManageableRolesIds);
     }

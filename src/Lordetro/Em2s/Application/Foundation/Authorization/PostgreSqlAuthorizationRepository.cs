@@ -30,7 +30,11 @@ internal sealed class PostgreSqlAuthorizationRepository(ConfigurationDatabase da
 
     public async Task<bool> DeleteProfileAsync(string profileId)
     {
-        return await ExecuteAsync("DELETE FROM user_defined_profile WHERE id = @id", ("id", profileId)) > 0;
+        // The users' holdings of the profile go with it; the count is that of the profile deleted.
+        return await ExecuteAsync("""
+            WITH held AS (DELETE FROM user_node_profile WHERE profile = @id AND EXISTS (SELECT 1 FROM user_defined_profile WHERE id = @id))
+            DELETE FROM user_defined_profile WHERE id = @id
+            """, ("id", profileId)) > 0;
     }
 
     public async Task<UserDefinedProfile?> GetProfileAsync(string profileId)

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Globalization;
 using Microsoft.AspNetCore.SignalR;
 using FendaVia.Em2s;
@@ -16,7 +17,7 @@ public class HubCultureGroupManager
 	/// Keyed by group name with the default ordinal comparer, so "fr-fr" and "fr-FR" are separate
 	/// groups.
 	/// </summary>
-	private readonly Dictionary<string, CultureGroup> cultureGroups = new();
+	private readonly ConcurrentDictionary<string, CultureGroup> cultureGroups = new();
 
 	private readonly IHubContext<MessageAreaHub, IMessageAreaClient> hubContext;
 	private readonly IRootServiceProvider serviceProvider;

@@ -402,7 +402,8 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
         var authorizationProvider = rootServiceProvider.GetRequiredService<IAuthorizationProvider>();
 
         //  Assume Boolean logic AND combination of all rules
-        var otherUserRoles = await authorizationProvider.GetRolesAsync(otherUser.Roles);
+        // An empty role list skips the provider call, which would answer every role.
+        var otherUserRoles = otherUser.Roles.Length == 0 ? [] : await authorizationProvider.GetRolesAsync(otherUser.Roles);
 
         var otherUserProfilesPermissions = new List<HierarchyNodeProfileDefinitions>();
         foreach (var profileNode in otherUser.Profiles)
