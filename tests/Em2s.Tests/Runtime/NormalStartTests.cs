@@ -5,6 +5,7 @@ using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.Runtime.Services;
+using FendaVia.Em2s.Runtime.VersionScope;
 using FendaVia.Em2s.TimeSeries;
 using Lordetro.Em2s.Application.Audit;
 using Microsoft.AspNetCore.Builder;
@@ -121,6 +122,24 @@ public class NormalStartTests
         await Assert.ThrowsAsync<InvalidOperationException>(() => app.Services.GetRequiredService<IRuntimeVersionManager>().ApplyAsync());
 
         Assert.Equal(RuntimeStatus.Maintenance, RuntimeHostTests.Runtime(app).Status);
+    }
+
+    [Fact]
+    public async Task VersionFailingToStartIsNotLeftRunning()
+    {
+        var module = new RecordingModule();
+        await using var app = await StartAsync([], runtime => runtime.RegisterModule("Recording", module));
+        IServiceProvider services = app.Services;
+        var executionManager = services.GetRequiredService<IExecutionManager>();
+        int failingVersion = services.GetRequiredService<IConfigurationVersionManager>().GetCurrent()!.Id;
+        module.FailOnStarted = true;
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => services.GetRequiredService<IRuntimeVersionManager>().ApplyAsync());
+
+        Assert.Equal(RuntimeStatus.Maintenance, RuntimeHostTests.Runtime(app).Status);
+        Assert.False(executionManager.IsStarted);
+        Assert.Equal(ExecutionState.Stopped, executionManager.ExecutionState.State);
+        Assert.Throws<InvalidOperationException>(() => services.GetRequiredService<IRuntimeEntityStoreManager>().GetEntityStore(failingVersion));
     }
 
     [Fact]

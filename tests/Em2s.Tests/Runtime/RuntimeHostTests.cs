@@ -140,6 +140,8 @@ public class RuntimeHostTests
 
         public bool FailOnShutdown { get; init; }
 
+        public bool FailOnStarted { get; set; }
+
         public IEntityStore? StartedStore { get; private set; }
 
         public override void ConfigurationApplicationReady(ConfigurationApplicationStartedContext context)
@@ -152,6 +154,14 @@ public class RuntimeHostTests
             StartedStore = context.EntityStore;
             Calls.Add("Started");
             return Task.CompletedTask;
+        }
+
+        public override void Started(ExecutionApplicationModuleStartedContext context)
+        {
+            if (FailOnStarted)
+            {
+                throw new InvalidOperationException("The module does not start.");
+            }
         }
 
         public override void ApplicationShutdown(ApplicationShutdownContext context)

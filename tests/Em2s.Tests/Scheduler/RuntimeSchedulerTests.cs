@@ -86,6 +86,32 @@ public sealed class RuntimeSchedulerTests : IDisposable
     }
 
     [Fact]
+    public void RunDefinitionIsKeptWhileALaterInstanceRunsOnIt()
+    {
+        schedulerOptions.DelayBeforeRemovingEndedTask = TimeSpan.FromMilliseconds(50);
+        using var gate = new ManualResetEventSlim();
+        var runs = 0;
+        var options = new ManualTaskOptions();
+        ITaskWorkflowFactory factory = _ => new Workflow(_ =>
+        {
+            if (Interlocked.Increment(ref runs) > 1)
+            {
+                gate.Wait();
+            }
+        });
+
+        ITaskInstance first = scheduler.Run(executionContext, Name, factory, options);
+        first.Wait(TimeSpan.MaxValue, true);
+        ITaskInstance second = scheduler.Run(executionContext, Name, factory, options);
+        Assert.True(SpinWait.SpinUntil(() => !second.Task.Instances.Contains(first), TimeSpan.FromSeconds(30)));
+        SpinWait.SpinUntil(() => scheduler.FindTasks(new TaskCriteria()).Count == 0, TimeSpan.FromMilliseconds(200));
+
+        Assert.Same(second, scheduler.Run(executionContext, Name, factory, options));
+        gate.Set();
+        Assert.True(second.Wait(TimeSpan.MaxValue, true));
+    }
+
+    [Fact]
     public void RunWithAnExpiredLicenceDoesNotRunTheWorkflow()
     {
         license.Status = LicenseStatus.Expired;

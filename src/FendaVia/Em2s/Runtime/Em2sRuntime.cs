@@ -319,8 +319,9 @@ internal class Em2sRuntime : IEm2sRuntimeInternal
         {
             return await runtimeManager.ApplyLatestClosedVersionAsync(new LoggerProgress(logger));
         }
-        catch
+        catch (Exception ex)
         {
+            logger.LogError(ex, "An error occurred while applying the latest closed version");
             return null;
         }
     }

@@ -255,7 +255,7 @@ internal class RuntimeExecutionManager : IExecutionManager
 
             // Set before services load and tasks are scheduled, so the scheduler handler never
             // treats this version as finished while it is starting. From here on IsStarted is
-            // true.
+            // true, until a failing step below clears it and releases the scope as Stop does.
             currentRunningVersionId = simulation.VersionId;
 
             versionedServiceManager.LoadServices(context);
@@ -293,6 +293,22 @@ internal class RuntimeExecutionManager : IExecutionManager
         catch (Exception ex)
         {
             logger.LogError(ex, "An error occured while starting simulation '{SimulationName}'. (Id: {SimulationId})", simulation.Name, simulation.Id);
+            if (currentRunningVersionId != null)
+            {
+                scheduler.StopTriggersOfTasks();
+                currentRunningVersionId = null;
+                if (executionProgress != null)
+                {
+                    scheduler.UnsubscribeExecutionProgress(executionProgress);
+                    executionProgress = null;
+                }
+
+                if (scheduler.NumberOfRunningTaskOnVersion(simulation.VersionId) == 0)
+                {
+                    runtimeScopeDisposer.DisposeScope(simulation.VersionId);
+                }
+            }
+
             OnExecutionStateChanged(new ExecutionStateInfo(simulation, Execution.ExecutionState.Stopped));
             throw;
         }

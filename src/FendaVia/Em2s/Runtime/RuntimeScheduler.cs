@@ -147,11 +147,8 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
 
         // A second Run with the same unique id reuses the existing definition, keeping its first
         // name and factory.
-        if (!this.tasks.TryGetValue(options.UniqueId, out TaskDefinition task))
-        {
-            this.tasks[options.UniqueId] = task =
-                new TaskDefinition(this, name, workFlowFactory, executionContext.ServiceProvider, options, Array.Empty<TaskTrigger>(), options.UniqueId);
-        }
+        TaskDefinition task = this.tasks.GetOrAdd(options.UniqueId, _ =>
+            new TaskDefinition(this, name, workFlowFactory, executionContext.ServiceProvider, options, Array.Empty<TaskTrigger>(), options.UniqueId));
 
         return this.QueueTask(executionContext, task);
     }
@@ -417,7 +414,7 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
             this.taskAutoIncrementIndex = 0;
         }
 
-        int id = ++this.taskAutoIncrementIndex;
+        int id = Interlocked.Increment(ref this.taskAutoIncrementIndex);
 
         ITaskInstance instance = definition.CreateInstance(context, id, DateTime.UtcNow);
         this.ReportExecutionProgress(new SchedulerExecutionProgress((string)definition.Name));
@@ -441,9 +438,9 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
 
         instance.Task.RemoveInstance(instance);
 
-        // Tasks started through Run are one-off: once their instance is removed the definition is
-        // removed and disposed.
-        if (instance.Task.Options is RunnableTaskOptions)
+        // Tasks started through Run are one-off: once their last instance is removed the definition
+        // is removed and disposed.
+        if (instance.Task.Options is RunnableTaskOptions && instance.Task.Instances.Count == 0)
         {
             // The task can't be used anymore.
             this.tasks.TryRemove(instance.Task.UniqueId, out _);
@@ -484,8 +481,8 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
             {
                 // A TaskScheduled event is published only when the trigger gives a next run date.
                 using var scope = this.executionContext.GetService<IServiceScopeFactory>().CreateScope();
-                scope.ServiceProvider.GetRequiredService<IEventBus>()
-                     .PublishAsync(new TaskScheduled(this.Task, nextScheduleDate.Value));
+                AsyncHelper.RunSynchronously(() => scope.ServiceProvider.GetRequiredService<IEventBus>()
+                     .PublishAsync(new TaskScheduled(this.Task, nextScheduleDate.Value)));
             }
         }
     }

@@ -61,13 +61,19 @@ namespace FendaVia.Em2s.Runtime.VersionScope
         public IEntityStore CreateEntityStore(Simulation simulation, EntityStoreLoadOptions options)
         {
             // GetOrAdd can run the factory more than once under concurrent calls for one version;
-            // only one result is kept and the other loaded store is not disposed.
-            return entityStoreCache.GetOrAdd(simulation.VersionId, _ =>
+            // only one result is kept and a store this call loaded in vain is disposed.
+            IEntityStore? loadedEntityStore = null;
+            var entityStore = entityStoreCache.GetOrAdd(simulation.VersionId, _ =>
             {
                 var runtimeEntityStore = new RuntimeEntityStore(executionApplication, runtimeEntityStoreOptions);
                 runtimeEntityStore.Load(simulation, options);
-                return runtimeEntityStore;
+                return loadedEntityStore = runtimeEntityStore;
             });
+            if (loadedEntityStore != null && loadedEntityStore != entityStore)
+            {
+                (loadedEntityStore as IRuntimeDisposable)?.Dispose();
+            }
+            return entityStore;
         }
 
         public void DisposeEntityStore(Int32 versionId)

@@ -47,9 +47,9 @@ namespace FendaVia.Em2s.Runtime.VersionScope
                 }
                 return existingInstance;
             }
-            // The lookup and this store are not one atomic step, so two concurrent first calls can
-            // each store an instance, and the later write wins.
-            return scopeServices[serviceType] = instance;
+            // A concurrent first call that stored its instance in between wins; this one is then
+            // disposed as above.
+            return scopeServices.TryAdd(serviceType, instance) ? instance : GetOrAddService(serviceType, version, instance);
         }
 
         public object GetService(Type serviceType, int version)
