@@ -104,9 +104,11 @@ public class UserManagementTests
         SignIn(app, "carol");
         var manageable = app.Services.GetRequiredService<ICurrentUserManageablePermissions>();
         var onPump = await manageable.CanManage(new HierarchyNodeProfileDefinitions(pump.Id, []));
+        var onSite = await manageable.CanManage(new HierarchyNodeProfileDefinitions(site.Id, []));
         var onFan = await manageable.CanManage(new HierarchyNodeProfileDefinitions(fan.Id, []));
 
         Assert.Equal((true, true, "Manager,Operator"), (onPump.CanManage, onPump.CanView, string.Join(",", onPump.ManageableProfiles.Select(profile => profile.Name).Order())));
+        Assert.Equal((false, true), (onSite.CanManage, onSite.CanView));
         Assert.Equal((false, false), (onFan.CanManage, onFan.CanView));
         var managed = await Task.WhenAll(new[] { dave, frank, erin, carol, admin }.Select(users.CanBeManagedByCurrentUser));
         Assert.Equal([true, true, false, false, false], managed);

@@ -30,7 +30,7 @@ internal class EntityCommentExporter
                 DateTimeCellStyleSetter),
             new ExportFieldMap<object>(culture => manager.GetString("ExportHeaderEndTime", culture), comment => ConvertDateToLocal(comment.EndTime),
                 DateTimeCellStyleSetter),
-            new ExportFieldMap<object>(culture => manager.GetString("ExportHeaderCreatedBy", culture), comment => comment.CreatedBy, DateTimeCellStyleSetter),
+            new ExportFieldMap<object>(culture => manager.GetString("ExportHeaderCreatedBy", culture), comment => comment.CreatedBy),
             new ExportFieldMap<object>(culture => manager.GetString("ExportHeaderModifiedAt", culture), comment => ConvertDateToLocal(comment.ModifiedAt),
                 DateTimeCellStyleSetter),
             new ExportFieldMap<object>(culture => manager.GetString("ExportHeaderLastAuthor", culture), comment => comment.LastAuthor),

@@ -90,8 +90,11 @@ namespace Lordetro.Em2s.Application.Foundation.Authorization
             var newProfileDefinition = ProfileDefinition.Create("Core", profile, profileDefinition.DisplayName, newPermissions);
 
             // Replaces the profile only if it has not changed since it was read. If a concurrent
-            // grant got there first, this update is silently dropped.
-            profiles.TryUpdate(key, newProfileDefinition, profileDefinition);
+            // grant got there first, the grant is made again on the profile it stored.
+            if (!profiles.TryUpdate(key, newProfileDefinition, profileDefinition))
+            {
+                GrantPermissionsForProfile(profile, permissions);
+            }
         }
 
         public void GrantPermissionsForRole(Enum role, params ApplicationPermission[] permissions)
@@ -114,8 +117,11 @@ namespace Lordetro.Em2s.Application.Foundation.Authorization
 
             var newRoleDefinition = RoleDefinition.Create("Core", role, roleDefinition.DisplayName, newPermissions);
 
-            // Same rule as for profiles: if a concurrent change happened, this grant is lost.
-            roles.TryUpdate(key, newRoleDefinition, roleDefinition);
+            // Same rule as for profiles: if a concurrent change happened, the grant is made again.
+            if (!roles.TryUpdate(key, newRoleDefinition, roleDefinition))
+            {
+                GrantPermissionsForRole(role, permissions);
+            }
         }
 
         public void RegisterPermission(ProfilePermission permission)

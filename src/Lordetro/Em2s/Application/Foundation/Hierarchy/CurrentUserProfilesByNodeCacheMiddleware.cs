@@ -25,9 +25,13 @@ internal class CurrentUserProfilesByNodeCacheMiddleware
     {
         cacheContainer.CurrentBuilder = cacheFactory.Create();
 
-        await next(context);
-
-        // Runs only when the pipeline completes without throwing. An exception skips this reset.
-        cacheContainer.CurrentBuilder = null;
+        try
+        {
+            await next(context);
+        }
+        finally
+        {
+            cacheContainer.CurrentBuilder = null;
+        }
     }
 }

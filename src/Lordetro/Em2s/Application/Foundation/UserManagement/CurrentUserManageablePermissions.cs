@@ -234,8 +234,9 @@ internal class CurrentUserManageablePermissions : ICurrentUserManageablePermissi
             {
                 profilesFromCache.AddRange(ancestorCurrentUserProfileInfo.ProfileDefinitions);
 
-                // Check all ancestors if necessary
-                hasAccessToCurrentUserNode |= ancestorCurrentUserProfileInfo.HasAccessToCurrentUserNode;
+                // Only the current user's own nodes pass access on to the nodes under them; a node
+                // cached as accessible because a user node lies below it does not.
+                hasAccessToCurrentUserNode |= currentUserAuthorizationInfo.Profiles.Any(p => p.NodeId == ancestor.Id);
             }
         }
 
