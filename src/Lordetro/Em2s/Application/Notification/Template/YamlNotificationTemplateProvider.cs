@@ -6,11 +6,8 @@ namespace Lordetro.Em2s.Application.Notification.Template;
 
 internal class YamlNotificationTemplateProvider : YamlTemplateProviderBase<NotificationTemplate, INotificationTemplateFileProvider>, INotificationTemplateProvider
 {
-    private readonly ILogger<YamlNotificationTemplateProvider> logger;
-
     public YamlNotificationTemplateProvider(IEnumerable<INotificationTemplateFileProvider> fileProviders, ILogger<YamlNotificationTemplateProvider> logger) : base(fileProviders, logger)
     {
-        this.logger = logger;
     }
 
     public async Task<NotificationTemplate?> GetNotificationTemplateAsync(NotificationTemplateDescriptorContext context, CancellationToken cancellationToken = default)
@@ -22,7 +19,7 @@ internal class YamlNotificationTemplateProvider : YamlTemplateProviderBase<Notif
 
     protected override async Task<NotificationTemplate?> ToTemplateAsync(IFileInfo fileInfo)
     {
-        return await fileInfo.ToNotificationTemplateAsync(logger);
+        return await fileInfo.ToNotificationTemplateAsync(Logger);
     }
 
     /// <summary>

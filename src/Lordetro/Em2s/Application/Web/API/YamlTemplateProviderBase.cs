@@ -12,15 +12,16 @@ public abstract class YamlTemplateProviderBase<TTemplate, TFileProvider>
     where TFileProvider : IFileProvider
 {
     private readonly IEnumerable<TFileProvider> fileProviders;
-    private readonly ILogger logger;
     private readonly Lazy<Task<IReadOnlyList<TTemplate>>> cache;
 
     protected YamlTemplateProviderBase(IEnumerable<TFileProvider> fileProviders, ILogger logger)
     {
         this.fileProviders = fileProviders;
-        this.logger = logger;
+        Logger = logger;
         cache = new Lazy<Task<IReadOnlyList<TTemplate>>>(LoadTemplatesAsync);
     }
+
+    protected ILogger Logger { get; }
 
     protected Task PrepareCache() => cache.Value;
 
@@ -64,7 +65,7 @@ public abstract class YamlTemplateProviderBase<TTemplate, TFileProvider>
             }
         }
 
-        logger.LogInformation("{Count} templates read", templates.Count);
+        Logger.LogInformation("{Count} templates read", templates.Count);
 
         return templates;
     }
