@@ -139,7 +139,10 @@ public class NormalStartTests
         Assert.Equal(RuntimeStatus.Maintenance, RuntimeHostTests.Runtime(app).Status);
         Assert.False(executionManager.IsStarted);
         Assert.Equal(ExecutionState.Stopped, executionManager.ExecutionState.State);
-        Assert.Throws<InvalidOperationException>(() => services.GetRequiredService<IRuntimeEntityStoreManager>().GetEntityStore(failingVersion));
+        // A task started with the version may still run: the scope is released when it ends.
+        var storeManager = services.GetRequiredService<IRuntimeEntityStoreManager>();
+        Assert.True(SpinWait.SpinUntil(() => Record.Exception(() => storeManager.GetEntityStore(failingVersion)) is InvalidOperationException,
+                                       TimeSpan.FromSeconds(10)));
     }
 
     [Fact]
