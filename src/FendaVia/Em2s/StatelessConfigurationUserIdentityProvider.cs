@@ -11,12 +11,12 @@ namespace FendaVia.Em2s;
 internal class StatelessConfigurationUserIdentityProvider : IConfigurationUserIdentityProvider
 {
     private readonly IHttpContextAccessor contextAccessor;
-    private readonly System.IServiceProvider serviceProvider;
+    private readonly IServiceProvider serviceProvider;
 
     /// <summary>
     /// Resolves the user per call, preferring a scoped provider when one can be resolved.
     /// </summary>
-    public StatelessConfigurationUserIdentityProvider(IHttpContextAccessor contextAccessor, System.IServiceProvider serviceProvider)
+    public StatelessConfigurationUserIdentityProvider(IHttpContextAccessor contextAccessor, IServiceProvider serviceProvider)
     {
         this.contextAccessor = contextAccessor;
         this.serviceProvider = serviceProvider;

@@ -11,7 +11,7 @@ public interface IExecutionContext : IEm2sServiceProvider
 
     IExecutionApplication Application { get; }
 
-    System.IServiceProvider ServiceProvider { get; }
+    IServiceProvider ServiceProvider { get; }
 
     Simulation Simulation { get; }
 

@@ -4,4 +4,4 @@ namespace FendaVia.Em2s.Execution;
 /// Creates the workflow of one task instance from the service provider of the instance's
 /// execution context.
 /// </summary>
-public delegate ITaskWorkflow ITaskWorkflowFactory(System.IServiceProvider serviceProvider);
+public delegate ITaskWorkflow ITaskWorkflowFactory(IServiceProvider serviceProvider);

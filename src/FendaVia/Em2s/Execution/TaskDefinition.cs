@@ -18,7 +18,7 @@ public sealed class TaskDefinition : IDisposable
     /// provider of its own execution context, since a scheduled task outlives the version it was
     /// first registered on.
     /// </summary>
-    internal TaskDefinition(IScheduler scheduler, LocalizableString name, ITaskWorkflowFactory workflowFactory, System.IServiceProvider serviceProvider,
+    internal TaskDefinition(IScheduler scheduler, LocalizableString name, ITaskWorkflowFactory workflowFactory, IServiceProvider serviceProvider,
         TaskOptions options, IEnumerable<TaskTrigger> triggers, Guid uniqueId)
     {
         ValidationHelper.IsNotNull(scheduler, nameof(scheduler));
