@@ -19,9 +19,9 @@ internal class StatelessRuntime : IEm2sRuntime
 {
     private readonly IConfigurationVersionManager configurationVersionManager;
 
-    private readonly Em2sRuntimeConfiguration em2SRuntimeConfiguration;
+    private readonly Em2sRuntimeConfiguration em2sRuntimeConfiguration;
 
-    private readonly IEm2sSqlDatabase em2SSqlDatabase;
+    private readonly IEm2sSqlDatabase em2sSqlDatabase;
 
     private readonly ILicenseInfoProvider licenseInfoProvider;
 
@@ -41,15 +41,15 @@ internal class StatelessRuntime : IEm2sRuntime
 
     public RuntimeStatus Status { get; private set; } = RuntimeStatus.Unknown;
 
-    public StatelessRuntime(IConfigurationVersionManager configurationVersionManager, ILicenseInfoProvider licenseInfoProvider, ILogger<StatelessRuntime> logger, IModuleService moduleService, Em2sRuntimeOptions options, IEm2sSqlDatabase em2SSqlDatabase, Em2sRuntimeConfiguration em2SRuntimeConfiguration, ISimulationManager simulationManager, RegisteredModules registeredModules, IServiceProvider serviceProvider, ConfigurationVersionRuntimeService configurationVersionRuntimeService)
+    public StatelessRuntime(IConfigurationVersionManager configurationVersionManager, ILicenseInfoProvider licenseInfoProvider, ILogger<StatelessRuntime> logger, IModuleService moduleService, Em2sRuntimeOptions options, IEm2sSqlDatabase em2sSqlDatabase, Em2sRuntimeConfiguration em2sRuntimeConfiguration, ISimulationManager simulationManager, RegisteredModules registeredModules, IServiceProvider serviceProvider, ConfigurationVersionRuntimeService configurationVersionRuntimeService)
     {
         this.configurationVersionManager = configurationVersionManager;
         this.licenseInfoProvider = licenseInfoProvider;
         this.logger = logger;
         this.moduleService = moduleService;
         this.options = options;
-        this.em2SSqlDatabase = em2SSqlDatabase;
-        this.em2SRuntimeConfiguration = em2SRuntimeConfiguration;
+        this.em2sSqlDatabase = em2sSqlDatabase;
+        this.em2sRuntimeConfiguration = em2sRuntimeConfiguration;
         this.simulationManager = simulationManager;
         this.registeredModules = registeredModules;
         this.serviceProvider = serviceProvider;
@@ -69,17 +69,17 @@ internal class StatelessRuntime : IEm2sRuntime
         {
             licenseInfoProvider.CheckLicense(logger, moduleService, options);
             CreateFirstVersionIfNecessary();
-            em2SSqlDatabase.CheckComponentsDatabaseVersion();
+            em2sSqlDatabase.CheckComponentsDatabaseVersion();
             // Maintenance and minimal modes return before StartModules, so in those modes no
             // module receives RuntimeStartedAsync.
-            if (em2SRuntimeConfiguration.EnableMaintenanceState)
+            if (em2sRuntimeConfiguration.EnableMaintenanceState)
             {
                 Status = RuntimeStatus.InMaintenance;
                 logger.LogInformation("EM2S Runtime started (Maintenance Mode)");
                 return;
             }
 
-            if (em2SRuntimeConfiguration.Mode == RuntimeMode.MinimalProcessing)
+            if (em2sRuntimeConfiguration.Mode == RuntimeMode.MinimalProcessing)
             {
                 Status = RuntimeStatus.Running;
                 logger.LogInformation("EM2S Runtime started (Minimal Mode)");
@@ -87,7 +87,7 @@ internal class StatelessRuntime : IEm2sRuntime
             }
 
             StartModules();
-            var entityStore = em2SRuntimeConfiguration.Mode != RuntimeMode.MinimalProcessing
+            var entityStore = em2sRuntimeConfiguration.Mode != RuntimeMode.MinimalProcessing
                 ? serviceProvider.GetService<IEntityStore>()
                 : new Em2sRuntime.DummyEntityStore(serviceProvider);
             // Modules are awaited one at a time in registration order. If one throws, the later
@@ -113,7 +113,7 @@ internal class StatelessRuntime : IEm2sRuntime
         // Status must be read before it is set to Stopping below. Only a running, non-minimal
         // runtime hands modules the container's entity store; every other state gets a
         // DummyEntityStore, so ApplicationShutdown always receives a store.
-        var entityStore = Status == RuntimeStatus.Running && em2SRuntimeConfiguration.Mode != RuntimeMode.MinimalProcessing
+        var entityStore = Status == RuntimeStatus.Running && em2sRuntimeConfiguration.Mode != RuntimeMode.MinimalProcessing
             ? serviceProvider.GetService<IEntityStore>()
             : new Em2sRuntime.DummyEntityStore(serviceProvider);
         Status = RuntimeStatus.Stopping;
