@@ -85,10 +85,10 @@ public class StatelessEntityStore : IEntityStore
     /// </summary>
     private class StatelessReadOnlyEntitiesCollection : IReadOnlyEntitiesCollection
     {
-        private IEntityService vp;
+        private IEntityService entityService;
         public StatelessReadOnlyEntitiesCollection(IEntityService entityService)
         {
-            this.vp = entityService;
+            this.entityService = entityService;
         }
 
         /// <summary>
@@ -116,7 +116,7 @@ public class StatelessEntityStore : IEntityStore
         /// </summary>
         public IEnumerator<EntityBase> GetEnumerator()
         {
-            return this.vp.FindSync<EntityBase>().GetEnumerator();
+            return this.entityService.FindSync<EntityBase>().GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
@@ -126,7 +126,7 @@ public class StatelessEntityStore : IEntityStore
 
         public IEnumerable<T> OfType<T>() where T : IEntityBase
         {
-            return this.vp.FindSync<T>();
+            return this.entityService.FindSync<T>();
         }
     }
 }
