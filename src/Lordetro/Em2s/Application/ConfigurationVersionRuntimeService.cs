@@ -15,15 +15,15 @@ namespace Lordetro.Em2s.Application;
 /// </summary>
 internal class ConfigurationVersionRuntimeService
 {
-    private readonly Microsoft.Extensions.Options.IOptions<FendaVia.Em2s.Runtime.Configuration.ExecutionOptions> executionOptions;
-    private readonly FendaVia.Em2s.Runtime.IRuntimeScheduler scheduler;
+    private readonly IOptions<ExecutionOptions> executionOptions;
+    private readonly IRuntimeScheduler scheduler;
     private readonly IServiceProvider serviceProvider;
-    private readonly FendaVia.Em2s.Execution.IExecutionApplicationModuleManager executionApplicationModuleManager;
-    private readonly FendaVia.Em2s.Runtime.VersionScope.IRuntimeVersionedServiceManager runtimeVersionedServiceManager;
-    private readonly FendaVia.Em2s.Runtime.VersionScope.IRuntimeCurrentVersionManager runtimeCurrentVersionManager;
-    private readonly Microsoft.Extensions.Logging.ILogger<ConfigurationVersionRuntimeService> logger;
+    private readonly IExecutionApplicationModuleManager executionApplicationModuleManager;
+    private readonly IRuntimeVersionedServiceManager runtimeVersionedServiceManager;
+    private readonly IRuntimeCurrentVersionManager runtimeCurrentVersionManager;
+    private readonly ILogger<ConfigurationVersionRuntimeService> logger;
     private readonly FendaVia.Em2s.Runtime.ILicenseInfoProvider licenseInfoProvider;
-    private readonly FendaVia.Em2s.Execution.IExecutionManager executionManager;
+    private readonly IExecutionManager executionManager;
     /// <summary>
     /// False until the first StartConfigurationVersion finishes, so the first call skips the
     /// closing sequence because nothing is running yet.
@@ -32,7 +32,7 @@ internal class ConfigurationVersionRuntimeService
 
     public ConfigurationVersionRuntimeService(
         IServiceProvider serviceProvider,
-        Microsoft.Extensions.Options.IOptions<ExecutionOptions> executionOptions,
+        IOptions<ExecutionOptions> executionOptions,
         IRuntimeScheduler scheduler,
         IExecutionApplicationModuleManager executionApplicationModuleManager,
         IRuntimeVersionedServiceManager runtimeVersionedServiceManager,

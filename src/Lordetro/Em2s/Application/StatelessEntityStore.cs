@@ -13,10 +13,10 @@ public class StatelessEntityStore : IEntityStore
 {
     private readonly IApplicationContext applicationContext;
     private readonly IEntityService entityService;
-    private readonly System.IServiceProvider serviceProvider;
+    private readonly IServiceProvider serviceProvider;
     private readonly StatelessReadOnlyEntitiesCollection internalEntities;
     
-    public StatelessEntityStore(System.IServiceProvider serviceProvider, IEntityService entityService, IApplicationContext applicationContext)
+    public StatelessEntityStore(IServiceProvider serviceProvider, IEntityService entityService, IApplicationContext applicationContext)
     {
         this.serviceProvider = serviceProvider;
         this.entityService = entityService;

@@ -11,8 +11,8 @@ namespace Lordetro.Em2s.Application;
 [ExcludeFromCodeCoverage]
 internal class StatelessExecutionContext : IExecutionContext
 {
-    private readonly System.IServiceProvider serviceProvider;
-    public StatelessExecutionContext(System.IServiceProvider serviceProvider)
+    private readonly IServiceProvider serviceProvider;
+    public StatelessExecutionContext(IServiceProvider serviceProvider)
     {
         this.serviceProvider = serviceProvider;
         // The default simulation is captured once here, so a later change of the default is not
@@ -36,7 +36,7 @@ internal class StatelessExecutionContext : IExecutionContext
 
     public ITimeService TimeService => serviceProvider.GetRequiredService<ITimeService>();
 
-    public System.IServiceProvider ServiceProvider => this.serviceProvider;
+    public IServiceProvider ServiceProvider => this.serviceProvider;
 
     public object TryGetService(Type serviceType)
     {

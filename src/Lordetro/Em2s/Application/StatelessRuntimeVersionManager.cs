@@ -9,9 +9,9 @@ namespace Lordetro.Em2s.Application;
 [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage(Justification = "This class is just a wrapper")]
 internal class StatelessRuntimeVersionManager : IRuntimeVersionManager
 {
-    private readonly Lordetro.Em2s.Configuration.Services.IExecutionVersionManager executionVersionManager;
+    private readonly IExecutionVersionManager executionVersionManager;
 
-    public StatelessRuntimeVersionManager(Lordetro.Em2s.Configuration.Services.IExecutionVersionManager executionVersionManager)
+    public StatelessRuntimeVersionManager(IExecutionVersionManager executionVersionManager)
     {
         this.executionVersionManager = executionVersionManager;
     }
