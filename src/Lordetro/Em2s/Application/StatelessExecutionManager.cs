@@ -60,7 +60,7 @@ internal sealed class StatelessExecutionManager : IExecutionManager, IDisposable
     /// </summary>
     public void Start()
     {
-        this.ExecutionState = new ExecutionStateInfo(this.ExecutionState.Simulation, FendaVia.Em2s.Execution.ExecutionState.Started, new SchedulerExecutionProgress("Running")); ;
+        this.ExecutionState = new ExecutionStateInfo(this.ExecutionState.Simulation, FendaVia.Em2s.Execution.ExecutionState.Started, new SchedulerExecutionProgress("Running"));
     }
 
     public void Stop()
