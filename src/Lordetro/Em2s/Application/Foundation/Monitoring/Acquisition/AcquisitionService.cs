@@ -246,7 +246,7 @@ internal class AcquisitionService : IAcquisitionService
             var connector = source!.DataConnector!;
 
             var status = await this.acquisitionStatusProvider.GetStatusAsync(currentTime, connector, cancellationToken);
-            return (status, this.acquisitionStatusProvider.GetFormatedStatus(status), connector?.Name);
+            return (status, this.acquisitionStatusProvider.GetFormattedStatus(status), connector?.Name);
         }
     }
 }

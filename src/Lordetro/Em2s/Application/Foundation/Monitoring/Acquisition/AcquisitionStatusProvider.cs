@@ -39,7 +39,7 @@ internal class AcquisitionStatusProvider
     /// <summary>
     /// Returns an empty string when the enum member has no localizable display-name attribute.
     /// </summary>
-    internal string GetFormatedStatus(AcquisitionStatus acquisitionStatus)
+    internal string GetFormattedStatus(AcquisitionStatus acquisitionStatus)
     {
         var fieldInfo = typeof(AcquisitionStatus).GetField(acquisitionStatus.ToString());
         var displayAttribute = fieldInfo?.GetCustomAttribute<LocalizableEnumMemberDisplayNameAttribute>();
