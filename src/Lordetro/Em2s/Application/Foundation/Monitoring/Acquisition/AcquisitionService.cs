@@ -58,8 +58,8 @@ internal class AcquisitionService : IAcquisitionService
             // parent entity.
             if (TryGetValidTimeSeries(child, out var ts) && IsAcquisitionTimeSeries(ts) && child.Node.RelevantParent is EntityHierarchyNode entityNode)
             {
-                var acq = await this.ToAcquisitionModelAsync(entityNode.Entity, time, ts, cancellationToken);
-                acquisitions.Add(acq);
+                var acquisition = await this.ToAcquisitionModelAsync(entityNode.Entity, time, ts, cancellationToken);
+                acquisitions.Add(acquisition);
             }
         }
 
@@ -212,11 +212,11 @@ internal class AcquisitionService : IAcquisitionService
                 throw new InvalidOperationException("Parent entity, time series and currentTime must be set before building");
             }
 
-            var (acqStatus, sStatus, source) = await this.GetConnectorInfoAsync(this.currentTime.Value, cancellationToken);
+            var (acqStatus, statusDisplay, source) = await this.GetConnectorInfoAsync(this.currentTime.Value, cancellationToken);
 
             var delayInfo = this.acquisitionDelayProvider.GetAcquisitionDelayInfo(this.currentTime.Value, this.timeSeries);
 
-            var result = await this.customColumnManager.GetColumnValuesAsync(this.parentEntity, this.currentTime.Value, cancellationToken);
+            var customColumnValues = await this.customColumnManager.GetColumnValuesAsync(this.parentEntity, this.currentTime.Value, cancellationToken);
 
             return new AcquisitionModel(
                 this.parentEntity.Id,
@@ -225,16 +225,16 @@ internal class AcquisitionService : IAcquisitionService
                 this.parentTypeDisplayName!,
                 this.timeSeries.Name!,
                 acqStatus,
-                sStatus,
+                statusDisplay,
                 source!,
                 delayInfo.AcquisitionDelayStatus,
                 delayInfo.DurationSinceLastValue,
                 this.timeSeries.LastDataSampleTime,
                 this.timeSeries.Quantity?.Name ?? string.Empty,
                 this.timeSeries.GetFullName(),
-                result.EquipmentBatteryLevel,
-                result.EquipmentFailureStatus,
-                result.EquipmentFailure);
+                customColumnValues.EquipmentBatteryLevel,
+                customColumnValues.EquipmentFailureStatus,
+                customColumnValues.EquipmentFailure);
         }
 
         private async Task<(AcquisitionStatus Status, string StringStatus, string? Source)> GetConnectorInfoAsync(DateTime currentTime, CancellationToken cancellationToken)
