@@ -122,8 +122,7 @@ internal class AcquisitionService : IAcquisitionService
 
         // Selects descendants at entity level; whether each one is a series is checked later per
         // child.
-        var children = node.SelectEntityNodes<EntityBase>(HierarchyLevel.Entity).ToList();
-        return children;
+        return node.SelectEntityNodes<EntityBase>(HierarchyLevel.Entity).ToList();
     }
 
     private static bool TryGetValidTimeSeries(HierarchyNodeView child, [NotNullWhen(true)] out TimeSeriesBase? timeSeries)
