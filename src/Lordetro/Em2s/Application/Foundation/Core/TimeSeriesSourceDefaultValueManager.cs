@@ -19,7 +19,7 @@ internal class TimeSeriesSourceDefaultValueManager
     private readonly IComputeDispatcherSessionFactory computeDispatcherSessionFactory;
     private readonly ITimeSeriesDataContainerManager dataContainerManager;
 
-    private readonly DateTime minDateTimeUtc;
+    private readonly DateTime fallbackSampleTimeUtc;
 
     public TimeSeriesSourceDefaultValueManager(
         ILogger<TimeSeriesSourceDefaultValueManager> logger,
@@ -38,7 +38,7 @@ internal class TimeSeriesSourceDefaultValueManager
 
         // Fallback sample time for sources that are not data connector sources: the Unix epoch,
         // 1970-01-01 00:00:00 UTC.
-        minDateTimeUtc = DateTime.UnixEpoch;
+        fallbackSampleTimeUtc = DateTime.UnixEpoch;
     }
 
     public async Task ApplyAsync()
@@ -101,7 +101,7 @@ internal class TimeSeriesSourceDefaultValueManager
                               {
                                   var defaultValue = ts.Source!.SourceDefaultValue!.Value;
 
-                                  DateTime sampleTime = minDateTimeUtc;
+                                  DateTime sampleTime = fallbackSampleTimeUtc;
                                   
                                   if (ts.Source is IDataConnectorTimeSeriesSource { DataConnector: not null } dataConnectorTimeSeriesSource)
                                   {
