@@ -12,17 +12,17 @@ namespace FendaVia.Em2s.Runtime;
 [ExcludeFromCodeCoverage]
 public class Em2sHostedService : BackgroundService
 {
-    private readonly IEm2sRuntime em2SRuntime;
+    private readonly IEm2sRuntime em2sRuntime;
     private readonly ILogger<Em2sHostedService> logger;
     private readonly IServiceProvider serviceProvider;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="Em2sHostedService"/> class.
     /// </summary>
-    /// <param name="em2SRuntime">The em2s runtime.</param>
-    public Em2sHostedService(IEm2sRuntime em2SRuntime, ILogger<Em2sHostedService> logger, IServiceProvider serviceProvider)
+    /// <param name="em2sRuntime">The em2s runtime.</param>
+    public Em2sHostedService(IEm2sRuntime em2sRuntime, ILogger<Em2sHostedService> logger, IServiceProvider serviceProvider)
     {
-        this.em2SRuntime = em2SRuntime;
+        this.em2sRuntime = em2sRuntime;
         this.serviceProvider = serviceProvider;
         this.logger = logger;
     }
@@ -34,7 +34,7 @@ public class Em2sHostedService : BackgroundService
     public override async Task StopAsync(CancellationToken cancellationToken)
     {
         await base.StopAsync(cancellationToken).ConfigureAwait(false);
-        await em2SRuntime.StopAsync(cancellationToken).ConfigureAwait(false);
+        await em2sRuntime.StopAsync(cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ public class Em2sHostedService : BackgroundService
         // ExecuteAsync, and the runtime is then never started.
         await RunStartupTasksAsync(stoppingToken);
 
-        await em2SRuntime.StartAsync(stoppingToken);
+        await em2sRuntime.StartAsync(stoppingToken);
     }
 
     private async Task RunStartupTasksAsync(CancellationToken cancellationToken = default)
