@@ -29,7 +29,7 @@ internal class Em2sRuntime : IEm2sRuntimeInternal
     private readonly IExecutionApplication executionApplication;
     private readonly RegisteredModules registeredModules;
     private readonly IServiceProvider serviceProvider;
-    private readonly IEm2sSqlDatabase em2SSqlDatabase;
+    private readonly IEm2sSqlDatabase em2sSqlDatabase;
     private readonly Em2sRuntimeOptions options;
     private readonly Em2sRuntimeConfiguration runtimeConfiguration;
 
@@ -39,7 +39,7 @@ internal class Em2sRuntime : IEm2sRuntimeInternal
         IExecutionApplication executionApplication,
         RegisteredModules registeredModules,
         IServiceProvider serviceProvider,
-        IEm2sSqlDatabase dataBaseChecker,
+        IEm2sSqlDatabase em2sSqlDatabase,
         ILogger<Em2sRuntime> logger,
         IRuntimeCurrentVersionManager runtimeCurrentVersionManager,
         IRuntimeEntityStoreManager runtimeEntityStoreManager,
@@ -58,7 +58,7 @@ internal class Em2sRuntime : IEm2sRuntimeInternal
         this.executionApplication = executionApplication;
         this.registeredModules = registeredModules;
         this.serviceProvider = serviceProvider;
-        this.em2SSqlDatabase = dataBaseChecker;
+        this.em2sSqlDatabase = em2sSqlDatabase;
         this.options = options;
         this.runtimeConfiguration = runtimeConfiguration;
     }
@@ -75,7 +75,7 @@ internal class Em2sRuntime : IEm2sRuntimeInternal
             // either faults the runtime even in minimal mode.
             licenseInfoProvider.CheckLicense(logger, moduleService, options);
 
-            em2SSqlDatabase.CheckComponentsDatabaseVersion();
+            em2sSqlDatabase.CheckComponentsDatabaseVersion();
 
             // Minimal mode skips version creation and application entirely; modules are started
             // against a placeholder entity store.
