@@ -245,9 +245,9 @@ internal class RuntimeExecutionManager : IExecutionManager
         {
             OnStarting();
 
-            var service = new ExecutionApplicationStartingContext(application, simulation);
-            serviceManager.Starting(service);
-            moduleManager.Starting(service);
+            var startingContext = new ExecutionApplicationStartingContext(application, simulation);
+            serviceManager.Starting(startingContext);
+            moduleManager.Starting(startingContext);
 
             operationLogger?.LogOperation(ExecutionSimulationOperationType.Start, simulation);
 
@@ -269,7 +269,7 @@ internal class RuntimeExecutionManager : IExecutionManager
             {
                 if (licenseInfoProvider.IsLicenseValidOrLicenseCheckDisabled())
                 {
-                    scheduler.ScheduleTasks(context, new ScheduledTasksConfiguration(service.ScheduledTasks));
+                    scheduler.ScheduleTasks(context, new ScheduledTasksConfiguration(startingContext.ScheduledTasks));
                 }
                 else
                 {
@@ -400,9 +400,9 @@ internal class RuntimeExecutionManager : IExecutionManager
     /// True means the call came from Dispose(). The finalizer passes false and nothing is released
     /// in that case.
     /// </summary>
-    protected virtual void Dispose(bool disposed)
+    protected virtual void Dispose(bool disposing)
     {
-        if (!disposed)
+        if (!disposing)
         {
             return;
         }
