@@ -249,14 +249,14 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
         }
 
         // The indexer throws if the instance was never registered through AddInstance.
-        TaskInstanceExecution taskExecutionContext = this.instances[instance];
+        TaskInstanceExecution taskExecution = this.instances[instance];
         this.instances.TryRemove(instance, out _);
 
         // A run that was requested while this one was running starts now, before the completed
         // callback is sent.
-        if (taskExecutionContext.NextExecutionContext != null)
+        if (taskExecution.NextExecutionContext != null)
         {
-            this.QueueTask(taskExecutionContext.NextExecutionContext, instance.Task);
+            this.QueueTask(taskExecution.NextExecutionContext, instance.Task);
         }
 
         ((IScheduler)this).NotifyState(instance?.Task?.Options?.OnCompletedAction, instance);
@@ -417,7 +417,7 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
         int id = Interlocked.Increment(ref this.taskAutoIncrementIndex);
 
         ITaskInstance instance = definition.CreateInstance(context, id, DateTime.UtcNow);
-        this.ReportExecutionProgress(new SchedulerExecutionProgress((string)definition.Name));
+        this.ReportExecutionProgress(new SchedulerExecutionProgress(definition.Name));
 
         return instance;
     }
