@@ -13,11 +13,9 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 
-using IServiceProvider = FendaVia.Em2s.IEm2sServiceProvider;
-
 namespace FendaVia.Em2s.Runtime
 {
-    internal sealed class RuntimeEntityStore : IRuntimeEntityStore, IEntityStore, IServiceProvider, IRuntimeDisposable
+    internal sealed class RuntimeEntityStore : IRuntimeEntityStore, IEntityStore, IEm2sServiceProvider, IRuntimeDisposable
     {
         /// <summary>
         /// Shared instance built by the private constructor, so its application, options, logger
@@ -570,7 +568,7 @@ namespace FendaVia.Em2s.Runtime
             });
         }
 
-        private sealed class SimulationLoadingContext : ISimulationLoadingContext, IServiceProvider
+        private sealed class SimulationLoadingContext : ISimulationLoadingContext, IEm2sServiceProvider
         {
             public SimulationLoadingContext(IExecutionApplication application, Simulation simulation, ReadOnlyEntitySet entities)
             {
