@@ -10,13 +10,13 @@ namespace FendaVia.Em2s.Runtime
 	[System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
 	internal class RuntimeExecutionApplication : IExecutionApplication
 	{
-		public RuntimeExecutionApplication(System.IServiceProvider serviceProvider)
+		public RuntimeExecutionApplication(IServiceProvider serviceProvider)
 		{
 			this.serviceProvider = serviceProvider;
 
 			// Each value is resolved once by its Lazy, so later registrations in the provider are
 			// not seen after the first read.
-			version = new Lazy<System.Version>(() => this.serviceProvider.GetService<System.Version>());
+			version = new Lazy<Version>(() => this.serviceProvider.GetService<Version>());
 			site = new Lazy<SiteApplication>(() => this.serviceProvider.GetService<SiteApplication>());
 			model = new Lazy<IModelMetadata>(() => this.serviceProvider.GetService<IModelMetadata>());
 			// GetService returns null for an unregistered type, so these properties can yield null
@@ -28,7 +28,7 @@ namespace FendaVia.Em2s.Runtime
 			simulationManager = new Lazy<ISimulationManager>(() => this.serviceProvider.GetService<ISimulationManager>());
 		}
 
-		public System.Version Version { get { return version.Value; } }
+		public Version Version { get { return version.Value; } }
 		public SiteApplication Site { get { return site.Value; } }
 		public IModelMetadata Model { get { return model.Value; } }
 		public ReadOnlyCollection<ApplicationModuleInfo> Modules { get { return modules.Value; } }
@@ -45,8 +45,8 @@ namespace FendaVia.Em2s.Runtime
 			return serviceProvider.GetService(serviceType);
 		}
 
-		readonly System.IServiceProvider serviceProvider;
-		readonly Lazy<System.Version> version;
+		readonly IServiceProvider serviceProvider;
+		readonly Lazy<Version> version;
 		readonly Lazy<SiteApplication> site;
 		readonly Lazy<IModelMetadata> model;
 		readonly Lazy<ReadOnlyCollection<ApplicationModuleInfo>> modules;

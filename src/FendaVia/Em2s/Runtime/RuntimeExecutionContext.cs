@@ -14,7 +14,7 @@ namespace FendaVia.Em2s.Runtime
 	/// </summary>
 	public sealed class RuntimeExecutionContext : IExecutionContext, IRuntimeDisposable
 	{
-		internal RuntimeExecutionContext(System.IServiceProvider scopedServiceProvider, Simulation currentSimulation)
+		internal RuntimeExecutionContext(IServiceProvider scopedServiceProvider, Simulation currentSimulation)
 		{
 			ValidationHelper.IsNotNull(scopedServiceProvider, nameof(scopedServiceProvider));
 			ValidationHelper.IsNotNull(currentSimulation, nameof(currentSimulation));
@@ -61,7 +61,7 @@ namespace FendaVia.Em2s.Runtime
 		/// ServiceProvider and CurrentSimulation skip the disposed check and stay readable after
 		/// Dispose.
 		/// </summary>
-		public System.IServiceProvider ServiceProvider { get { return scopedServiceProvider; } }
+		public IServiceProvider ServiceProvider { get { return scopedServiceProvider; } }
 		public Simulation CurrentSimulation { get { return currentSimulation; } }
 		/// <summary>
 		/// Goes through EntityStore, so the disposed check runs twice and a null store throws
@@ -109,7 +109,7 @@ namespace FendaVia.Em2s.Runtime
 		readonly IEntityStore entityStore;
 		readonly IExecutionManager executionManager;
 		readonly IRuntimeScheduler scheduler;
-		readonly System.IServiceProvider scopedServiceProvider;
+		readonly IServiceProvider scopedServiceProvider;
 		readonly ITimeService timeService;
 
 		bool isDisposed;

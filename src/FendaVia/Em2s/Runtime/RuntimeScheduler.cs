@@ -14,7 +14,7 @@ namespace FendaVia.Em2s.Runtime;
 public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposable
 {
     private readonly ILogger<RuntimeScheduler> logger;
-    private readonly System.IServiceProvider serviceProvider;
+    private readonly IServiceProvider serviceProvider;
     private readonly ConcurrentDictionary<Guid, TaskDefinition> tasks;
     private readonly ConcurrentDictionary<ITaskInstance, TaskInstanceExecution> instances;
     private readonly IList<ISchedulerReportingExecutionProgress> progressIndicators;
@@ -30,7 +30,7 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
     /// A null options wrapper falls back to default SchedulerOptions, so the ended-task removal
     /// delay is one minute.
     /// </summary>
-    public RuntimeScheduler(ILogger<RuntimeScheduler> logger, IOptions<SchedulerOptions> schedulerOptions, System.IServiceProvider serviceProvider, ILicenseInfoProvider licenseInfoProvider)
+    public RuntimeScheduler(ILogger<RuntimeScheduler> logger, IOptions<SchedulerOptions> schedulerOptions, IServiceProvider serviceProvider, ILicenseInfoProvider licenseInfoProvider)
     {
         this.logger = logger;
         this.serviceProvider = serviceProvider;
@@ -42,7 +42,7 @@ public sealed class RuntimeScheduler : IRuntimeScheduler, IScheduler, IDisposabl
         this.licenseInfoProvider = licenseInfoProvider;
     }
 
-    public RuntimeScheduler(ILogger<RuntimeScheduler> logger, IOptions<SchedulerOptions> schedulerOptions, System.IServiceProvider serviceProvider, ILicenseInfoProvider licenseInfoProvider, ISchedulerReportingExecutionProgress schedulerProgress)
+    public RuntimeScheduler(ILogger<RuntimeScheduler> logger, IOptions<SchedulerOptions> schedulerOptions, IServiceProvider serviceProvider, ILicenseInfoProvider licenseInfoProvider, ISchedulerReportingExecutionProgress schedulerProgress)
         : this(logger, schedulerOptions, serviceProvider, licenseInfoProvider)
     {
         // A null progress reporter is skipped, so ReportExecutionProgress never calls into null.
