@@ -26,10 +26,10 @@ internal sealed class ExclusiveComputationScope : IDisposable
         // means compute operation is ongoing
 
         progress.Report(RuntimeResources.ComputationAlreadyInProgress);
-        logger.LogInformation(RuntimeResources.ComputationAlreadyInProgress, Array.Empty<object>());
+        logger.LogInformation(RuntimeResources.ComputationAlreadyInProgress);
         // Blocks indefinitely until the running computation releases the mutex.
         this.timeSeriesComputeSynchronization.ComputationInProgress.WaitOne();
-        logger.LogInformation(RuntimeResources.ComputationResuming, Array.Empty<object>());
+        logger.LogInformation(RuntimeResources.ComputationResuming);
         progress.Report(RuntimeResources.ComputationResuming);
     }
 

@@ -101,7 +101,7 @@ public static class RuntimeComputeManagerExtensions
                                       Array.Empty<ComputeManagerComputedTimeSeries>());
         }
 
-        computeManager.Logger.LogDebug("Building computation graph", Array.Empty<object>());
+        computeManager.Logger.LogDebug("Building computation graph");
 
         // Disposed when the method exits, after the finally block's dump has used it.
         using var       computationGraph = options.BuildGraph(computeManager.TimeSeriesDependencyGraph, metrics, timeSeriesActivitySourcePublisher);
