@@ -204,7 +204,7 @@ public class Em2sRuntimeOptions : IEm2sRuntimeOptions
 
     internal Em2sRuntimeOptions PostConfigureServices(Action<IServiceCollection> postConfigureServicesAction)
     {
-        ValidationHelper.IsNotNull(postConfigureServicesAction, null);
+        ValidationHelper.IsNotNull(postConfigureServicesAction);
 
         PostConfigureServicesActions.Add(postConfigureServicesAction);
 
