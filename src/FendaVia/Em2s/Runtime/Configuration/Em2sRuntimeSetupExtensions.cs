@@ -15,7 +15,7 @@ public static class Em2sRuntimeSetupExtensions
     /// </summary>
     internal static InitialVersionCreationResult CreateValidInitialVersion(this IConfigurationApplication application)
     {
-        var result = false;
+        var wasCreated = false;
         var manager = application.GetService<IConfigurationVersionManager>();
         var versions = manager.Get(new ConfigurationVersionCriteria());
         var timeService = application.GetService<ITimeService>();
@@ -46,7 +46,7 @@ public static class Em2sRuntimeSetupExtensions
                     // false and no "Version 1" follows.
                     return new InitialVersionCreationResult
                     {
-                        WasCreated = result,
+                        WasCreated = wasCreated,
                         HasErrors = true,
                         Errors = validationResult.Errors,
                         ObjectsInErrors = validationResult.ObjectsResults
@@ -57,10 +57,10 @@ public static class Em2sRuntimeSetupExtensions
 
                 manager.Create(version);
 
-                result = true;
+                wasCreated = true;
             }
         }
 
-        return new InitialVersionCreationResult { WasCreated = result };
+        return new InitialVersionCreationResult { WasCreated = wasCreated };
     }
 }
