@@ -23,7 +23,7 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
     private static readonly ConfigurationVersionValidationResults EmptyValidationResult = new(Array.Empty<ObjectValidationResults>(), Array.Empty<ObjectValidationError>());
     private readonly IOptions<CacheOptions> cacheOptions;
     private readonly IConfigurationVersionManager configurationVersionManager;
-    private readonly IEm2sRuntimeInternal em2SRuntimeInternal;
+    private readonly IEm2sRuntimeInternal em2sRuntimeInternal;
     private readonly IExecutionManager executionManager;
 
     private readonly ILogger<RuntimeVersionManager> logger;
@@ -47,7 +47,7 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
                                  ISimulationManager simulationManager,
                                  ILogger<RuntimeVersionManager> logger,
                                  IOptions<CacheOptions> cacheOptions,
-                                 IEm2sRuntimeInternal em2SRuntimeInternal,
+                                 IEm2sRuntimeInternal em2sRuntimeInternal,
                                  IRuntimeCurrentVersionManager runtimeCurrentVersionManager,
                                  IInternalEventBus eventBus,
                                  IAuditLogService auditLogService)
@@ -57,7 +57,7 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
         this.simulationManager = simulationManager;
         this.logger = logger;
         this.cacheOptions = cacheOptions;
-        this.em2SRuntimeInternal = em2SRuntimeInternal;
+        this.em2sRuntimeInternal = em2sRuntimeInternal;
         this.runtimeCurrentVersionManager = runtimeCurrentVersionManager;
         this.eventBus = eventBus;
         this.auditLogService = auditLogService;
@@ -72,7 +72,7 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
                                  ISimulationManager simulationManager,
                                  ILogger<RuntimeVersionManager> logger,
                                  IOptions<CacheOptions> cacheOptions,
-                                 IEm2sRuntimeInternal em2SRuntimeInternal,
+                                 IEm2sRuntimeInternal em2sRuntimeInternal,
                                  IRuntimeCurrentVersionManager runtimeCurrentVersionManager,
                                  IConfigurationRepositoryCacheManager repositoryCacheManager,
                                  IInternalEventBus eventBus,
@@ -81,7 +81,7 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
                                                                           simulationManager,
                                                                           logger,
                                                                           cacheOptions,
-                                                                          em2SRuntimeInternal,
+                                                                          em2sRuntimeInternal,
                                                                           runtimeCurrentVersionManager,
                                                                           eventBus,
                                                                           auditLogService)
@@ -405,14 +405,14 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
 
             // Reached only after a successful start. It clears any maintenance state set by an
             // earlier failure.
-            em2SRuntimeInternal.ResetMaintenanceState();
+            em2sRuntimeInternal.ResetMaintenanceState();
         }
         catch (Exception)
         {
             // Any failure while stopping, loading or starting marks the runtime as having no
             // current version (-1) and toggles maintenance before rethrowing.
             runtimeCurrentVersionManager.SetCurrentVersion(-1);
-            em2SRuntimeInternal.ToggleMaintenanceState();
+            em2sRuntimeInternal.ToggleMaintenanceState();
             throw;
         }
 
