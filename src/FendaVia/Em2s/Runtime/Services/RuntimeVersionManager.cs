@@ -369,21 +369,21 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
 
         try
         {
-            Stopwatch sp;
+            Stopwatch stopwatch;
 
             // Stop only when running. Loading a simulation into a started executor is avoided.
             if (executionManager.IsStarted)
             {
-                sp = Stopwatch.StartNew();
+                stopwatch = Stopwatch.StartNew();
                 logger.LogInformation("Stopping execution...");
                 executionManager.Stop();
 
-                sp.Stop();
+                stopwatch.Stop();
                 logger.LogInformation("Execution stopped in {DurationInMs} ms",
-                                      sp.ElapsedMilliseconds);
+                                      stopwatch.ElapsedMilliseconds);
             }
 
-            sp = Stopwatch.StartNew();
+            stopwatch = Stopwatch.StartNew();
             logger.LogInformation("Loading version {VersionId}...",
                                   version.Id);
             // The default simulation is repointed to this version before loading. That is why
@@ -391,17 +391,17 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
             var simulation =
                 simulationManager.UpdateDefault(new DefaultSimulationSettings(version));
             executionManager.LoadSimulation(simulation);
-            sp.Stop();
+            stopwatch.Stop();
             logger.LogInformation("Version {VersionId} successfully loaded in {DurationInMs} ms",
                                   version.Id,
-                                  sp.ElapsedMilliseconds);
+                                  stopwatch.ElapsedMilliseconds);
 
-            sp = Stopwatch.StartNew();
+            stopwatch = Stopwatch.StartNew();
             logger.LogInformation("Starting execution...");
             executionManager.Start();
-            sp.Stop();
+            stopwatch.Stop();
             logger.LogInformation("Execution started in {DurationInMs} ms",
-                                  sp.ElapsedMilliseconds);
+                                  stopwatch.ElapsedMilliseconds);
 
             // Reached only after a successful start. It clears any maintenance state set by an
             // earlier failure.
