@@ -166,16 +166,14 @@ internal class RuntimeVersionManager : IRuntimeVersionManager
 
             if (latestClosedVersion != null)
             {
-                var result = StartVersion(latestClosedVersion, progress, user);
                 // StartVersion is synchronous, so Result here is only the tuple field, not a
                 // blocking wait on a task.
-                return result.Result;
+                return StartVersion(latestClosedVersion, progress, user).Result;
             }
 
             var currentVersion = configurationVersionManager.GetCurrent() ?? CreateNewVersion();
 
-            var versionResult = StartVersion(currentVersion, progress, user);
-            return versionResult.Result;
+            return StartVersion(currentVersion, progress, user).Result;
         }
         catch (Exception ex)
         {
