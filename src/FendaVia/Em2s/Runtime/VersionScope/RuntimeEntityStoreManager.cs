@@ -16,7 +16,7 @@ namespace FendaVia.Em2s.Runtime.VersionScope
 
         private readonly IExecutionApplication executionApplication;
         private readonly IOptions<RuntimeEntityStoreOptions> runtimeEntityStoreOptions;
-        private readonly ConcurrentDictionary<Int32, IEntityStore> entityStoreCache;
+        private readonly ConcurrentDictionary<int, IEntityStore> entityStoreCache;
 
         #endregion Private Fields
 
@@ -31,14 +31,14 @@ namespace FendaVia.Em2s.Runtime.VersionScope
             this.executionApplication = executionApplication;
             // May be null when no options are registered; it is passed on to each store unchanged.
             this.runtimeEntityStoreOptions = runtimeEntityStoreOptions;
-            entityStoreCache = new ConcurrentDictionary<Int32, IEntityStore>();
+            entityStoreCache = new ConcurrentDictionary<int, IEntityStore>();
         }
 
         #endregion Public Constructors
 
         #region Internal Properties
 
-        internal ConcurrentDictionary<Int32, IEntityStore> EntityStoreCache
+        internal ConcurrentDictionary<int, IEntityStore> EntityStoreCache
         {
             get => entityStoreCache;
         }
@@ -47,7 +47,7 @@ namespace FendaVia.Em2s.Runtime.VersionScope
 
         #region Public Methods
 
-        public IEntityStore GetEntityStore(Int32 versionId)
+        public IEntityStore GetEntityStore(int versionId)
         {
             // Throws rather than returning null, so callers must create the store for a version
             // before asking for it.
@@ -76,7 +76,7 @@ namespace FendaVia.Em2s.Runtime.VersionScope
             return entityStore;
         }
 
-        public void DisposeEntityStore(Int32 versionId)
+        public void DisposeEntityStore(int versionId)
         {
             // Removing first means a second dispose call for the same version finds nothing and
             // does nothing.

@@ -22,14 +22,14 @@ namespace FendaVia.Em2s.Runtime.VersionScope
         )
         {
             this.serviceProvider = serviceProvider;
-            ExecutionContextCache = new ConcurrentDictionary<Int32, IExecutionContext>();
+            ExecutionContextCache = new ConcurrentDictionary<int, IExecutionContext>();
         }
 
         #endregion Public Constructors
 
         #region Internal Properties
 
-        internal ConcurrentDictionary<Int32, IExecutionContext> ExecutionContextCache { get; }
+        internal ConcurrentDictionary<int, IExecutionContext> ExecutionContextCache { get; }
 
         #endregion Internal Properties
 
@@ -38,7 +38,7 @@ namespace FendaVia.Em2s.Runtime.VersionScope
         /// <summary>
         /// Returns null for an unknown version, unlike the entity store manager, which throws.
         /// </summary>
-        public IExecutionContext? GetExecutionContext(Int32 versionId)
+        public IExecutionContext? GetExecutionContext(int versionId)
         {
             if (!ExecutionContextCache.TryGetValue(versionId, out IExecutionContext? context))
             {
@@ -57,7 +57,7 @@ namespace FendaVia.Em2s.Runtime.VersionScope
             });
         }
 
-        public void DisposeExecutionContext(Int32 versionId)
+        public void DisposeExecutionContext(int versionId)
         {
             // When nothing is removed, context is null and the dispose call below is skipped.
             ExecutionContextCache.TryRemove(versionId, out IExecutionContext? context);
