@@ -51,11 +51,11 @@ namespace FendaVia.Em2s.Runtime.VersionScope
         {
             // Throws rather than returning null, so callers must create the store for a version
             // before asking for it.
-            if (!entityStoreCache.TryGetValue(versionId, out IEntityStore? context))
+            if (!entityStoreCache.TryGetValue(versionId, out IEntityStore? entityStore))
             {
                 throw new InvalidOperationException($"Unable to get the Entity Store for version {versionId}.");
             }
-            return context;
+            return entityStore;
         }
 
         public IEntityStore CreateEntityStore(Simulation simulation, EntityStoreLoadOptions options)
@@ -80,9 +80,9 @@ namespace FendaVia.Em2s.Runtime.VersionScope
         {
             // Removing first means a second dispose call for the same version finds nothing and
             // does nothing.
-            if (entityStoreCache.TryRemove(versionId, out IEntityStore? context))
+            if (entityStoreCache.TryRemove(versionId, out IEntityStore? entityStore))
             {
-                (context as IRuntimeDisposable)?.Dispose();
+                (entityStore as IRuntimeDisposable)?.Dispose();
             }
         }
 
