@@ -70,14 +70,14 @@ namespace FendaVia.Em2s.Runtime.VersionScope
             var registrations = serviceProvider.GetService<IEnumerable<VersionedServiceRegistration>>().ToList();
             logger.LogInformation("Loading all versioned services... [Count: {RegistrationsCount}]", registrations.Count);
             var totalLoadStopwatch = Stopwatch.StartNew();
-            var serviceLoadStopWatch = new Stopwatch();
+            var serviceLoadStopwatch = new Stopwatch();
             foreach (var registration in registrations)
             {
-                serviceLoadStopWatch.Restart();
+                serviceLoadStopwatch.Restart();
                 serviceProvider.GetService(registration.ServiceType);
-                serviceLoadStopWatch.Stop();
+                serviceLoadStopwatch.Stop();
                 // Per-service timing is logged at debug level and the total at information level.
-                logger.LogDebug("Versioned service loaded. [ServiceType: {ServiceType}] [Duration: {Duration:N0} ms]", registration.ServiceType, serviceLoadStopWatch.ElapsedMilliseconds);
+                logger.LogDebug("Versioned service loaded. [ServiceType: {ServiceType}] [Duration: {Duration:N0} ms]", registration.ServiceType, serviceLoadStopwatch.ElapsedMilliseconds);
             }
             totalLoadStopwatch.Stop();
             logger.LogInformation("All versioned services loaded. [Count: {RegistrationsCount}] [Duration: {TotalDuration:N0} ms]", registrations.Count, totalLoadStopwatch.ElapsedMilliseconds);
