@@ -144,7 +144,7 @@ namespace Lordetro.Em2s.Application.Foundation.Authorization
                 profilePermissions.TryAdd(permission.Name, permission);
                 FlattenPermissions(permission.ChildPermissions, flattenPermissions);
             }
-            AddUnregistredProfilePermissions(flattenPermissions);
+            AddUnregisteredProfilePermissions(flattenPermissions);
         }
 
         private void AddRolePermissions(params ApplicationPermission[] permissions)
@@ -155,7 +155,7 @@ namespace Lordetro.Em2s.Application.Foundation.Authorization
             }
         }
 
-        private void AddUnregistredProfilePermissions(List<PermissionDefinition> childPermissions)
+        private void AddUnregisteredProfilePermissions(List<PermissionDefinition> childPermissions)
         {
 
             foreach (var childPermission in childPermissions)

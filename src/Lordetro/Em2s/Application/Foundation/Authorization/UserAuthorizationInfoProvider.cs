@@ -116,14 +116,14 @@ internal class UserAuthorizationInfoProvider : IUserAuthorizationInfoProvider
                                                 Array.Empty<HierarchyNodeProfileDefinitions>());
         }
 
-        var autoProvisionnedUserContext = new AutoProvisionedUserContext(user);
+        var autoProvisionedUserContext = new AutoProvisionedUserContext(user);
 
         // All handlers write into one shared context, so a later handler sees the assignments of
         // earlier ones; any handler exception aborts the whole lookup.
-        autoProvisionedUserHandlers.ForEach(h => this.ExecuteHandle(h, autoProvisionnedUserContext));
+        autoProvisionedUserHandlers.ForEach(h => this.ExecuteHandle(h, autoProvisionedUserContext));
 
         var nodeProfiles = new List<HierarchyNodeProfileDefinitions>();
-        foreach (var profile in autoProvisionnedUserContext.AssignedProfiles)
+        foreach (var profile in autoProvisionedUserContext.AssignedProfiles)
         {
             // Each assigned profile is looked up on its own, so one node may end up with several
             // entries when profiles repeat.
@@ -132,9 +132,9 @@ internal class UserAuthorizationInfoProvider : IUserAuthorizationInfoProvider
         }
 
         var roleDefinition = Array.Empty<RoleDefinition>();
-        if (autoProvisionnedUserContext.AssignedRoles.Any())
+        if (autoProvisionedUserContext.AssignedRoles.Any())
         {
-            var roleIds = autoProvisionnedUserContext.AssignedRoles.Select(r => r.ToString()).ToArray();
+            var roleIds = autoProvisionedUserContext.AssignedRoles.Select(r => r.ToString()).ToArray();
             roleDefinition = await authorizationProvider.GetRolesAsync(roleIds).ConfigureAwait(false);
         }
 
