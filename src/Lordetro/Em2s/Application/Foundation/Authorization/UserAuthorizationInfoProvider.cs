@@ -97,13 +97,11 @@ internal class UserAuthorizationInfoProvider : IUserAuthorizationInfoProvider
 
         // Distinct removes permissions repeated across profiles or ancestors, e.g. the same
         // permission granted on a site and its parent yields one entry.
-        var permissions = userAuthorizationInfo.Profiles.Where(p => ancestorsIds.Contains(p.NodeId))
-                                                        .SelectMany(p => p.Profiles)
-                                                        .SelectMany(p => p.Permissions)
-                                                        .Distinct()
-                                                        .ToArray();
-
-        return permissions;
+        return userAuthorizationInfo.Profiles.Where(p => ancestorsIds.Contains(p.NodeId))
+                                             .SelectMany(p => p.Profiles)
+                                             .SelectMany(p => p.Permissions)
+                                             .Distinct()
+                                             .ToArray();
     }
 
     private async Task<UserAuthorizationInfo> GetAuthorizationInfoForExternalUser(ClaimsPrincipal user)

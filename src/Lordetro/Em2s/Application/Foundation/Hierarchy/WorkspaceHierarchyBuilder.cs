@@ -38,9 +38,7 @@ internal class WorkspaceHierarchyBuilder : INamedHierarchyBuilder
         // entity members.
         var hierarchyItemDescriptors = entityHierarchyItemDescriptorBuilder.BuildFullEntityDescriptors(bypassEntityMembersDiscovery);
 
-        var hierarchyNode = BuildFullHierarchy(hierarchyItemDescriptors);
-
-        return hierarchyNode;
+        return BuildFullHierarchy(hierarchyItemDescriptors);
     }
 
     private static HierarchyNode CreateEntityHierarchyNode(EntityHierarchyItemDescriptorBase hierarchyItemDescriptor)
@@ -128,9 +126,7 @@ internal class WorkspaceHierarchyBuilder : INamedHierarchyBuilder
 
     private static HierarchyNode GetChildScalarTimeSeries(ScalarTimeSeries scalarTimeSeriesInstance)
     {
-        var childNode = new WorkspaceEntityHierarchyNode(scalarTimeSeriesInstance, new ScalarTimeSeriesDataSource(scalarTimeSeriesInstance), null);
-
-        return childNode;
+        return new WorkspaceEntityHierarchyNode(scalarTimeSeriesInstance, new ScalarTimeSeriesDataSource(scalarTimeSeriesInstance), null);
     }
 
     private static Guid GenerateHierarchyNodeId(TimeSeriesPropertyBasedHierarchyItemDescriptorBase referenceEntityHierarchyItemDescriptor)
@@ -138,9 +134,8 @@ internal class WorkspaceHierarchyBuilder : INamedHierarchyBuilder
         // MD5 gives exactly 16 bytes, which fills a Guid; the same identifier and path always give
         // the same id across rebuilds, so cached and client-held ids stay valid.
         var hashBytes = MD5.HashData(Encoding.UTF8.GetBytes($"{referenceEntityHierarchyItemDescriptor.ReferencingEntityIdentifier}-{referenceEntityHierarchyItemDescriptor.EntityPropertyPath}"));
-        var id = new Guid(hashBytes);
 
-        return id;
+        return new Guid(hashBytes);
     }
 
     private HierarchyNode BuildFullHierarchy(IReadOnlyCollection<EntityHierarchyItemDescriptor> hierarchyItemDescriptors)
