@@ -23,11 +23,11 @@ internal class WorkspaceHierarchyBuilder : INamedHierarchyBuilder
 
     private readonly bool bypassEntityMembersDiscovery;
 
-    public WorkspaceHierarchyBuilder(EntityHierarchyItemDescriptorBuilder entityHierarchyItemDescriptorBuilder, IServiceProvider serviceProvider, Em2sRuntimeConfiguration em2SRuntimeConfiguration)
+    public WorkspaceHierarchyBuilder(EntityHierarchyItemDescriptorBuilder entityHierarchyItemDescriptorBuilder, IServiceProvider serviceProvider, Em2sRuntimeConfiguration em2sRuntimeConfiguration)
     {
         this.entityHierarchyItemDescriptorBuilder = entityHierarchyItemDescriptorBuilder;
         this.serviceProvider = serviceProvider;
-        bypassEntityMembersDiscovery = em2SRuntimeConfiguration.ExecutionOptions.BypassEntityMembersDiscoveryInWorkspaceHierarchy;
+        bypassEntityMembersDiscovery = em2sRuntimeConfiguration.ExecutionOptions.BypassEntityMembersDiscoveryInWorkspaceHierarchy;
     }
     
     public virtual string Name => DefaultHierarchyDefinitions.WorkspaceHierarchy;
