@@ -244,11 +244,11 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
         PropertyInfoDescriptor propertyInfoDescriptor,
         Guid rootId, string basePath, int? index = null)
     {
-        var dataMemberName = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
+        var dataMemberAttribute = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
         var timeSeriesDescriptor = new EmbeddedTimeSeriesPropertyBasedHierarchyItemDescriptor(
             timeSeries,
             propertyInfoDescriptor.PropertyLocalizableDisplayName,
-            (dataMemberName?.Name ?? propertyInfoDescriptor.PropertyInfo.Name) + (index is null ? "" : $"[{index}]"),
+            (dataMemberAttribute?.Name ?? propertyInfoDescriptor.PropertyInfo.Name) + (index is null ? "" : $"[{index}]"),
             rootId,
             basePath);
 
@@ -260,12 +260,12 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
         PropertyInfoDescriptor propertyInfoDescriptor,
         Guid rootId, string basePath, int? index = null)
     {
-        var dataMemberName = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
+        var dataMemberAttribute = AttributesCache.Get<DataMemberAttribute>(propertyInfoDescriptor.PropertyInfo, true);
 
         AppendReferenceTimeSeries(
             timeSeries,
             propertyInfoDescriptor.PropertyLocalizableDisplayName,
-            (dataMemberName?.Name ?? propertyInfoDescriptor.PropertyInfo.Name) + (index is null ? "" : $"[{index}]"),
+            (dataMemberAttribute?.Name ?? propertyInfoDescriptor.PropertyInfo.Name) + (index is null ? "" : $"[{index}]"),
             rootId,
             basePath);
     }
