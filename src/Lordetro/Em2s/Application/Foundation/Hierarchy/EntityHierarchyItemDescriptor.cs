@@ -63,7 +63,7 @@ internal class EntityHierarchyItemDescriptor : EntityHierarchyItemDescriptorBase
         foreach (var timeSeriesMapping in timeSeriesMappings)
         {
             AppendReferenceTimeSeries(
-                (TimeSeriesBase)timeSeriesMapping.TimeSeries,
+                timeSeriesMapping.TimeSeries,
                 LocalizableString.FromString(timeSeriesMapping.TimeSeries.Name),
                 timeSeriesMapping.Tag,
                 Entity.Id,
