@@ -19,7 +19,8 @@ public interface IAuthorizationConfiguration : IAuthorizationConfigurationContex
     IReadOnlyDictionary<string, ApplicationPermission> RolePermissions { get; }
 
     /// <summary>
-    /// Profile permissions that apply to users who are not registered.
+    /// Nested child permissions of registered profile permissions that were not registered
+    /// themselves, so they can still be looked up by name.
     /// </summary>
     IReadOnlyDictionary<string, ProfilePermission> UnregisteredProfilePermissions { get; }
 }
