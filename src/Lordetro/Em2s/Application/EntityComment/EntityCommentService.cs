@@ -35,13 +35,13 @@ internal class EntityCommentService(
         var currentUser = identityService.CurrentUserId;
         // CreatedBy, CreatedDate and LastAuthor always come from the server and override any
         // values the caller sent. The time is rounded to whole seconds.
-        var comment2 = comment with
+        var commentToCreate = comment with
         {
             CreatedBy = currentUser,
             CreatedDate = timeService.GetCurrentUtcTime().RoundToSeconds(),
             LastAuthor = currentUser,
         };
-        var createdComment = await entityCommentRepository.CreateAsync(FromModel(comment2), cancellationToken);
+        var createdComment = await entityCommentRepository.CreateAsync(FromModel(commentToCreate), cancellationToken);
 
         await auditLogService.LogForCurrentUserAsync(EntityCommentAuditLogDefinitions.EntityCommentCreated,
             createdComment.Title, createdComment.Content);
@@ -104,7 +104,7 @@ internal class EntityCommentService(
         var currentUser = identityService.CurrentUserId;
         var roundedDateTime = timeService.GetCurrentUtcTime().RoundToSeconds();
         // The creator and creation date stay those stored: the caller's model holds display names.
-        var comment2 = comment with
+        var commentToUpdate = comment with
         {
             CreatedBy = existingComment.CreatedBy,
             CreatedDate = existingComment.CreatedDate,
@@ -112,7 +112,7 @@ internal class EntityCommentService(
             ModifiedAt = roundedDateTime
         };
 
-        var updatedComment = await entityCommentRepository.UpdateAsync(FromModel(comment2), cancellationToken);
+        var updatedComment = await entityCommentRepository.UpdateAsync(FromModel(commentToUpdate), cancellationToken);
         if (updatedComment == null)
         {
             throw new NotFoundException();
