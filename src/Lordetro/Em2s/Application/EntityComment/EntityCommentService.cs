@@ -64,8 +64,7 @@ internal class EntityCommentService(
 
         // Filtering and paging run after the sort so that StartIndex and EndIndex are applied to
         // the final order.
-        var res = await FilterComments(criteria, comments);
-        return res;
+        return await FilterComments(criteria, comments);
     }
 
     public Task<IReadOnlyCollection<string>> GetCategoriesAsync()
@@ -181,16 +180,15 @@ internal class EntityCommentService(
             EndIndex = int.MaxValue
         }, cancellationToken);
 
-        var fileName = await entityCommentExporter.ExportComments(stream, commentsResult.Comments, criteria.Format,
+        return await entityCommentExporter.ExportComments(stream, commentsResult.Comments, criteria.Format,
             cancellationToken);
-        return fileName;
     }
 
     private static IEnumerable<EntityCommentModel> SortCommentsByEntityNameOrPath(
         EntityCommentCriteriaModel criteria, IEnumerable<EntityCommentModel> comments)
     {
         // Only reached when Field is EntityName or Path. Any other value makes this switch throw.
-        IOrderedEnumerable<EntityCommentModel> res = criteria.SortCriteria.Field switch
+        return criteria.SortCriteria.Field switch
         {
             EntityCommentSortField.EntityName => criteria.SortCriteria.Ascending
                 ? comments.OrderBy(c => c.EntityName)
@@ -199,8 +197,6 @@ internal class EntityCommentService(
                 ? comments.OrderBy(c => c.PathToEntity)
                 : comments.OrderByDescending(c => c.PathToEntity),
         };
-
-        return res;
     }
 
     /// <summary>
@@ -302,13 +298,11 @@ internal class EntityCommentService(
     private async Task<string> GetUserFullName(string userName)
     {
         var userInformation = await userInformationService.GetInformationAsync(userName);
-        var completeName = userInformation == null
+        return userInformation == null
             ? userName
             : (string.IsNullOrWhiteSpace(userInformation.LastName)
                 ? userInformation.FirstName ?? ""
                 : $"{userInformation.FirstName} {userInformation.LastName}");
-
-        return completeName;
     }
 
     private async Task<EntityCommentsResultModel> FilterComments(EntityCommentCriteriaModel criteria,
@@ -362,7 +356,7 @@ internal class EntityCommentService(
             result.Add(comment);
         }
 
-        var commentResultModel = new EntityCommentsResultModel
+        return new EntityCommentsResultModel
         {
             Comments = result,
             TotalNumberOfComments = index,
@@ -374,7 +368,6 @@ internal class EntityCommentService(
                 LastAuthors = lastAuthors.OrderBy(v => v).ToArray(),
             }
         };
-        return commentResultModel;
     }
 
     /// <summary>
@@ -385,7 +378,7 @@ internal class EntityCommentService(
     {
         var definition = hierarchyService.GetDefinition(hierarchyName);
         var nodeView = hierarchyService.GetNode(definition, comment.EntityId);
-        var model = new EntityCommentModel
+        return new EntityCommentModel
         {
             Id = comment.Id,
             Category = comment.Category,
@@ -403,8 +396,6 @@ internal class EntityCommentService(
             LastAuthor = await GetUserFullName(comment.LastAuthor),
             ModifiedAt = comment.ModifiedAt
         };
-
-        return model;
     }
 
     /// <summary>
@@ -451,11 +442,9 @@ internal class EntityCommentService(
         // Leading ancestors the user may not view are dropped, so the path starts at the first
         // readable ancestor. A non-readable node below that point is still shown. For example,
         // with A (hidden) > B (readable) > C (hidden), the result is "B > C".
-        var path = string.Join(" > ", nodes
+        return string.Join(" > ", nodes
             .SkipWhile(n => !n.canRead)
             .Select(n => n.node.Name));
-
-        return path;
     }
 
     /// <summary>
@@ -466,7 +455,7 @@ internal class EntityCommentService(
     {
         var hierarchyType = hierarchyService.GetDefinition(criteria.HierarchyName);
         var node = hierarchyService.GetNode(hierarchyType, criteria.HierarchyNodeId);
-        var entityCommentCriteria = new EntityCommentCriteria
+        return new EntityCommentCriteria
         {
             StarTime = criteria.StarTime?.RoundToSeconds(),
             EndTime = criteria.EndTime?.RoundToSeconds(),
@@ -475,6 +464,5 @@ internal class EntityCommentService(
             SortCriteria = FromModel(criteria.SortCriteria),
             CommentsIds = criteria.CommentIds
         };
-        return entityCommentCriteria;
     }
 }
