@@ -23,7 +23,7 @@ namespace Lordetro.Em2s.Application.EntityComment
                 if (configuration.IsFeatureEnabled("EntityComment"))
                 {
                     services
-                        .Configure<EntityCommentOptions>(configuration.GetSection("Em2s:EntityComment"))
+                        .Configure<EntityCommentOptions>(configuration.GetSection(EntityCommentOptions.Key))
                         .AddScoped<EntityCommentExporter>()
                         .AddScoped<IEntityCommentService, EntityCommentService>();
 
