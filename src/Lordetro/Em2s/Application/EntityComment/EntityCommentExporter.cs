@@ -87,7 +87,7 @@ internal class EntityCommentExporter
         return Task.FromResult(
             string.Format(
                 EntityCommentResources.ResourceManager.GetString("ExportFileNameTemplate", culture),
-                DateTimeHelper.RoundToSeconds(DateTime.UtcNow).ToUnixTimestamp(),
+                DateTime.UtcNow.RoundToSeconds().ToUnixTimestamp(),
                 saveFormat.ToString().ToLower())
         );
     }
