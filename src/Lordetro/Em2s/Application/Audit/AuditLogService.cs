@@ -44,7 +44,7 @@ namespace Lordetro.Em2s.Application.Audit
 
             // The repository is resolved in its own scope from the root provider, so this
             // transient service does not depend on the caller's scope.
-            var auditLogsModel = await IServiceProviderExtensions.RunUnderServiceScopeAsync<Foundation.Audit.IAuditLogRepository, Foundation.Audit.AuditLogModel[]>(rootServiceProvider, auditLogRepository => auditLogRepository.GetLogsAsync(query));
+            var auditLogsModel = await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Audit.IAuditLogRepository, Foundation.Audit.AuditLogModel[]>(auditLogRepository => auditLogRepository.GetLogsAsync(query));
             foreach (var auditLogModel in auditLogsModel)
             {
                 auditLogs.Add(TranslateCategoryAndAction(auditLogModel));
@@ -69,7 +69,7 @@ namespace Lordetro.Em2s.Application.Audit
                 Parameters = parameters
             };
 
-            await IServiceProviderExtensions.RunUnderServiceScopeAsync<Foundation.Audit.IAuditLogRepository>(rootServiceProvider, auditLogRepository => auditLogRepository.CreateAsync(auditLogModel));
+            await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Audit.IAuditLogRepository>(auditLogRepository => auditLogRepository.CreateAsync(auditLogModel));
         }
 
         /// <summary>
