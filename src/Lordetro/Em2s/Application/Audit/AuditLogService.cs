@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 using FendaVia.Em2s;
@@ -81,7 +82,7 @@ namespace Lordetro.Em2s.Application.Audit
             if (currentUser is null)
             {
                 logger.LogWarning("Unable to get the current user");
-                currentUser = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity([new System.Security.Claims.Claim("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/name", "?")]));
+                currentUser = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.Name, "?")]));
             }
             // An identity without a name is logged with an empty user name.
             return LogForUserAsync(action, currentUser.Identity?.Name ?? string.Empty, parameters);
