@@ -129,14 +129,14 @@ namespace Lordetro.Em2s.Application.Audit
                 x.Key.Equals(auditLogModel.ActionKey, StringComparison.OrdinalIgnoreCase));
 
             var category = auditLogModel.CategoryKey;
-            var actionKey = auditLogModel.ActionKey;
+            var actionText = auditLogModel.ActionKey;
             // Without a matching registration the raw keys are returned as display text and the
             // parameters are not shown.
             if (action != null)
             {
                 var formattedParameters = ParametersFormatting.FormatParameters(auditLogModel.Parameters, webApplicationTimeService, CultureInfo.CurrentUICulture);
                 category = action.Category.DisplayName;
-                actionKey = ParametersFormatting.SafeFormat(action.DisplayName, formattedParameters);
+                actionText = ParametersFormatting.SafeFormat(action.DisplayName, formattedParameters);
             }
             else
             {
@@ -150,7 +150,7 @@ namespace Lordetro.Em2s.Application.Audit
                 CategoryKey = auditLogModel.CategoryKey,
                 Category = category,
                 ActionKey = auditLogModel.ActionKey,
-                Action = actionKey,
+                Action = actionText,
             };
         }
     }
