@@ -23,8 +23,8 @@ internal static class YamlNotificationSerializerExtensions
     {
         try
         {
-            await using Stream reader = fileInfo.CreateReadStream();
-            using var streamReader = new StreamReader(reader, Encoding.UTF8);
+            await using Stream stream = fileInfo.CreateReadStream();
+            using var streamReader = new StreamReader(stream, Encoding.UTF8);
             return Deserializer.Deserialize<NotificationTemplate>(streamReader);
         }
         catch (Exception e)
