@@ -40,13 +40,11 @@ internal class MustacheNotificationTemplateRenderer : INotificationTemplateRende
         // A null or empty title gives string.Empty rather than null.
         string title = string.IsNullOrEmpty(template.Title) ? string.Empty : await stubble.RenderAsync(template.Title, viewData);
 
-        var result = new NotificationRender
+        return new NotificationRender
         {
             Title = title,
             Content = contentWithData,
             ContentType = template.ContentType,
         };
-
-        return result;
     }
 }
