@@ -118,9 +118,7 @@ internal class CurrentUserManageablePermissions : ICurrentUserManageablePermissi
         // All the calls run against one shared cache. The ConcurrentDictionary keeps concurrent
         // adds consistent, and an entry for the same node may be computed twice, with the last
         // write winning.
-        var result = await Task.WhenAll(otherNodesProfiles.Select(p => this.CanManage(p)).ToArray());
-
-        return result;
+        return await Task.WhenAll(otherNodesProfiles.Select(p => this.CanManage(p)).ToArray());
     }
 
     /// <summary>

@@ -175,7 +175,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
 
         var overview = await administrationClient.GetOverviewAsync();
 
-        var settings = new UserManagementSettings
+        return new UserManagementSettings
         {
             Roles = roles,
             ManageableRolesIds = manageableRoles,
@@ -183,7 +183,6 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
             HierarchyName = DefaultHierarchyDefinitions.UserManagementHierarchy,
             ConfiguredAuthenticationMethods = [.. GetConfiguredAuthenticationMethods(overview)],
         };
-        return settings;
     }
 
     public async Task<User?> GetUserAsync(string userId)
@@ -450,8 +449,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
             claims = claims.Concat([new Claim(externalUserIdentifier, name)]);
         }
         var identity = new ClaimsIdentity(baseIdentity, claims);
-        var principal = new ClaimsPrincipal(identity);
-        return principal;
+        return new ClaimsPrincipal(identity);
     }
 
     private string[] CopyWithPlatformRolesForApplicationAdministrators(UserResponseModel identityUser, string[] roles)
