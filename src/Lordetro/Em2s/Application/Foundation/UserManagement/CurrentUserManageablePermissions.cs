@@ -131,10 +131,10 @@ internal class CurrentUserManageablePermissions : ICurrentUserManageablePermissi
         // Seeds the cache with every node where the user has a profile directly, each marked as
         // accessible. Its value is that node's profiles plus those inherited from ancestors.
         var userProfilesOnNodes = currentUserAuthorizationInfo.GetProfilesByNodeIdDictionary();
-        var nodesWhatUserHasProfileGuid = userProfilesOnNodes.Keys.ToArray();
+        var nodeIdsWithUserProfiles = userProfilesOnNodes.Keys.ToArray();
         var cachedNodePermissions = new ConcurrentDictionary<Guid, CurrentUserNodeProfileInfo>();
 
-        foreach (var nodeGuid in nodesWhatUserHasProfileGuid)
+        foreach (var nodeGuid in nodeIdsWithUserProfiles)
         {
             var allProfilesFromNodeAndAncestors = Array.Empty<ProfileDefinition>();
             var node = hierarchyService.GetNode(hierarchy, nodeGuid);

@@ -390,8 +390,8 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
 
         // Only the nodes the current user can manage are passed on. TranslateUserModel uses them
         // to trim the profiles that are shown.
-        var managableResults = otherUserNodeManageableResults.Where(r => r.CanManage);
-        return new CanManageResult(canManage, canView, managableResults);
+        var manageableResults = otherUserNodeManageableResults.Where(r => r.CanManage);
+        return new CanManageResult(canManage, canView, manageableResults);
     }
 
     private async Task<CanManageResult> CanBeManagedByCurrentUser(User otherUser,
