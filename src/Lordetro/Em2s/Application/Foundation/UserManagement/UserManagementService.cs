@@ -71,7 +71,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
 
         // Roles and profiles are stored locally, not on the identity server. They are written only
         // after the identity server call succeeds, and are replaced as a whole for this user.
-        await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Authorization.IAuthorizationRepository>(async userAuthorizationRepository =>
+        await rootServiceProvider.RunUnderServiceScopeAsync<IAuthorizationRepository>(async userAuthorizationRepository =>
         {
             await userAuthorizationRepository.SetUserRolesAsync(user.UserName, user.Roles);
             await userAuthorizationRepository.SetUserEntityProfilesAsync(user.UserName, user.Profiles);
@@ -110,7 +110,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
         // account itself.
         await usersHttpClient.DeleteApplicationAsync(appUserApplicationModel);
 
-        await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Authorization.IAuthorizationRepository>(async userAuthorizationRepository =>
+        await rootServiceProvider.RunUnderServiceScopeAsync<IAuthorizationRepository>(async userAuthorizationRepository =>
         {
             // Clearing to empty arrays removes the user's local roles and profiles, so stale
             // authorizations do not survive a later re-registration.
@@ -123,7 +123,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
 
     public async Task<User> GetCurrentUserAsync()
     {
-        return await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Authorization.IAuthorizationRepository, User?>
+        return await rootServiceProvider.RunUnderServiceScopeAsync<IAuthorizationRepository, User?>
             (async userAuthorizationRepository =>
         {
             var hierarchyService = rootServiceProvider.GetRequiredService<IHierarchyService>();
@@ -189,7 +189,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
     {
         ValidationHelper.IsNotNullOrWhiteSpace(userId, nameof(userId));
 
-        return await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Authorization.IAuthorizationRepository, User?>
+        return await rootServiceProvider.RunUnderServiceScopeAsync<IAuthorizationRepository, User?>
             (async userAuthorizationRepository =>
         {
             var hierarchyService = rootServiceProvider.GetRequiredService<IHierarchyService>();
@@ -291,7 +291,7 @@ partial class UserManagementService(IdentityServerResourceOptions identityServer
         var identityUser = TranslateIdentityUserModel(user, existingUser);
         await usersHttpClient.PutAsync(identityUser);
 
-        await rootServiceProvider.RunUnderServiceScopeAsync<Foundation.Authorization.IAuthorizationRepository>(async userAuthorizationRepository =>
+        await rootServiceProvider.RunUnderServiceScopeAsync<IAuthorizationRepository>(async userAuthorizationRepository =>
         {
             await userAuthorizationRepository.SetUserRolesAsync(user.UserName, user.Roles);
             await userAuthorizationRepository.SetUserEntityProfilesAsync(user.UserName, user.Profiles);
