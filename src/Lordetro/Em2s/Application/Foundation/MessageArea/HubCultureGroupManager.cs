@@ -72,7 +72,7 @@ public class HubCultureGroupManager
 	{
 		// The settings service is resolved in its own scope, because this manager holds the root
 		// provider.
-		string? userLanguageCode = serviceProvider.RunUnderServiceScope<IUserSettingsService, string?>(
+		return serviceProvider.RunUnderServiceScope<IUserSettingsService, string?>(
 			(IUserSettingsService userSettingsService) =>
 			{
 				UserSettings? userSettings = userSettingsService.GetUserSettings(userId,
@@ -82,7 +82,5 @@ public class HubCultureGroupManager
 					?.GetSettings<CultureUserSettings>()
 					?.LanguageCode;
 			});
-
-		return userLanguageCode;
 	}
 }
