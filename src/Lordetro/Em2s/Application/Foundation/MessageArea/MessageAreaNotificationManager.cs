@@ -50,14 +50,14 @@ public class MessageAreaNotificationManager
     /// </summary>
     public async Task<IReadOnlyCollection<MessageAreaNotification>> GetActiveNotifications(CultureInfo culture, CancellationToken cancellationToken = default)
     {
-        return await rootServiceProvider.RunUnderServiceScopeAsync(async (IMessageAreaSystemMessageNotificationRepository systemMessageRepository, IMessageAreaManagementRepository staticRepository) =>
+        return await rootServiceProvider.RunUnderServiceScopeAsync(async (IMessageAreaSystemMessageNotificationRepository systemMessageRepository, IMessageAreaManagementRepository userMessageRepository) =>
         {
             // One timestamp is captured and used for both queries so that a notice ending between
             // them cannot appear in one list and not the other.
             var time = timeService.GetCurrentUtcTime();
             var systemNotifications = await systemMessageRepository.GetAsync(new SystemMessageAreaNotificationQuery { Time = time }, cancellationToken);
             var activeSystemMessageNotifications = notificationTranslator.Translate(systemNotifications, culture);
-            var userNotifications = await staticRepository.GetAsync(new UserMessageAreaNotificationQuery { Time = time }, cancellationToken);
+            var userNotifications = await userMessageRepository.GetAsync(new UserMessageAreaNotificationQuery { Time = time }, cancellationToken);
             // User notices already hold their final text, so they are wrapped without translation
             // and keep their start date.
             return userNotifications.Select(n => MessageAreaNotification.Create(n.Id, n.Message, n.Severity, n.StartDate, n.EndDate))
