@@ -13,7 +13,7 @@ public interface IMessageAreaSystemMessageNotificationRepository
     Task<SystemMessageNotificationModel> CreateAsync(SystemMessageNotificationModel notificationModel, CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Retrieve information of <see cref="SystemMessageNotificationModel"/>> corresponding to <see cref="SystemMessageAreaNotificationQuery"/>/>.
+    /// Retrieve information of <see cref="SystemMessageNotificationModel"/> corresponding to <see cref="SystemMessageAreaNotificationQuery"/>.
     /// </summary>
     Task<IReadOnlyCollection<SystemMessageNotificationModel>> GetAsync(SystemMessageAreaNotificationQuery query, CancellationToken cancellationToken = default);
 

@@ -5,7 +5,7 @@ using System.Collections.Immutable;
 using Lordetro.Em2s.Application.MessageArea;
 
 /// <summary>
-/// Represents an element in the <see cref="ISystemMessageNotificationManager"/>
+/// Represents an element in the <see cref="MessageAreaNotificationManager"/>
 /// </summary>
 public record SystemMessageNotificationModel
 {
