@@ -79,14 +79,14 @@ public static class ModularitySetupExtensions
 			.AddSingleton(modulesProvider);
 	}
 
-	public static IServiceCollection UseModuleCatalogProvider<TModuleProviderCatalogProvider>(
+	public static IServiceCollection UseModuleCatalogProvider<TModuleCatalogProvider>(
 		this IServiceCollection services)
-		where TModuleProviderCatalogProvider : class, IModulesCatalogProvider
+		where TModuleCatalogProvider : class, IModulesCatalogProvider
 	{
 		return services
 			.CheckModularityServicesState<IModulesCatalogProvider>()
 			.RemoveAll<IModulesCatalogProvider>()
-			.AddSingleton<IModulesCatalogProvider, TModuleProviderCatalogProvider>();
+			.AddSingleton<IModulesCatalogProvider, TModuleCatalogProvider>();
 	}
 
 	public static IServiceCollection UseModulesLoader<TModulesLoader>(this IServiceCollection services)
