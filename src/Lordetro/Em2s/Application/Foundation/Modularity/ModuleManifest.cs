@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Lordetro.Em2s.Application.BuildingBlocks.Modularity;
-using YamlDotNet.Serialization.NamingConventions;
 
 namespace Lordetro.Em2s.Application.Foundation.Modularity;
 

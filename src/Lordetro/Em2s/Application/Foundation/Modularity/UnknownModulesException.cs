@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Lordetro.Em2s.Application.BuildingBlocks.Modularity;
-using YamlDotNet.Serialization;
 
 namespace Lordetro.Em2s.Application.Foundation.Modularity;
 
